@@ -1,0 +1,28 @@
+using System.Linq;
+
+using ReleaseCMS.DEMO.Classes.Tasks;
+
+namespace ReleaseCMS.DEMO.Report;
+
+internal class ReportFaultTask
+{
+    public string TaskNo { get; set; }
+
+    public string Description { get; set; }
+
+    public Task_Data Data { get; set; }
+
+    private readonly ScheduledMaintenanceData _Task;
+    public ReportFaultTask(ScheduledMaintenanceData task)
+    {
+        _Task = task;
+
+        // Parts are joined with a newline and a space, e.g. "A\n B". Aggregate without a seed
+        // throws on an empty sequence, so TaskNo and TaskDescription need at least one entry.
+        TaskNo = task.TaskNo.Aggregate((current, next) => current + "\n " + next);
+        Description = task.TaskDescription.Aggregate((current, next) => current + "\n " + next);
+
+        Data = task.Data;
+
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+
+namespace FendeVel.ContainerCore
+{
+    /// <summary>
+    /// Тип значения параметра контейнера данных
+    /// </summary>
+    [Serializable]
+    public enum ParameterType : byte
+    {
+        /// <summary>
+        /// Тип не определён
+        /// </summary>
+        NotDefined,
+
+        /// <summary>
+        /// Булевое значение
+        /// </summary>
+        Binary,
+
+        /// <summary>
+        /// Целочисленное
+        /// </summary>
+        Discrete,
+
+        /// <summary>
+        /// Текстовое
+        /// </summary>
+        Text,
+
+        /// <summary>
+        /// Дополнительное
+        /// </summary>
+        Aux,
+
+        /// <summary>
+        /// BCD формат
+        /// </summary>
+        BCD,
+
+        /// <summary>
+        /// Текст в формате ASCII
+        /// </summary>
+        ASCII,
+    }
+}
