@@ -10,12 +10,12 @@ public static class AcarsMapper
     /// <summary>Коллекция отказов из сообщений АРМС</summary>
     /// <param name="messages">Коллекция сообщений</param>
     /// <returns>Коллекция отказов</returns>
-    public static IEnumerable<AcarsFault> MapAcarsFault(IEnumerable<AcarsMessage> messages)
+    public static IEnumerable<AcarsFault> MapAcarsFault(this IEnumerable<AcarsMessage> messages)
     {
         // Flattens every fault of every part into one row carrying the part's date and phase and
         // the message's flight data. Parts whose Faults is null are skipped, and Distinct keeps
-        // only the first row for each FaultId within one message, so a repeated code in later
-        // parts of that message is dropped.
+        // only the first row for each fault (FaultId with its MsId) within one message, so a
+        // repeated fault in later parts of that message is dropped.
         return messages
            .SelectMany(
                 s =>
@@ -34,13 +34,13 @@ public static class AcarsMapper
                                                                 Incomplete = p.Incomplete,
                                                                 MessageType = s.Message.Type
                                                             }))
-                       .Distinct(f => f.FaultId));
+                       .Distinct(f => (f.FaultId, f.MsId)));
     }
 
     /// <summary>Коллекция контекстные кодов из сообщений АРМС</summary>
     /// <param name="messages">Коллекция сообщений</param>
     /// <returns>Коллекция контекстные кодов</returns>
-    public static IEnumerable<AcarsCas> MapAcarsCas(IEnumerable<AcarsMessage> messages)
+    public static IEnumerable<AcarsCas> MapAcarsCas(this IEnumerable<AcarsMessage> messages)
     {
         // Produces at most one row per part, and only for parts that carry a context code. Codes
         // are not deduplicated, so the same CasId may appear several times.
