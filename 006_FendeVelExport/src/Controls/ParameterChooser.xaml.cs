@@ -250,6 +250,31 @@ public partial class ParameterChooser
         lvParametersAvaliable.ItemsSource = _ParametersAvailable;
     }
 
+    /// <summary>
+    /// Extended shows a grid of names and comments in the saved default panel; brief shows the
+    /// names alone, wrapped in columns.
+    /// </summary>
+    private void SetlvParametersAvaliabelStyle(bool extended)
+    {
+        if (extended)
+        {
+            var grid = new GridView();
+            grid.Columns.Add(new() { Header = "Name", DisplayMemberBinding = new System.Windows.Data.Binding(nameof(Parameter.Name)) });
+            grid.Columns.Add(new() { Header = "Comment", DisplayMemberBinding = new System.Windows.Data.Binding(nameof(Parameter.Comment)) });
+            lvParametersAvaliable.DisplayMemberPath = null;
+            lvParametersAvaliable.ItemsPanel = _DefaultItemsPanelTemplate;
+            lvParametersAvaliable.View = grid;
+        }
+        else
+        {
+            var panel = new FrameworkElementFactory(typeof(WrapPanel));
+            panel.SetValue(WrapPanel.OrientationProperty, Orientation.Vertical);
+            lvParametersAvaliable.View = null;
+            lvParametersAvaliable.ItemsPanel = new(panel);
+            lvParametersAvaliable.DisplayMemberPath = nameof(Parameter.Name);
+        }
+    }
+
     private void lvParametersAvaliable_SelectionChanged(object sender,
         SelectionChangedEventArgs e)
     {

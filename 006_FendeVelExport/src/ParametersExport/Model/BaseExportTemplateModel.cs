@@ -30,7 +30,7 @@ public class BaseExportTemplateModel : ViewModel
         set => Set(ref _ParametersToExport, value);
     }
 
-    private Parameter.RegistrationFrequency _SelectedFrequency = Parameter.RegistrationFrequency.Hz1;
+    private Parameter.RegistrationFrequency _SelectedFrequency = Parameter.RegistrationFrequency.Frequency_1;
     public Parameter.RegistrationFrequency SelectedFrequency
     {
         get => _SelectedFrequency;
