@@ -1,0 +1,9 @@
+namespace FendeVel.Utilities.Logging;
+
+public enum LogType
+{
+    Debug,
+    Information,
+    Warning,
+    Error,
+}
