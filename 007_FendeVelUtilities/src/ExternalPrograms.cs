@@ -3,6 +3,8 @@ using System.IO;
 
 using Microsoft.Win32;
 
+using FendeVel.Utilities.WPF.Notifications;
+
 namespace FendeVel.Utilities;
 
 /// <summary>Programs of other makers that the product starts.</summary>
@@ -10,11 +12,17 @@ public static class ExternalPrograms
 {
     public static ExternalProgramInfo AcrobatReaderInfo { get; } = new("Adobe Acrobat Reader", "Acrobat.exe", "AcroRd32.exe");
 
-    /// <summary>Starts the program with the given command line.</summary>
+    /// <summary>
+    /// Starts the program with the given command line. A program that is not installed (no file)
+    /// is reported to the user, and null is returned.
+    /// </summary>
     public static Process Execute(this FileInfo ExecFile, string Arguments)
     {
         if (ExecFile is not { Exists: true })
-            throw new FileNotFoundException("The program is not installed", ExecFile?.FullName);
+        {
+            Notifier.Show("The program is not installed", NotifyType.Warning, ExecFile?.FullName);
+            return null;
+        }
         return Process.Start(new ProcessStartInfo(ExecFile.FullName, Arguments) { UseShellExecute = false });
     }
 }
