@@ -1,5 +1,4 @@
 using Microsoft.CodeAnalysis;
-using MathCore.Analysis;
 using System;
 using System.Linq;
 

@@ -42,5 +42,20 @@ namespace FendeVel.ContainerCore
         /// Текст в формате ASCII
         /// </summary>
         ASCII,
+
+        /// <summary>
+        /// Целое без знака, 16 бит
+        /// </summary>
+        UINT16,
+
+        /// <summary>
+        /// Составной параметр (из младшей и старшей частей)
+        /// </summary>
+        Surrogate,
+
+        /// <summary>
+        /// Вещественное
+        /// </summary>
+        Double,
     }
 }

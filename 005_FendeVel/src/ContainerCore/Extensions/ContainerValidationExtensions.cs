@@ -48,14 +48,14 @@ namespace FendeVel.ContainerCore.Extensions
             // Parameters with no out-of-limit values in the interval produce no entries.
             var ranges = with_range
                 .Select(p => (P: p, R: p.GetInvalidValuesInterval(Tmin, Tmax, MergedSeconds, IncludeAccurency)))
-                .Where(p => p.R.BelowMinimum.Any() || p.R.AboveMaximum.Any())
+                .Where(p => p.R.MinimumIntervals.Any() || p.R.MaximumIntervals.Any())
                 .SelectMany(p =>
                 {
                     var list = new List<InvalidParameterRanges>();
-                    foreach (var r in p.R.AboveMaximum)
-                        list.Add(new InvalidParameterRanges(p.P, r.n, r.m, InvalidParameterRangeType.MinimumLimit));
-                    foreach (var r in p.R.BelowMinimum)
-                        list.Add(new InvalidParameterRanges(p.P, r.n, r.m, InvalidParameterRangeType.MaximumLimit));
+                    foreach (var r in p.R.MaximumIntervals)
+                        list.Add(new InvalidParameterRanges(p.P, r.InitialTime, r.TotalTime, InvalidParameterRangeType.MinimumLimit));
+                    foreach (var r in p.R.MinimumIntervals)
+                        list.Add(new InvalidParameterRanges(p.P, r.InitialTime, r.TotalTime, InvalidParameterRangeType.MaximumLimit));
                     return list;
                 });
             // With unchanged parameters included, the result is an array. Otherwise the query
