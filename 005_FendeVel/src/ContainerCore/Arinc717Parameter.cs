@@ -63,7 +63,7 @@ public class Arinc717Parameter : Parameter
 
     [XmlIgnore] public List<PostHandling> Handlers { get; set; } = [];
 
-    [NotNull] public int[] Words { get => _Words; set { _Words = value; Frequency = value.Length; } }
+    [NotNull] public int[] Words { get => _Words; set => _Words = value; }
 
     public bool Signed { get => _Signed; set => _Signed = value; }
 

@@ -489,9 +489,9 @@ namespace FendeVel.ContainerCore
 
     #region Кэширование ссылок на параметры по имени и идентификатору
 
-    private Dictionary<string, Parameter> _HashByName = new Dictionary<string, Parameter>();
-    private Dictionary<string, Parameter> _HashByNameRus = new Dictionary<string, Parameter>();
-    private Dictionary<string, Parameter> _HashByNameEng = new Dictionary<string, Parameter>();
+    private Dictionary<string, Parameter> _HashByName = new Dictionary<string, Parameter>(StringComparer.OrdinalIgnoreCase);
+    private Dictionary<string, Parameter> _HashByNameRus = new Dictionary<string, Parameter>(StringComparer.OrdinalIgnoreCase);
+    private Dictionary<string, Parameter> _HashByNameEng = new Dictionary<string, Parameter>(StringComparer.OrdinalIgnoreCase);
 
 
     private void HandleHashTables()
@@ -552,8 +552,8 @@ namespace FendeVel.ContainerCore
     {
       if (p is null) throw new ArgumentNullException(nameof(p));
 
-      // Names are stored in lower case here, while HandleHashTables stores them as they are.
-      // Lookups through _HashByName ignore case either way, but the Rus and Eng tables do not.
+      // Names are stored in lower case here, while HandleHashTables stores them as they are;
+      // the tables made with the container ignore case, so names are found with their capitals.
       var lowRusName = p.NameRus.ToLower();
       var lowEngName = p.NameEng.ToLower();
       // A parameter whose ID or name is already taken gets a free ID and/or free names, and is
@@ -1743,26 +1743,32 @@ namespace FendeVel.ContainerCore
       var data_words = parameter.Words;
 
       var frameSize = WordsInSubframe * 2;
-      using var fs = new FileStream(DataFile.FullName, FileMode.Open, FileAccess.Read, FileShare.Read, frameSize * 100);
+      using var fs = (_Arinc717Reader ?? throw new InvalidOperationException("Не установлен файл данных")).GetFileStream(frameSize * 100);
 
       const SeekOrigin begin = SeekOrigin.Begin;
       // The seek position treats time as a frame count, one frame per second of WordsInSubframe
-      // 16-bit words. Frames are then read forward until one that belongs to the parameter's
-      // subframes is found.
-      var seek_pos = (long)(frameSize * time);
+      // 16-bit words, and starts at the beginning of that frame. Frames are then read forward
+      // until one that belongs to the parameter's subframes is found.
+      var seek_pos = (long)time * frameSize;
       if (fs.Seek(seek_pos, begin) != seek_pos) return Registration.NaN;
 
       // читаем кадр и проверяем, спадает ли он на нужное место
       // если нет, продолжаем просматривать кадры до получения нужного нам кадра
       var buffer = new byte[frameSize];
       int frame_index;
+      // A superframe parameter is taken only from a frame of its superframe (counter = SuperFrame - 1).
+      var counter = this[SuperframeID] as Arinc717Parameter;
+      var superframe_index = -1;
       do
       {
         if (fs.Read(buffer, 0, frameSize) != frameSize) //Если данные кончились, прерываем цикл.
           return Registration.NaN;
         frame_index = Arinc717Reader.GetFrameIndex(buffer);
         if (frame_index < 0) return Registration.NaN;
-      } while (!subframes[frame_index]);
+        if (counter is not null && counter.Subframes[frame_index])
+          superframe_index = (int)counter.GetValueFromDataWord(BitConverter.ToUInt16(buffer, counter.Words[0] * 2));
+      } while (!subframes[frame_index] || frame > 0 && superframe_index != frame - 1);
+      seek_pos = fs.Position - frameSize;
 
       var values = new Registration[data_words.Length];
 
@@ -1774,12 +1780,7 @@ namespace FendeVel.ContainerCore
         // requested time is returned.
         values[i] = new Registration((float)(seek_pos + data_words[i] * 2) / frameSize, v);
       }
-      var result = values.GetMin(v => Abs(v.Time - time));
-      var _ = parameter.Values.Registration(time - parameter.TimeStep ); var (t0, v0) = _;
-      _ = parameter.Values.Registration(time); var (t1, v1) = _;
-      _ = parameter.Values.Registration(time + parameter.TimeStep); var (t2, v2) = _;
-      _ = parameter.Values.Registration(time + parameter.TimeStep * 2); var (t3, v3) = _;
-      return result;
+      return values.GetMin(v => Abs(v.Time - time));
     }
 
     public static IEnumerable<(int ID, string Name, string Description)> EnumParameters(string ConfigurationPath)

@@ -45,14 +45,17 @@ public class Arinc717Reader
     {
         _FilePath = FilePath;
         this.WordsInSubframe = WordsInSubframe;
-        _SuperframeParameter = SuperframeParameter as Arinc717Parameter;
+        // Without a superframe counter in the catalogue no frame selects superframe parameters.
+        _SuperframeParameter = SuperframeParameter as Arinc717Parameter ?? new Arinc717Parameter { Subframes = new bool[4] };
     }
 
     #endregion
 
     private BinaryReader GetFileReader(Int32 BufferLength = 0) => new BinaryReader(GetFileStream(BufferLength));
 
-    private Stream GetFileStream(Int32 BufferLength = 0) => BufferLength <= 0
+    internal Stream GetFileStream(Int32 BufferLength = 0) => IsRoseFile
+        ? new RoseFrameStream(File.OpenRead(_FilePath), WordsInSubframe * 2)
+        : BufferLength <= 0
         ? File.OpenRead(_FilePath)
         : new BufferedStream(File.OpenRead(_FilePath), BufferLength);
 
@@ -506,16 +509,11 @@ public class Arinc717Reader
     /// <param name="Parameter">Параметр, регистрации которого нужно обработать</param>
     /// <param name="StartFrame">Начальная подкадра чтения данных</param>
     /// <param name="FramesCount">Количество подкадр, которые нужно обработать. Если указано отрицательное значение, то будут обработаны все подкадры</param>
-    /// <remarks>Параметр счётчика сверхкадров не читается методом <see cref="EnumValues(FendeVel.ContainerCore.Readers.Arinc717Parameter,int,int)"/></remarks>
     public IEnumerable<Registration> EnumValues(Arinc717Parameter Parameter, Int32 StartFrame = 0, Int32 FramesCount = -1)
     {
-        // The superframe counter itself is never enumerated here; it only drives the selection of
-        // superframe parameters.
-        if (Parameter != _SuperframeParameter)
-            return Parameter.SuperFrame > 0
-                ? EnumSuperFrameValues(Parameter, StartFrame, FramesCount)
-                : EnumSubFrameValues(Parameter, StartFrame, FramesCount);
-        return Enumerable.Empty<Registration>();
+        return Parameter.SuperFrame > 0
+            ? EnumSuperFrameValues(Parameter, StartFrame, FramesCount)
+            : EnumSubFrameValues(Parameter, StartFrame, FramesCount);
     }
 
     private IEnumerable<Registration> EnumSubFrameValues(Arinc717Parameter Parameter, Int32 StartFrame = 0, Int32 FramesCount = -1)
