@@ -26,6 +26,10 @@ public static class Notifier
 {
     private static readonly INotificationManager __Manager = new NotificationManager();
 
+    /// <summary>Shows a toast (the common call; it names no WPF type, so callers load WPF only when it runs).</summary>
+    public static void Show(string message, NotifyType type, string title, TimeSpan? expirationTime) =>
+        Show(message, type, title, expirationTime, areaName: "");
+
     /// <summary>
     /// Shows a toast. A null <paramref name="expirationTime"/> closes it after a few seconds. The
     /// toast goes to the screen, whatever <paramref name="areaName"/> is given.
