@@ -135,7 +135,7 @@ namespace FendeVel.ExpressCore
             }
             catch (Exception)
             {
-                _DPC.ReadParams(null);
+                _DPC.ReadParams((Action<int, string>)null);
             }
 
             var express = Express.Load(_ExpressFilePath, _DPC);

@@ -115,12 +115,12 @@ namespace FendeVel.ExpressCore
             #region Check, compile and load assembly
 
             var directory = GetDirectoryName(_ExpressFilePath);
-            var file_name = GetFileName(_ExpressFilePath);
+            var file_name = GetFileNameWithoutExtension(_ExpressFilePath);
             var bin       = Combine(directory, "bin");
             if(!Directory.Exists(bin))
                 Directory.CreateDirectory(bin);
-            // The .vb and .dll sit side by side in a "bin" folder next to the catalogue. Here the
-            // full file name, including its extension, is kept as the base name.
+            // The .vb and .dll sit side by side in a "bin" folder next to the catalogue, named
+            // like the catalogue without its extension, as the async build and ClearLibrary do.
             var source_path        = Combine(bin, file_name + ".vb");
             var assembly_file_path = Combine(bin, file_name + ".dll");
 
@@ -243,8 +243,7 @@ namespace FendeVel.ExpressCore
             // GetDirectoryName returns null for a root path or a bare file name. This is rejected
             // explicitly so the path is not combined with null.
             if(path is null) throw new InvalidOperationException($"Не удалось определить путь к дирректории алгоритма экспресс-анализа для \"{_ExpressFilePath}\"");
-            // Unlike the synchronous path, the extension is stripped here. For a catalogue "a.exp"
-            // this gives bin\a.vb and bin\a.dll, not bin\a.exp.vb.
+            // The extension is stripped: for a catalogue "a.exp" this gives bin/a.vb and bin/a.dll.
             var file_name = GetFileNameWithoutExtension(_ExpressFilePath);
             var bin       = Combine(path, "bin");
             if(!Directory.Exists(bin))
@@ -317,16 +316,8 @@ namespace FendeVel.ExpressCore
         }
 
         /// <summary>Метод удаляет алгоритм по экспресс-каталогу</summary>
-        public Boolean ClearLibrary()
-        {
-            // Throws when no directory can be derived. Returns false when the directory does not
-            // exist.
-            var eval_directory = GetDirectoryName(_ExpressFilePath) ?? throw new InvalidOperationException($"Не удалось определить путь к дирректории алгоритма экспресс-анализа для \"{_ExpressFilePath}\"");
-            if(!Directory.Exists(eval_directory))
-                return false;
-            Directory.Delete(eval_directory);
-            return true;
-        }
+        // Removes the bin/<name>.* files both builds write; false when there is no bin folder.
+        public Boolean ClearLibrary() => new ExpressCalculation(_DPC, _ExpressFilePath).ClearLibrary();
         #endregion
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -485,9 +476,19 @@ End Namespace");
 
             //Получаем код описание и инициализации переменных
             var (vars, inits) = GetParameterDefinitions(variables);
+            vars  = vars.Trim();
+            inits = inits.Trim();
+
+            // The two placeholders expand to several lines, so every event's lines move down by
+            // that many before compiler errors are matched to events.
+            var shift = vars.Count(c => c == '\n') + inits.Count(c => c == '\n');
+            var event_lines = _CodeLineToEvent.ToArray();
+            _CodeLineToEvent.Clear();
+            foreach(var (line, ev) in event_lines)
+                _CodeLineToEvent[line + shift] = ev;
 
             //Обновляем код, заменяя \Sub Initialize\ и константные описания переменных
-            return src_code.Replace("###Parameters###", vars.Trim()).Replace("###ParametersInit###", inits.Trim());
+            return src_code.Replace("###Parameters###", vars).Replace("###ParametersInit###", inits);
         }
 
         /// <summary>Метод формирует описания переменных и код их инициализации по словарю <paramref name="Parameters"/></summary>

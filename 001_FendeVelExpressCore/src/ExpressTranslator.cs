@@ -22,16 +22,17 @@ namespace FendeVel.ExpressCore
         {
             if (e is null) throw new ArgumentNullException(nameof(e));
             // Each of the three levels is translated separately, with the same call settings for
-            // all three.
-            var translate_result = AlgorithmTranslator.TranslateAlgorithmWithTime(e.Algorithm, false, "Express", _DPC, InterpreterLanguage.Csharp);
-            var translatedAlgorithm = translate_result.TranslatedBuffer;
-            var parameters = translate_result.Parameters;
-            translate_result = AlgorithmTranslator.TranslateAlgorithmWithTime(e.Algorithm2, false, "Express", _DPC, InterpreterLanguage.Csharp);
-            var translatedAlgorithm2 = translate_result.TranslatedBuffer;
-            var parameters2 = translate_result.Parameters;
-            translate_result = AlgorithmTranslator.TranslateAlgorithmWithTime(e.Algorithm3, false, "Express", _DPC, InterpreterLanguage.Csharp);
-            var translatedAlgorithm3 = translate_result.TranslatedBuffer;
-            var parameters3 = translate_result.Parameters;
+            // all three. ExpressInterpreter builds Visual Basic source, so parameters are read as
+            // _P_x(time).
+            var translate_result = AlgorithmTranslator.TranslateAlgorithmWithTime(e.Algorithm, false, "Express", _DPC, InterpreterLanguage.VisualBasic);
+            var translatedAlgorithm = translate_result.Code;
+            var parameters = translate_result.Dependencies;
+            translate_result = AlgorithmTranslator.TranslateAlgorithmWithTime(e.Algorithm2, false, "Express", _DPC, InterpreterLanguage.VisualBasic);
+            var translatedAlgorithm2 = translate_result.Code;
+            var parameters2 = translate_result.Dependencies;
+            translate_result = AlgorithmTranslator.TranslateAlgorithmWithTime(e.Algorithm3, false, "Express", _DPC, InterpreterLanguage.VisualBasic);
+            var translatedAlgorithm3 = translate_result.Code;
+            var parameters3 = translate_result.Dependencies;
             // The chained result is discarded and parameters is returned, so Merge must add the
             // other maps into its receiver.
             parameters.Merge(parameters2).Merge(parameters3);
