@@ -576,6 +576,9 @@ End Namespace");
             //Если компиляция прошла успешно, то выходим из метода
             if(result.Success)
                 return true;
+            // A failed emit leaves an empty file behind; it is removed so that the next build
+            // compiles again and reports the errors instead of loading it.
+            File.Delete(AssemblyFileName);
             // Reached only on failure. The diagnostics are wrapped so that ConvertErrors can map
             // each error line back to the event that produced it.
             var errors = new CompilationResult(result, AssemblyFileName);
@@ -616,8 +619,8 @@ End Namespace");
                 compilation = VisualBasicCompilation.Create(GetFileName(AssemblyPath), new[] { syntax_tree }, references, options);
             }
             // The output file is created only after parsing and reading have finished. If emit
-            // fails, the file is left in place, and CompileAndBuildAssemblyAsync throws rather
-            // than returning false.
+            // fails, CompileAndBuildAssemblyAsync deletes the file and throws rather than
+            // returning false.
             using var stream = File.Create(AssemblyPath);
             return compilation.Emit(stream);
         }
