@@ -47,9 +47,8 @@ namespace FendeVel.ExpressCore
                         Qt = algorithms.Fuel_Consumption_Eng_R;
                         N1 = algorithms.N1_Eng_R;
                         Fail = algorithms.Eng_R_Fail;
-                        // The right engine is also mapped to ENG1_TR_DEPLOYED here, unlike
-                        // GetReverseCount, which reads ENG2 for this side.
-                        Reverse = algorithms.ENG1_TR_DEPLOYED;
+                        // The right engine's reverser, as GetReverseCount reads it.
+                        Reverse = algorithms.ENG2_TR_DEPLOYED;
                         break;
                 }
             }

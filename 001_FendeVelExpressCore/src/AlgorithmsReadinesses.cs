@@ -420,6 +420,7 @@ namespace FendeVel.ExpressCore
             InitializeReadinessesParameter( Approach, 1006, "ГТзп", "Готовность захода на посадку");
             InitializeReadinessesParameter( Landing, 1007, "ГТприз", "Готовность приземления");
             InitializeReadinessesParameter( Stop, 1008, "ГТк.прб", "Готовность конца пробега");
+            InitializeReadinessesParameter( GlideSlope, 1010, "ГТгл", "Готовность выхода на глиссаду");
 
             // The order of these assignments is required. Each later condition reads times set
             // above it. Takeoff needs RunTime. EndTakeoff needs TakeoffTime and RunTime. Landing
@@ -493,6 +494,7 @@ namespace FendeVel.ExpressCore
             InitializeReadinessesParameter(Approach, 1006, "ГТзп", "Готовность захода на посадку");
             InitializeReadinessesParameter(Landing, 1007, "ГТприз", "Готовность приземления");
             InitializeReadinessesParameter(Stop, 1008, "ГТк.прб", "Готовность конца пробега");
+            InitializeReadinessesParameter(GlideSlope, 1010, "ГТгл", "Готовность выхода на глиссаду");
 
             // Same order rule as the blocking version. Each await finishes before the next time is
             // calculated, because the later conditions read the earlier results.
