@@ -451,7 +451,9 @@ public class Arinc717Reader
             Parameters[subframe_index]?.Invoke(Frame, Time);
 
         // загрузчики параметров текущего сверхкадра для этого подкадра
-        if (Superframe.TryGetValue(((Int32)SuperFrameIndexLoader.LastValue, subframe_index), out var parameter_loader))
+        // Until a counter value is read (NaN) no superframe is selected.
+        var superframe_index = SuperFrameIndexLoader.LastValue is var last && float.IsNaN(last) ? -1 : (Int32)last;
+        if (Superframe.TryGetValue((superframe_index, subframe_index), out var parameter_loader))
             parameter_loader(Frame, Time);
     }
 
