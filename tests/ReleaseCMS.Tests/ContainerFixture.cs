@@ -19,11 +19,14 @@ internal static class ContainerFixture
         return path;
     }
 
-    /// <summary>One catalogue row (columns 0..13 of the .cfg format); Words are 1-based ("3", "7,8" or "9(2)")</summary>
+    /// <summary>
+    /// One catalogue row (columns 0..15 of the .cfg format); Words are 1-based ("3", "7,8" or "9(2)"),
+    /// Plot is "c=#RRGGBB, min=X, max=Y"
+    /// </summary>
     public static string Row(int Id, int Group, string Type, string NameRus, string NameEng, bool Signed, string Subframes,
-        int Lsb, int Bits, string Words, string Resolution = "1", string Unit = "") =>
+        int Lsb, int Bits, string Words, string Resolution = "1", string Unit = "", string Plot = "", string Mark = "") =>
         string.Join('\t', Id, Group, Type, NameRus, "Комментарий " + NameRus, NameEng, "Comment " + NameEng,
-            Signed ? "S" : "U", Subframes, Lsb, Bits, Words, Resolution, Unit);
+            Signed ? "S" : "U", Subframes, Lsb, Bits, Words, Resolution, Unit, Plot, Mark);
 
     /// <summary>Writes a .cfg catalogue: options line, group names (Russian, English), a header line, the rows</summary>
     public static string WriteCatalogue(string Path, int WordsInSubframe, string[] GroupsRus, string[] GroupsEng, params string[] Rows)
