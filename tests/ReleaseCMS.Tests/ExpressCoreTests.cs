@@ -13,7 +13,7 @@ public class ExpressCoreTests
     private const int W = 64, Seconds = 480;
 
     private static string Row(int Id, string Type, string NameRus, string NameEng, int Word, string Mark = "", string Resolution = "1") =>
-        ContainerFixture.Row(Id, 0, Type, NameRus, NameEng, false, "Все", 1, Type == "DISC" ? 1 : 12, Word.ToString(), Resolution) + "\t\t" + Mark;
+        ContainerFixture.Row(Id, 0, Type, NameRus, NameEng, false, "Все", 1, Type == "DISC" ? 1 : 12, Word.ToString(), Resolution, Mark: Mark);
 
     /// <summary>The parameters AlgorithmsParametersCatalog finds by ID or mark, and those the engine reads by name</summary>
     private static string Catalogue(string Folder) => ContainerFixture.WriteCatalogue(Path.Combine(Folder, "flight.cfg"), W, ["Общие"], ["Common"],
