@@ -383,7 +383,7 @@ public class DerivedParameter : Parameter, IDisposable
         // ReadinessFormTime.
         if((int)_Computer.AlgorithmAtTime(time) != 1) return false;
         var durationTimepoint = time;
-        var currentTime       = time + ReadinessFormTime;
+        var currentTime       = time + ReadinessDropTime;
         while(currentTime >= durationTimepoint && durationTimepoint < MaxTime)
         {
             durationTimepoint += dt;
@@ -396,8 +396,7 @@ public class DerivedParameter : Parameter, IDisposable
     {
         if((int)_Computer.AlgorithmRadynessDropAtTime(time) != 1) return false;
         var durationTimepoint = time;
-        // The drop window is measured with ReadinessFormTime as well, not ReadinessDropTime.
-        var currentTime       = time + ReadinessFormTime;
+        var currentTime       = time + ReadinessDropTime;
         while(currentTime >= durationTimepoint && durationTimepoint < MaxTime)
         {
             durationTimepoint += dt;
@@ -469,12 +468,12 @@ public class DerivedParameter : Parameter, IDisposable
     {
         if(Container is null) throw new ArgumentNullException(nameof(Container));
         var maker = new AssemblyMaker(AlgorithmOptions, this);
-        return await maker.CompileAsync(GlobalVariableDefinition, InitializeAlgorithm, Algorithm, AlgorithmReadinessDrop, Name, AlgorithmOptions, Forced, Cancel).ConfigureAwait(false);
+        return await maker.CompileAsync(GlobalVariableDefinition, InitializeAlgorithm, Algorithm, AlgorithmReadinessDrop, NameRus, AlgorithmOptions, Forced, Cancel).ConfigureAwait(false);
     }
 
     public void ClearAssembly(ParametersContainer Container)
     {
-        var folderName = AssemblyMaker.ClearParameterName(Name);
+        var folderName = AssemblyMaker.RemoveInvalidChars(NameRus);
         var folderPath = Path.Combine(Container.InterpterFolderPath, folderName);
         if(Directory.Exists(folderPath))
         {

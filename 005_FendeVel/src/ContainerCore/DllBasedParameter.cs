@@ -20,7 +20,7 @@ namespace FendeVel.ContainerCore
             // Recorded before the file check, so the duration is kept even when false is returned.
             _FileDuration = DPC.MaxSeconds;
             if (!File.Exists(DllFilePath)) return false;
-            var asm = Assembly.Load(AssemblyName.GetAssemblyName(DllFilePath));
+            var asm = Assembly.LoadFrom(DllFilePath);
             // The first exported type whose name contains "Calculator" wins when several match.
             var сalc_type = asm.GetExportedTypes().FirstOrDefault(t => t.Name.Contains("Calculator"));
             _Сalculator = asm.CreateInstance(сalc_type.FullName) as IDllBasedParameterCalculator;
@@ -35,7 +35,7 @@ namespace FendeVel.ContainerCore
             // The assembly load and calculator set-up below run after control returns to the
             // caller.
             await Task.Yield().ConfigureAwait(false);
-            var asm = Assembly.Load(AssemblyName.GetAssemblyName(DllFilePath));
+            var asm = Assembly.LoadFrom(DllFilePath);
             var сalc_type = asm.GetExportedTypes().FirstOrDefault(t => t.Name.Contains("Calculator"));
             _Сalculator = asm.CreateInstance(сalc_type.FullName) as IDllBasedParameterCalculator;
             _Сalculator.Initialize(this, DPC);
@@ -45,10 +45,10 @@ namespace FendeVel.ContainerCore
         /// <summary>
         /// Requires a prior Initialize or InitializeAsync that returned true.
         /// </summary>
-        public void Calculate() => _Сalculator.Calculate();
+        public void Calculate() { _Сalculator.Calculate(); ReadingComplete(); }
 
         [NotNull]
-        public Task CalculateAsync() => _Сalculator.Async(calc => calc.Calculate());
+        public Task CalculateAsync() => _Сalculator.Async(calc => { calc.Calculate(); ReadingComplete(); });
 
         public override Parameter CopyFrom(Parameter parameter)
         {

@@ -211,7 +211,7 @@ namespace FendeVel.ContainerCore
 
     private const string __InterpreterAlgorithmDirectoryName = "Interpreter_Algorithms";
 
-    public static string ApplicationFolderPath { get; set; } = AppDomain.CurrentDomain.BaseDirectory + "\\";
+    public static string ApplicationFolderPath { get; set; } = AppDomain.CurrentDomain.BaseDirectory;
 
     public static string InterpterRootFolderPath { get; set; } = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), __InterpreterAlgorithmDirectoryName);
 
@@ -748,11 +748,10 @@ namespace FendeVel.ContainerCore
 
     public async ValueTask<FlightAttributes> LoadAttributesAsync(CancellationToken Cancel = default)
     {
-      // Attributes that are already present are returned without reading the file. The file is
-      // read only when Attributes is null.
+      // Attributes already loaded for this data file are returned without reading the file again.
       if (DataFile is not { Exists: true }) return null;
       var attributes = Attributes;
-      if (attributes != null)
+      if (attributes?.BinFilePath == DataFile.FullName)
         return attributes;
       return Attributes = await FlightAttributes.LoadAttributesAsync(DataFile, Cancel).ConfigureAwait(false);
     }
@@ -1117,10 +1116,9 @@ namespace FendeVel.ContainerCore
       Cancel.ThrowIfCancellationRequested();
       Progress?.Report((0d, "Attributes"));
 
-      // These patterns allow only word characters in the name part, so entries whose cleaned name
-      // contains spaces or other characters are matched by neither pattern.
-      var entry_id_expression = new Regex(@"(?<=Parameter\[id=)\d+(?=\]\(\w+\)\.data)");
-      var entry_name_expression = new Regex(@"(?<=Parameter\[id=\d+]\()\w+(?=\)\.data)");
+      // The name part is the cleaned Russian name as written by SaveDataZipFileAsync, spaces included.
+      var entry_id_expression = new Regex(@"(?<=Parameter\[id=)\d+(?=\]\(.+\)\.data)");
+      var entry_name_expression = new Regex(@"(?<=Parameter\[id=\d+]\().+(?=\)\.data)");
 
       var parameter_id_entries = zip.Entries
          .Select(e => (Match: entry_id_expression.Match(e.Name), Entry: e))

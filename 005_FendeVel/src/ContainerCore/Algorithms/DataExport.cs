@@ -357,11 +357,10 @@ namespace FendeVel.ContainerCore.Algorithms
                             await Writer.WriteAsync(Delimiter).ConfigureAwait(false);
                             var reg = parameter.Values.GetRegistrationAtTimeDiscret(t);
                             var reg_time_shift = t - reg.Time;
-                            // A cell gets a value only when the registration found for t lies
-                            // strictly before t and less than dt before it. An exact match (shift
-                            // 0) or an older registration leaves the cell empty, but the delimiter
-                            // is already written so the columns stay aligned.
-                            if (reg_time_shift <= 0 || reg_time_shift >= dt) continue;
+                            // A cell gets a value only when the registration found for t lies at t
+                            // or less than dt before it. An older registration leaves the cell
+                            // empty, but the delimiter is already written so the columns stay aligned.
+                            if (reg_time_shift < 0 || reg_time_shift >= dt) continue;
                             // A custom formatter that returns null falls back to the default
                             // formatting, so the cell still gets a number or "nan".
                             var value = ParameterValueFormatter((float)reg, parameter) 

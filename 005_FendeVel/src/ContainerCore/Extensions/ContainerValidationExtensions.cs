@@ -21,8 +21,8 @@ namespace FendeVel.ContainerCore.Extensions
         public static async Task<bool> HasInvalidParameterValues(this ParametersContainer dpc, double Tmin = double.NegativeInfinity, double Tmax = double.PositiveInfinity, 
             IProgress<(int Progress, string Description)> Progress = default, CancellationToken Cancel = default, bool IncludeAccurency = true)
         {
-            // Only parameters with at least one recorded value are read and checked.
-            var parameters_with_range = dpc.Parameters.Where(p => p.Values.RegistredValues.Count > 0);
+            // Only parameters with a valid range are read and checked.
+            var parameters_with_range = dpc.Parameters.Where(p => p.MinimumValidRange != null || p.MaximumValidRange != null);
             // Reading must finish before the check, since HasInvalidValues works on loaded values.
             // ConfigureAwait(true) resumes on the caller's context.
             await dpc.ReadParamsAsync(parameters_with_range, Progress, Cancel).ConfigureAwait(true);
@@ -43,7 +43,7 @@ namespace FendeVel.ContainerCore.Extensions
             CancellationToken Cancel = default, bool IncludeUnchanged = true, bool IncludeAccurency = true)
         {
             // Materialized so the read and the checks below use the same set of parameters.
-            var with_range = dpc.Parameters.Where(p => p.Values.RegistredValues.Count > 0).ToArray();
+            var with_range = dpc.Parameters.Where(p => p.MinimumValidRange != null || p.MaximumValidRange != null).ToArray();
             await dpc.ReadParamsAsync(with_range, Progress, Cancel).ConfigureAwait(true);
             // Parameters with no out-of-limit values in the interval produce no entries.
             var ranges = with_range
@@ -53,9 +53,9 @@ namespace FendeVel.ContainerCore.Extensions
                 {
                     var list = new List<InvalidParameterRanges>();
                     foreach (var r in p.R.MaximumIntervals)
-                        list.Add(new InvalidParameterRanges(p.P, r.InitialTime, r.TotalTime, InvalidParameterRangeType.MinimumLimit));
-                    foreach (var r in p.R.MinimumIntervals)
                         list.Add(new InvalidParameterRanges(p.P, r.InitialTime, r.TotalTime, InvalidParameterRangeType.MaximumLimit));
+                    foreach (var r in p.R.MinimumIntervals)
+                        list.Add(new InvalidParameterRanges(p.P, r.InitialTime, r.TotalTime, InvalidParameterRangeType.MinimumLimit));
                     return list;
                 });
             // With unchanged parameters included, the result is an array. Otherwise the query

@@ -95,7 +95,7 @@ public sealed class AssemblyMaker : IDisposable
     {
         if (Algorithm is null) throw new ArgumentNullException(nameof(Algorithm));
 
-        var parameter_name_clear = ClearParameterName(ParameterName);
+        var parameter_name_clear = RemoveInvalidChars(ParameterName);
 
         var parameter_folder     = Path.Combine(Translator.Parameter.DPC.InterpterFolderPath, parameter_name_clear);
         var assembly_file        = Path.Combine(parameter_folder, parameter_name_clear + ".dll");
@@ -168,8 +168,7 @@ public sealed class AssemblyMaker : IDisposable
     {
         #region Name paths
 
-        // RemoveInvalidChars is used here and ClearParameterName in CompileAsync; the folder and
-        // file names match only when both give the same result for the name.
+        // The same folder and file names as CompileAsync: RemoveInvalidChars of the Russian name.
         var parameter_name = RemoveInvalidChars(Translator.Parameter.NameRus);
         var dpc            = Translator.Parameter.DPC;
         var language       = Translator.Language;

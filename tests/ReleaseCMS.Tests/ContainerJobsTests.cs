@@ -1,0 +1,261 @@
+using System.Text;
+using FendeVel.ContainerCore;
+using FendeVel.ContainerCore.Algorithms;
+using FendeVel.ContainerCore.Extensions;
+using FendeVel.ContainerCore.InterpreterCore;
+using FendeVel.ContainerCore.Parameters.Invalid;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+
+namespace ReleaseCMS.Tests;
+
+/// <summary>These tests switch the static CurrentLanguage and interpreter folder, so they run alone.</summary>
+[CollectionDefinition(nameof(ContainerJobsTests), DisableParallelization = true)]
+public class ContainerJobsCollection;
+
+/// <summary>ContainerCore jobs C4-C11 through the library's public calls, on a recording made here.</summary>
+[Collection(nameof(ContainerJobsTests))]
+public class ContainerJobsTests : IDisposable
+{
+    private const int W = 16;
+    private const int Frames = 60;
+    private readonly string _Folder = ContainerFixture.NewFolder();
+    private readonly string _InterpreterRoot = ParametersContainer.InterpterRootFolderPath;
+
+    public ContainerJobsTests() => ParametersContainer.InterpterRootFolderPath = Path.Combine(_Folder, "algorithms");
+
+    public void Dispose()
+    {
+        CurrentLanguage.English = false;
+        ParametersContainer.InterpterRootFolderPath = _InterpreterRoot;
+    }
+
+    /// <summary>
+    /// Speed (2 words a subframe, 0.5 per bit) is 50.5 in subframes 10..39, else 0; Altitude is 1 in
+    /// subframes 45 and 46; "Напор воздуха" stays 7.
+    /// </summary>
+    private (string Cfg, string Dat) Input(string Name = "jobs")
+    {
+        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, Name + ".cfg"), W, ["Общие"], ["Common"],
+            ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "Все", 1, 12, "2"),
+            ContainerFixture.Row(1, 0, "BIN", "Скорость", "Speed", false, "Все", 1, 12, "3,4", "0.5", "км/ч"),
+            ContainerFixture.Row(2, 0, "BIN", "Высота", "Altitude", false, "Все", 1, 12, "5"),
+            ContainerFixture.Row(3, 0, "BIN", "Напор воздуха", "Air pressure", false, "Все", 1, 12, "6"));
+        var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, Name + ".dat"), W, Frames, (i, w) => w switch
+        {
+            1 => i,
+            2 or 3 => i is >= 10 and < 40 ? 101 : 0,
+            4 => i is 45 or 46 ? 1 : 0,
+            5 => 7,
+            _ => 0,
+        });
+        return (cfg, dat);
+    }
+
+    private static ParametersContainer Open((string Cfg, string Dat) Input)
+    {
+        var dpc = ParametersContainer.LoadContainer(Input.Cfg);
+        Assert.True(dpc.LoadDataFile(Input.Dat));
+        return dpc;
+    }
+
+    private static T Add<T>(ParametersContainer dpc, T parameter, string NameRus, string NameEng) where T : Parameter
+    {
+        parameter.NameRus = NameRus;
+        parameter.NameEng = NameEng;
+        return (T)dpc.AddParameter(parameter);
+    }
+
+    [Fact]
+    public async Task C4_FormulaParameters_CompileLoadAndCalculate()
+    {
+        CurrentLanguage.English = true;
+        var input = Input();
+        var dpc = Open(input);
+        dpc.Attributes.G = 10;
+        var cs = Add(dpc, new DerivedParameter(1001, ParameterType.Binary, "", "", "")
+        {
+            AlgorithmOptions = InterpreterLanguage.CSharp,
+            Algorithm = "#Скорость * 2 + DPC.Attributes.G",
+        }, "Сумма", "Sum");
+        var vb = Add(dpc, new DerivedParameter(1002, ParameterType.Binary, "", "", "")
+        {
+            AlgorithmOptions = InterpreterLanguage.VisualBasic,
+            Algorithm = "Скорость + 1",
+        }, "Плюс один", "Plus one");
+        var rdn = Add(dpc, new DerivedParameter(1003, ParameterType.Discrete, "", "", "")
+        {
+            AlgorithmOptions = InterpreterLanguage.CSharp,
+            IsReadiness = true,
+            Algorithm = "Скорость > 10 ? 1 : 0",
+            AlgorithmReadinessDrop = "Высота > 0.5 ? 1 : 0",
+            ReadinessFormTime = 3,
+            ReadinessDropTime = 0,
+        }, "Готовность", "Ready");
+
+        var compiled = await dpc.CompileAsync();
+        Assert.All(compiled, c => Assert.True(c.Result.Success, string.Join("\n", c.Result.Errors)));
+        // compiled under the folder the loader looks in (the Russian name), whatever the language
+        var cs_dll = Path.Combine(dpc.InterpterFolderPath, "Сумма", "Сумма.dll");
+        Assert.True(File.Exists(cs_dll));
+        var built = File.GetLastWriteTimeUtc(cs_dll);
+
+        Assert.True(dpc.ReadParams(cs, vb, rdn));
+        Assert.Equal(2 * 50.5 + 10, cs[20.5], 3);
+        Assert.Equal(2, cs.Frequency);          // the #Скорость time grid: 2 samples a second
+        Assert.Equal(0 + 1, vb[5.125], 3);
+        Assert.Equal(50.5 + 1, vb[20.125], 3);
+        Assert.Equal(new[] { 0d, 1, 0 }, new[] { 5.5, 20.5, 50.5 }.Select(t => rdn[t]));
+
+        // the next load finds the compiled library and does not build it again
+        var again = Open(input);
+        again.Attributes.G = 10;
+        var cs2 = Add(again, (DerivedParameter)cs.Clone(), "Сумма", "Sum");
+        Assert.Null(await cs2.CompileAsync(again, false));
+        Assert.True(again.ReadParams(cs2));
+        Assert.Equal(2 * 50.5 + 10, cs2[20.5], 3);
+        Assert.Equal(built, File.GetLastWriteTimeUtc(cs_dll));
+    }
+
+    [Fact]
+    public void C5_DllBasedParameter_LoadsCallersCalculator()
+    {
+        const string source = """
+            using FendeVel.ContainerCore;
+            public class TenfoldCalculator : IDllBasedParameterCalculator
+            {
+                private Parameter _Parameter;
+                private ParametersContainer _DPC;
+                public bool Initialize(Parameter Parameter, ParametersContainer DPC) { _Parameter = Parameter; _DPC = DPC; return true; }
+                public void Calculate()
+                {
+                    var speed = _DPC["Скорость"];
+                    _DPC.ReadParams(speed);
+                    using var writer = _Parameter.LoadData(_DPC.MaxSeconds);
+                    foreach (var (time, value) in speed.Values) writer.Add(time, value * 10);
+                }
+            }
+            """;
+        var references = AppDomain.CurrentDomain.GetAssemblies()
+            .Where(a => !a.IsDynamic && a.Location.Length > 0)
+            .Select(a => MetadataReference.CreateFromFile(a.Location));
+        var dll = Path.Combine(AppContext.BaseDirectory, "C5TenfoldCalculator.dll");
+        var emit = CSharpCompilation.Create("C5TenfoldCalculator", [CSharpSyntaxTree.ParseText(source)], references,
+            new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary)).Emit(dll);
+        Assert.True(emit.Success, string.Join("\n", emit.Diagnostics));
+
+        var dpc = Open(Input());
+        var tenfold = Add(dpc, new DllBasedParameter { ID = 1101, DllFilename = "C5TenfoldCalculator.dll" }, "Десятикратная", "Tenfold");
+        Assert.True(dpc.ReadParams(tenfold));
+        Assert.True(tenfold.WasAlreadyRead);
+        Assert.Equal(505, tenfold[20.125], 3);
+        Assert.Equal(0, tenfold[45.125], 3);
+    }
+
+    [Fact]
+    public async Task C7_ExportCsv_EachInterpolationInBothNumberFormats()
+    {
+        var dpc = Open(Input());
+        var parameters = new[] { dpc["Скорость"], dpc["Высота"] };
+
+        async Task<string[]> Export(DataExport.Interpolation Mode)
+        {
+            var file = await dpc.ExportCSVToAsync(Path.Combine(_Folder, Mode + ".csv"), parameters, 20.125, 22.125, 1, Mode);
+            return File.ReadAllLines(file.FullName);
+        }
+
+        Assert.Equal(["Time;Скорость;Высота", "20,125;50,5;0", "21,125;50,5;0", "22,125;50,5;0"], await Export(DataExport.Interpolation.None));
+        Assert.Equal("20,125;;", (await Export(DataExport.Interpolation.RejectRepeats))[1]);
+        Assert.Equal("20,125;50,5;0", (await Export(DataExport.Interpolation.ZeroOrder))[1]);
+        Assert.Equal("20,125;50,5;0", (await Export(DataExport.Interpolation.Linear))[1]);
+
+        CurrentLanguage.English = true;
+        Assert.Equal(["Time;Speed;Altitude", "20.125;50.5;0", "21.125;50.5;0", "22.125;50.5;0"], await Export(DataExport.Interpolation.ZeroOrder));
+        Assert.Equal("21.125;50.5;0", (await Export(DataExport.Interpolation.Linear))[2]);
+    }
+
+    [Fact]
+    public async Task C8_DataZip_SavedAndLoadedBack()
+    {
+        var input = Input();
+        var dpc = Open(input);
+        dpc.Attributes.BinFilePath = input.Dat;
+        dpc.Attributes.SaveAttributes();
+        var read = new[] { dpc["Скорость"], dpc["Высота"], dpc["Напор воздуха"] };
+        dpc.ReadParams(read);
+        var zip = await dpc.SaveDataZipFileAsync();
+
+        var loaded = Open(input);
+        await loaded.LoadZipFileDataAsync(zip.FullName);
+        foreach (var p in read)
+        {
+            var q = loaded[p.ID];
+            Assert.True(q.WasAlreadyRead, q.NameRus);
+            Assert.Equal(p.Values.RegistredValues, q.Values.RegistredValues);
+            Assert.Equal(p.Values.Indexes, q.Values.Indexes);
+            Assert.Equal(p[20.3], q[20.3]);
+        }
+    }
+
+    [Fact]
+    public async Task C9_FlightAttributes_FromXmlAndTxt()
+    {
+        var input = Input();
+        var saved = new FlightAttributes { BinFilePath = input.Dat, FlightNo = "SU100", AirplaneID = "RA-89001", G = 41.5, Xt = 22.25 };
+        saved["route"] = "UUEE-ULLI";
+        Assert.NotNull(saved.SaveAttributes());
+
+        var xml = FlightAttributes.LoadAttributes(input.Dat);
+        Assert.Equal(("SU100", "RA-89001", 41.5, 22.25, "UUEE-ULLI"), (xml.FlightNo, xml.AirplaneID, xml.G, xml.Xt, xml["route"]));
+        Assert.Equal(Path.ChangeExtension(input.Dat, "xml"), xml.AttributesFilePath);
+
+        File.Delete(Path.ChangeExtension(input.Dat, "xml"));
+        var dpc = Open(input);
+        File.WriteAllLines(Path.ChangeExtension(input.Dat, "txt"),
+            ["Дата\t2024-05-01", "Борт\tRA-89002", "Рейс\tSU200", "КВС\tИванов", "2П\tПетров", "Маршрут\tUUEE\tULLI",
+             "", "", "", "", "", "", "Вес\t40,5", "Центровка\t23.5"], Encoding.Unicode);
+        var txt = await dpc.LoadAttributesAsync();
+        Assert.Equal(("SU200", "RA-89002", "Иванов", "UUEE", "ULLI", 40.5, 23.5, new DateTime(2024, 5, 1)),
+            (txt.FlightNo, txt.AirplaneID, txt.CommanderID, txt.AirportDepartureIATA, txt.AirportDestinationIATA, txt.G, txt.Xt, txt.FlightDate));
+        Assert.Same(txt, dpc.Attributes);
+    }
+
+    [Fact]
+    public async Task C10_InvalidAndUnchangedValues()
+    {
+        var dpc = Open(Input());
+        var speed = dpc["Скорость"];
+        speed.MaximumValidRange = 40;
+        speed.MinimumValidRange = 0;
+
+        Assert.True(await dpc.HasInvalidParameterValues());
+        var ranges = (await dpc.GetInvalidParameterValues()).ToArray();
+        var above = Assert.Single(ranges, r => r.Parameter == speed);
+        Assert.Equal(InvalidParameterRangeType.MaximumLimit, above.InvalidType);
+        Assert.Equal((10.125, 40.125), (above.TimeStart, above.TimeEnd));
+        Assert.Contains(ranges, r => r.Parameter == dpc["Напор воздуха"] && r.InvalidType == InvalidParameterRangeType.Unchanged);
+        Assert.Equal(new[] { dpc["Напор воздуха"] }, await dpc.GetUnchangedParameters());
+    }
+
+    [Fact]
+    public async Task C11_RegistrationSequence_SavedAndLoaded()
+    {
+        var sequence = new RegistrationSequence(2);
+        using (var writer = sequence.LoadData(5))
+            foreach (var (t, v) in new[] { (0.0, 1.0), (0.5, 1.0), (1.0, 3.0), (1.5, 3.0), (2.0, 3.0), (2.5, -2.5) })
+                writer.Add(t, v);
+        using var stream = new MemoryStream();
+        sequence.SaveTo(stream);
+
+        foreach (var load in new Func<RegistrationSequence, Stream, Task>[] { (s, d) => { s.LoadFrom(d); return Task.CompletedTask; }, (s, d) => s.LoadFromAsync(d) })
+        {
+            stream.Position = 0;
+            var loaded = new RegistrationSequence(2);
+            await load(loaded, stream);
+            Assert.Equal(sequence.RegistredValues, loaded.RegistredValues);
+            Assert.Equal(sequence.Indexes, loaded.Indexes);
+            Assert.Equal(3, loaded[1.7], 3);
+            Assert.Equal((0f, 2.5f), (loaded.StartTime, loaded.EndTime));
+        }
+    }
+}
