@@ -76,7 +76,8 @@ public class ContainerJobsTests : IDisposable
         var cs = Add(dpc, new DerivedParameter(1001, ParameterType.Binary, "", "", "")
         {
             AlgorithmOptions = InterpreterLanguage.CSharp,
-            Algorithm = "#Скорость * 2 + DPC.Attributes.G",
+            GlobalVariableDefinition = "private const double k = 2;",
+            Algorithm = "#Скорость * k + DPC.Attributes.G",
         }, "Сумма", "Sum");
         var vb = Add(dpc, new DerivedParameter(1002, ParameterType.Binary, "", "", "")
         {
@@ -115,6 +116,7 @@ public class ContainerJobsTests : IDisposable
         Assert.True(again.ReadParams(cs2));
         Assert.Equal(2 * 50.5 + 10, cs2[20.5], 3);
         Assert.Equal(built, File.GetLastWriteTimeUtc(cs_dll));
+        Assert.True((await cs2.CompileAsync(again, true)).Success);
     }
 
     [Fact]
@@ -150,6 +152,50 @@ public class ContainerJobsTests : IDisposable
         Assert.True(tenfold.WasAlreadyRead);
         Assert.Equal(505, tenfold[20.125], 3);
         Assert.Equal(0, tenfold[45.125], 3);
+    }
+
+    [Fact]
+    public async Task C6_Flights_FoundAndCutToFile()
+    {
+        // 1000 subframes of a flight (wheels on ground, airborne from 100 to 949), then the frame
+        // counter jumps and 100 more follow; the clock starts at 15.06.2024 10:00:00.
+        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, "flights.cfg"), W, ["Общие"], ["Common"],
+            ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "Все", 1, 12, "2"),
+            ContainerFixture.Row(4, 0, "DISC", "Обжатие", "LG_WOW", false, "Все", 1, 1, "3"),
+            ContainerFixture.Row(115, 0, "DISC", "АЗС", "AZS", false, "Все", 1, 1, "4"),
+            ContainerFixture.Row(10, 0, "BIN", "Широта МР", "φ_LSD", false, "Все", 1, 12, "5", "0.001"),
+            ContainerFixture.Row(11, 0, "BIN", "Широта СР", "φ_MSD", false, "Все", 1, 12, "6"),
+            ContainerFixture.Row(12, 0, "BIN", "Долгота МР", "λ_LSD", false, "Все", 1, 12, "7", "0.001"),
+            ContainerFixture.Row(13, 0, "BIN", "Долгота СР", "λ_MSD", false, "Все", 1, 12, "8"),
+            ContainerFixture.Row(284, 0, "BIN", "День", "Day", false, "Все", 1, 12, "9"),
+            ContainerFixture.Row(829, 0, "BIN", "Месяц", "Month", false, "Все", 1, 12, "10"),
+            ContainerFixture.Row(830, 0, "BIN", "Год", "Year", false, "Все", 1, 12, "11"),
+            ContainerFixture.Row(280, 0, "BIN", "Часы", "Hours", false, "Все", 1, 12, "12"),
+            ContainerFixture.Row(281, 0, "BIN", "Минуты", "Minutes", false, "Все", 1, 12, "13"),
+            ContainerFixture.Row(282, 0, "BIN", "Секунды", "Seconds", false, "Все", 1, 12, "14"));
+        var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, "flights.dat"), W, 1100, (i, w) => w switch
+        {
+            1 => i < 1000 ? i : 2000 + i,
+            2 => i is < 100 or >= 950 ? 1 : 0,
+            4 => 5, 5 => 55, 6 => 7, 7 => 37,
+            8 => 15, 9 => 6, 10 => 24, 11 => 10,
+            12 => i / 60 % 60,
+            13 => i % 60,
+            _ => 0,
+        });
+        var dpc = Open((cfg, dat));
+
+        Assert.True(dpc.FramesSequenceExists(20));
+        var flight = Assert.Single(dpc.EnumFlightsLocations());
+        Assert.Equal((0f, 1000.0625f, 0, 1000), (flight.StartTimeSec, flight.EndTimeSec, flight.StartFrame, flight.FramesCount));
+        Assert.Equal((55.005f, 37.007f), (flight.StartLat, flight.StartLon));
+        Assert.Equal((new DateTime(2024, 6, 15, 10, 0, 0), new DateTime(2024, 6, 15, 10, 16, 40)), (flight.StartTimeUTC, flight.EndTimeUTC));
+
+        var ((first_counter, first_time), (last_counter, last_time, _)) = dpc.GetFrameCounterInfo();
+        Assert.Equal((0, new DateTime(2024, 6, 15, 10, 0, 0), 3099, new DateTime(2024, 6, 15, 10, 18, 19)), (first_counter, first_time, last_counter, last_time));
+
+        var cut = await dpc.CutToFileAsync(flight, Path.Combine(_Folder, "cut", "flight.dat"));
+        Assert.Equal(File.ReadAllBytes(dat).Take(1000 * W * 2), File.ReadAllBytes(cut.FullName));
     }
 
     [Fact]

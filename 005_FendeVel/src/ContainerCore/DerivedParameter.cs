@@ -92,7 +92,7 @@ public class DerivedParameter : Parameter, IDisposable
         ReadinessDropTime      = d.ReadinessDropTime;
         ReadinessFormTime      = d.ReadinessFormTime;
         TimeNetFrequency       = d.TimeNetFrequency;
-        AlgorithmReadinessDrop = d.AlgorithmReadinessDrop;
+        GlobalVariableDefinition = d.GlobalVariableDefinition;
 
         return base.CopyFrom(parameter);
     }
