@@ -273,14 +273,19 @@ public class ContainerJobsTests : IDisposable
         var speed = dpc["Скорость"];
         speed.MaximumValidRange = 40;
         speed.MinimumValidRange = 0;
+        var pressure = dpc["Напор воздуха"];
+        pressure.MaximumValidRange = 5;
 
         Assert.True(await dpc.HasInvalidParameterValues());
         var ranges = (await dpc.GetInvalidParameterValues()).ToArray();
         var above = Assert.Single(ranges, r => r.Parameter == speed);
         Assert.Equal(InvalidParameterRangeType.MaximumLimit, above.InvalidType);
         Assert.Equal((10.125, 40.125), (above.TimeStart, above.TimeEnd));
-        Assert.Contains(ranges, r => r.Parameter == dpc["Напор воздуха"] && r.InvalidType == InvalidParameterRangeType.Unchanged);
-        Assert.Equal(new[] { dpc["Напор воздуха"] }, await dpc.GetUnchangedParameters());
+        // above its maximum from its first sample to the end of the record
+        var open = Assert.Single(ranges, r => r.Parameter == pressure && r.InvalidType == InvalidParameterRangeType.MaximumLimit);
+        Assert.Equal((0.3125, 59.3125), (open.TimeStart, open.TimeEnd));
+        Assert.Contains(ranges, r => r.Parameter == pressure && r.InvalidType == InvalidParameterRangeType.Unchanged);
+        Assert.Equal(new[] { pressure }, await dpc.GetUnchangedParameters());
     }
 
     [Fact]

@@ -57,7 +57,7 @@ namespace FendeVel.ContainerCore.Extensions
             var lastRegistration = values[values.Length - 1];
             // A span still open at the end is closed here, using either the last recorded end or a
             // time capped at Tmax.
-            intervals.Add((minInterval.Value, lastRegistration.Value < parameter.MinimumValidRange ? Math.Min(Tmax, parameter.TotalRegistrationTime) : maxInterval ?? Tmax));
+            intervals.Add((minInterval.Value, lastRegistration.Value > UpperLimit ? Math.Min(Tmax, parameter.TotalRegistrationTime) : maxInterval ?? Tmax));
             return intervals.ToArray();
         }
         /// <summary>
@@ -224,7 +224,7 @@ namespace FendeVel.ContainerCore.Extensions
             if (minMaximumInterval != null)
             {
                 var lastRegistration = values[values.Length - 1];
-                maximumIntervals.Add((minMaximumInterval.Value, lastRegistration.Value < LowerLimit ? Math.Min(Tmax, parameter.TotalRegistrationTime) : maxMaximumInterval ?? Tmax));
+                maximumIntervals.Add((minMaximumInterval.Value, lastRegistration.Value > UpperLimit ? Math.Min(Tmax, parameter.TotalRegistrationTime) : maxMaximumInterval ?? Tmax));
             }
 
             if (minMinimumInterval != null)
