@@ -239,7 +239,7 @@ public class ContainerJobsTests : IDisposable
             Assert.True(q.WasAlreadyRead, q.NameRus);
             Assert.Equal(p.Values.RegistredValues, q.Values.RegistredValues);
             Assert.Equal(p.Values.Indexes, q.Values.Indexes);
-            Assert.Equal(p[20.3], q[20.3]);
+            Assert.Equal(p[9.9], q[9.9]);
         }
     }
 

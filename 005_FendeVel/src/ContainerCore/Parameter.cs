@@ -315,6 +315,7 @@ namespace FendeVel.ContainerCore
 
         internal void LoadData(Int32[] Indexes, Registration[] Registratipons, ParameterInfo Info)
         {
+            _Values.UseInterpolation = NeedInterpolate;
             _Values.LoadData(Indexes, Registratipons, Info);
             ReadingComplete();
         }
