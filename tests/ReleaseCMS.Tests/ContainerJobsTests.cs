@@ -32,7 +32,7 @@ public class ContainerJobsTests : IDisposable
 
     /// <summary>
     /// Speed (2 words a subframe, 0.5 per bit) is 50.5 in subframes 10..39, else 0; Altitude is 1 in
-    /// subframes 45 and 46; "Напор воздуха" stays 7.
+    /// subframes 45 and 46; "Напор воздуха" stays 7; "Угол" is a PARTED formula of its halves, 10 + 0.01 i until 30.
     /// </summary>
     private (string Cfg, string Dat) Input(string Name = "jobs")
     {
@@ -40,13 +40,18 @@ public class ContainerJobsTests : IDisposable
             ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "Все", 1, 12, "2"),
             ContainerFixture.Row(1, 0, "BIN", "Скорость", "Speed", false, "Все", 1, 12, "3,4", "0.5", "км/ч"),
             ContainerFixture.Row(2, 0, "BIN", "Высота", "Altitude", false, "Все", 1, 12, "5"),
-            ContainerFixture.Row(3, 0, "BIN", "Напор воздуха", "Air pressure", false, "Все", 1, 12, "6"));
+            ContainerFixture.Row(3, 0, "BIN", "Напор воздуха", "Air pressure", false, "Все", 1, 12, "6"),
+            ContainerFixture.Row(4, 0, "BIN", "Угол_LSD", "Angle_LSD", false, "Все", 1, 12, "8", "0.01"),
+            ContainerFixture.Row(5, 0, "BIN", "Угол_MSD", "Angle_MSD", false, "Все", 1, 12, "7"),
+            ContainerFixture.Row(6, 0, "PARTED", "Угол", "Angle", false, "Все", 1, 12, "7"));
         var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, Name + ".dat"), W, Frames, (i, w) => w switch
         {
             1 => i,
             2 or 3 => i is >= 10 and < 40 ? 101 : 0,
             4 => i is 45 or 46 ? 1 : 0,
             5 => 7,
+            6 => i < 30 ? 10 : 11,
+            7 => i,
             _ => 0,
         });
         return (cfg, dat);
@@ -107,6 +112,9 @@ public class ContainerJobsTests : IDisposable
         Assert.Equal(0 + 1, vb[5.125], 3);
         Assert.Equal(50.5 + 1, vb[20.125], 3);
         Assert.Equal(new[] { 0d, 1, 0 }, new[] { 5.5, 20.5, 50.5 }.Select(t => rdn[t]));
+        var angle = dpc["Угол"];            // the catalogue's own PARTED formula, loaded in English
+        Assert.True(dpc.ReadParams(angle));
+        Assert.Equal(10.2, angle[20.4375], 3);
 
         // the next load finds the compiled library and does not build it again
         var again = Open(input);

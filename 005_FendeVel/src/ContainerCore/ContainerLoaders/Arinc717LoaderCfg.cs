@@ -72,7 +72,7 @@ namespace FendeVel.ContainerCore.ContainerLoaders
                             var d_p = new DerivedParameter(p.ID, ParameterType.Surrogate, p.Name, p.Comment, p.PhUnit);
                             d_p.CopyFrom(p);
                             d_p.GroupID = p.GroupID;
-                            d_p.Algorithm = p.Name + "_LSD + " + p.Name + "_MSD";
+                            d_p.Algorithm = p.NameRus + "_LSD + " + p.NameRus + "_MSD";
                             DPC.AddParameter(d_p);
                         }
                         else
@@ -147,7 +147,7 @@ namespace FendeVel.ContainerCore.ContainerLoaders
                             var d_p = new DerivedParameter(p.ID, ParameterType.Surrogate, p.Name, p.Comment, p.PhUnit);
                             d_p.CopyFrom(p);
                             d_p.GroupID = p.GroupID;
-                            d_p.Algorithm = p.Name + "_LSD + " + p.Name + "_MSD";
+                            d_p.Algorithm = p.NameRus + "_LSD + " + p.NameRus + "_MSD";
                             DPC.AddParameter(d_p);
                         }
                         else
