@@ -28,15 +28,16 @@ public class ContainerJobsTests : IDisposable
     {
         CurrentLanguage.English = false;
         ParametersContainer.InterpterRootFolderPath = _InterpreterRoot;
+        Directory.Delete(_Folder, true);
     }
 
     /// <summary>
     /// Speed (2 words a subframe, 0.5 per bit) is 50.5 in subframes 10..39, else 0; Altitude is 1 in
     /// subframes 45 and 46; "Напор воздуха" stays 7; "Угол" is a PARTED formula of its halves, 10 + 0.01 i until 30.
     /// </summary>
-    private (string Cfg, string Dat) Input(string Name = "jobs")
+    private (string Cfg, string Dat) Input()
     {
-        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, Name + ".cfg"), W, ["Общие"], ["Common"],
+        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, "jobs.cfg"), W, ["Общие"], ["Common"],
             ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "Все", 1, 12, "2"),
             ContainerFixture.Row(1, 0, "BIN", "Скорость", "Speed", false, "Все", 1, 12, "3,4", "0.5", "км/ч"),
             ContainerFixture.Row(2, 0, "BIN", "Высота", "Altitude", false, "Все", 1, 12, "5"),
@@ -44,7 +45,7 @@ public class ContainerJobsTests : IDisposable
             ContainerFixture.Row(4, 0, "BIN", "Угол_LSD", "Angle_LSD", false, "Все", 1, 12, "8", "0.01"),
             ContainerFixture.Row(5, 0, "BIN", "Угол_MSD", "Angle_MSD", false, "Все", 1, 12, "7"),
             ContainerFixture.Row(6, 0, "PARTED", "Угол", "Angle", false, "Все", 1, 12, "7"));
-        var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, Name + ".dat"), W, Frames, (i, w) => w switch
+        var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, "jobs.dat"), W, Frames, (i, w) => w switch
         {
             1 => i,
             2 or 3 => i is >= 10 and < 40 ? 101 : 0,
