@@ -94,7 +94,7 @@ public class ContainerJobsTests : IDisposable
         {
             AlgorithmOptions = InterpreterLanguage.CSharp,
             IsReadiness = true,
-            Algorithm = "Скорость > 10 ? 1 : 0",
+            Algorithm = "Скорость > 10 || Высота > 0.5 ? 1 : 0",   // the altitude pulse is shorter than the form time
             AlgorithmReadinessDrop = "Высота > 0.5 ? 1 : 0",
             ReadinessFormTime = 3,
             ReadinessDropTime = 0,

@@ -383,7 +383,7 @@ public class DerivedParameter : Parameter, IDisposable
         // ReadinessFormTime.
         if((int)_Computer.AlgorithmAtTime(time) != 1) return false;
         var durationTimepoint = time;
-        var currentTime       = time + ReadinessDropTime;
+        var currentTime       = time + ReadinessFormTime;
         while(currentTime >= durationTimepoint && durationTimepoint < MaxTime)
         {
             durationTimepoint += dt;
