@@ -1,0 +1,321 @@
+using System.Text;
+using FendeVel.ContainerCore;
+using FendeVel.ContainerCore.Algorithms;
+using FendeVel.ContainerCore.Extensions;
+using FendeVel.ContainerCore.InterpreterCore;
+using FendeVel.ContainerCore.Parameters.Invalid;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+
+namespace ReleaseCMS.Tests;
+
+/// <summary>These tests switch the static CurrentLanguage and interpreter folder, so they run alone.</summary>
+[CollectionDefinition(nameof(ContainerJobsTests), DisableParallelization = true)]
+public class ContainerJobsCollection;
+
+/// <summary>ContainerCore jobs C4-C11 through the library's public calls, on a recording made here.</summary>
+[Collection(nameof(ContainerJobsTests))]
+public class ContainerJobsTests : IDisposable
+{
+    private const int W = 16;
+    private const int Frames = 60;
+    private readonly string _Folder = ContainerFixture.NewFolder();
+    private readonly string _InterpreterRoot = ParametersContainer.InterpterRootFolderPath;
+
+    public ContainerJobsTests() => ParametersContainer.InterpterRootFolderPath = Path.Combine(_Folder, "algorithms");
+
+    public void Dispose()
+    {
+        CurrentLanguage.English = false;
+        ParametersContainer.InterpterRootFolderPath = _InterpreterRoot;
+        Directory.Delete(_Folder, true);
+    }
+
+    /// <summary>
+    /// Speed (2 words a subframe, 0.5 per bit) is 50.5 in subframes 10..39, else 0; Altitude is 1 in
+    /// subframes 45 and 46; "Напор воздуха" stays 7; "Угол" is a PARTED formula of its halves, 10 + 0.01 i until 30.
+    /// </summary>
+    private (string Cfg, string Dat) Input()
+    {
+        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, "jobs.cfg"), W, ["Общие"], ["Common"],
+            ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "Все", 1, 12, "2"),
+            ContainerFixture.Row(1, 0, "BIN", "Скорость", "Speed", false, "Все", 1, 12, "3,4", "0.5", "км/ч"),
+            ContainerFixture.Row(2, 0, "BIN", "Высота", "Altitude", false, "Все", 1, 12, "5"),
+            ContainerFixture.Row(3, 0, "BIN", "Напор воздуха", "Air pressure", false, "Все", 1, 12, "6"),
+            ContainerFixture.Row(4, 0, "BIN", "Угол_LSD", "Angle_LSD", false, "Все", 1, 12, "8", "0.01"),
+            ContainerFixture.Row(5, 0, "BIN", "Угол_MSD", "Angle_MSD", false, "Все", 1, 12, "7"),
+            ContainerFixture.Row(6, 0, "PARTED", "Угол", "Angle", false, "Все", 1, 12, "7"));
+        var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, "jobs.dat"), W, Frames, (i, w) => w switch
+        {
+            1 => i,
+            2 or 3 => i is >= 10 and < 40 ? 101 : 0,
+            4 => i is 45 or 46 ? 1 : 0,
+            5 => 7,
+            6 => i < 30 ? 10 : 11,
+            7 => i,
+            _ => 0,
+        });
+        return (cfg, dat);
+    }
+
+    private static ParametersContainer Open((string Cfg, string Dat) Input)
+    {
+        var dpc = ParametersContainer.LoadContainer(Input.Cfg);
+        Assert.True(dpc.LoadDataFile(Input.Dat));
+        return dpc;
+    }
+
+    private static T Add<T>(ParametersContainer dpc, T parameter, string NameRus, string NameEng) where T : Parameter
+    {
+        parameter.NameRus = NameRus;
+        parameter.NameEng = NameEng;
+        return (T)dpc.AddParameter(parameter);
+    }
+
+    [Fact]
+    public async Task C4_FormulaParameters_CompileLoadAndCalculate()
+    {
+        CurrentLanguage.English = true;
+        var input = Input();
+        var dpc = Open(input);
+        dpc.Attributes.G = 10;
+        var cs = Add(dpc, new DerivedParameter(1001, ParameterType.Binary, "", "", "")
+        {
+            AlgorithmOptions = InterpreterLanguage.CSharp,
+            GlobalVariableDefinition = "private const double k = 2;",
+            Algorithm = "#Скорость * k + DPC.Attributes.G",
+        }, "Сумма", "Sum");
+        var vb = Add(dpc, new DerivedParameter(1002, ParameterType.Binary, "", "", "")
+        {
+            AlgorithmOptions = InterpreterLanguage.VisualBasic,
+            Algorithm = "Скорость + 1",
+        }, "Плюс один", "Plus one");
+        var rdn = Add(dpc, new DerivedParameter(1003, ParameterType.Discrete, "", "", "")
+        {
+            AlgorithmOptions = InterpreterLanguage.CSharp,
+            IsReadiness = true,
+            Algorithm = "Скорость > 10 || Высота > 0.5 ? 1 : 0",   // the altitude pulse is shorter than the form time
+            AlgorithmReadinessDrop = "Высота > 0.5 ? 1 : 0",
+            ReadinessFormTime = 3,
+            ReadinessDropTime = 0,
+        }, "Готовность", "Ready");
+
+        var compiled = await dpc.CompileAsync();
+        Assert.All(compiled, c => Assert.True(c.Result.Success, string.Join("\n", c.Result.Errors)));
+        // compiled under the folder the loader looks in (the Russian name), whatever the language
+        var cs_dll = Path.Combine(dpc.InterpterFolderPath, "Сумма", "Сумма.dll");
+        Assert.True(File.Exists(cs_dll));
+        var built = File.GetLastWriteTimeUtc(cs_dll);
+
+        Assert.True(dpc.ReadParams(cs, vb, rdn));
+        Assert.Equal(2 * 50.5 + 10, cs[20.5], 3);
+        Assert.Equal(2, cs.Frequency);          // the #Скорость time grid: 2 samples a second
+        Assert.Equal(0 + 1, vb[5.125], 3);
+        Assert.Equal(50.5 + 1, vb[20.125], 3);
+        Assert.Equal(new[] { 0d, 1, 0 }, new[] { 5.5, 20.5, 50.5 }.Select(t => rdn[t]));
+        var angle = dpc["Угол"];            // the catalogue's own PARTED formula, loaded in English
+        Assert.True(dpc.ReadParams(angle));
+        Assert.Equal(10.2, angle[20.4375], 3);
+
+        // the next load finds the compiled library and does not build it again
+        var again = Open(input);
+        again.Attributes.G = 10;
+        var cs2 = Add(again, (DerivedParameter)cs.Clone(), "Сумма", "Sum");
+        Assert.Null(await cs2.CompileAsync(again, false));
+        Assert.True(again.ReadParams(cs2));
+        Assert.Equal(2 * 50.5 + 10, cs2[20.5], 3);
+        Assert.Equal(built, File.GetLastWriteTimeUtc(cs_dll));
+        Assert.True((await cs2.CompileAsync(again, true)).Success);
+    }
+
+    [Fact]
+    public void C5_DllBasedParameter_LoadsCallersCalculator()
+    {
+        const string source = """
+            using FendeVel.ContainerCore;
+            public class TenfoldCalculator : IDllBasedParameterCalculator
+            {
+                private Parameter _Parameter;
+                private ParametersContainer _DPC;
+                public bool Initialize(Parameter Parameter, ParametersContainer DPC) { _Parameter = Parameter; _DPC = DPC; return true; }
+                public void Calculate()
+                {
+                    var speed = _DPC["Скорость"];
+                    _DPC.ReadParams(speed);
+                    using var writer = _Parameter.LoadData(_DPC.MaxSeconds);
+                    foreach (var (time, value) in speed.Values) writer.Add(time, value * 10);
+                }
+            }
+            """;
+        var references = AppDomain.CurrentDomain.GetAssemblies()
+            .Where(a => !a.IsDynamic && a.Location.Length > 0)
+            .Select(a => MetadataReference.CreateFromFile(a.Location));
+        var dll = Path.Combine(AppContext.BaseDirectory, "C5TenfoldCalculator.dll");
+        var emit = CSharpCompilation.Create("C5TenfoldCalculator", [CSharpSyntaxTree.ParseText(source)], references,
+            new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary)).Emit(dll);
+        Assert.True(emit.Success, string.Join("\n", emit.Diagnostics));
+
+        var dpc = Open(Input());
+        var tenfold = Add(dpc, new DllBasedParameter { ID = 1101, DllFilename = "C5TenfoldCalculator.dll" }, "Десятикратная", "Tenfold");
+        Assert.True(dpc.ReadParams(tenfold));
+        Assert.True(tenfold.WasAlreadyRead);
+        Assert.Equal(505, tenfold[20.125], 3);
+        Assert.Equal(0, tenfold[45.125], 3);
+    }
+
+    [Fact]
+    public async Task C6_Flights_FoundAndCutToFile()
+    {
+        // 1000 subframes of a flight (wheels on ground, airborne from 100 to 949), then the frame
+        // counter jumps and 100 more follow; the clock starts at 15.06.2024 10:00:00.
+        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, "flights.cfg"), W, ["Общие"], ["Common"],
+            ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "Все", 1, 12, "2"),
+            ContainerFixture.Row(4, 0, "DISC", "Обжатие", "LG_WOW", false, "Все", 1, 1, "3"),
+            ContainerFixture.Row(115, 0, "DISC", "АЗС", "AZS", false, "Все", 1, 1, "4"),
+            ContainerFixture.Row(10, 0, "BIN", "Широта МР", "φ_LSD", false, "Все", 1, 12, "5", "0.001"),
+            ContainerFixture.Row(11, 0, "BIN", "Широта СР", "φ_MSD", false, "Все", 1, 12, "6"),
+            ContainerFixture.Row(12, 0, "BIN", "Долгота МР", "λ_LSD", false, "Все", 1, 12, "7", "0.001"),
+            ContainerFixture.Row(13, 0, "BIN", "Долгота СР", "λ_MSD", false, "Все", 1, 12, "8"),
+            ContainerFixture.Row(284, 0, "BIN", "День", "Day", false, "Все", 1, 12, "9"),
+            ContainerFixture.Row(829, 0, "BIN", "Месяц", "Month", false, "Все", 1, 12, "10"),
+            ContainerFixture.Row(830, 0, "BIN", "Год", "Year", false, "Все", 1, 12, "11"),
+            ContainerFixture.Row(280, 0, "BIN", "Часы", "Hours", false, "Все", 1, 12, "12"),
+            ContainerFixture.Row(281, 0, "BIN", "Минуты", "Minutes", false, "Все", 1, 12, "13"),
+            ContainerFixture.Row(282, 0, "BIN", "Секунды", "Seconds", false, "Все", 1, 12, "14"));
+        var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, "flights.dat"), W, 1100, (i, w) => w switch
+        {
+            1 => i < 1000 ? i : 2000 + i,
+            2 => i is < 100 or >= 950 ? 1 : 0,
+            4 => 5, 5 => 55, 6 => 7, 7 => 37,
+            8 => 15, 9 => 6, 10 => 24, 11 => 10,
+            12 => i / 60 % 60,
+            13 => i % 60,
+            _ => 0,
+        });
+        var dpc = Open((cfg, dat));
+
+        Assert.True(dpc.FramesSequenceExists(20));
+        var flight = Assert.Single(dpc.EnumFlightsLocations());
+        Assert.Equal((0f, 1000.0625f, 0, 1000), (flight.StartTimeSec, flight.EndTimeSec, flight.StartFrame, flight.FramesCount));
+        Assert.Equal((55.005f, 37.007f), (flight.StartLat, flight.StartLon));
+        Assert.Equal((new DateTime(2024, 6, 15, 10, 0, 0), new DateTime(2024, 6, 15, 10, 16, 40)), (flight.StartTimeUTC, flight.EndTimeUTC));
+
+        var ((first_counter, first_time), (last_counter, last_time, _)) = dpc.GetFrameCounterInfo();
+        Assert.Equal((0, new DateTime(2024, 6, 15, 10, 0, 0), 3099, new DateTime(2024, 6, 15, 10, 18, 19)), (first_counter, first_time, last_counter, last_time));
+
+        var cut = await dpc.CutToFileAsync(flight, Path.Combine(_Folder, "cut", "flight.dat"));
+        Assert.Equal(File.ReadAllBytes(dat).Take(1000 * W * 2), File.ReadAllBytes(cut.FullName));
+    }
+
+    [Fact]
+    public async Task C7_ExportCsv_EachInterpolationInBothNumberFormats()
+    {
+        var dpc = Open(Input());
+        var parameters = new[] { dpc["Скорость"], dpc["Высота"] };
+
+        async Task<string[]> Export(DataExport.Interpolation Mode)
+        {
+            var file = await dpc.ExportCSVToAsync(Path.Combine(_Folder, Mode + ".csv"), parameters, 20.125, 22.125, 1, Mode);
+            return File.ReadAllLines(file.FullName);
+        }
+
+        Assert.Equal(["Time;Скорость;Высота", "20,125;50,5;0", "21,125;50,5;0", "22,125;50,5;0"], await Export(DataExport.Interpolation.None));
+        Assert.Equal("20,125;;", (await Export(DataExport.Interpolation.RejectRepeats))[1]);
+        Assert.Equal("20,125;50,5;0", (await Export(DataExport.Interpolation.ZeroOrder))[1]);
+        Assert.Equal("20,125;50,5;0", (await Export(DataExport.Interpolation.Linear))[1]);
+
+        CurrentLanguage.English = true;
+        Assert.Equal(["Time;Speed;Altitude", "20.125;50.5;0", "21.125;50.5;0", "22.125;50.5;0"], await Export(DataExport.Interpolation.ZeroOrder));
+        Assert.Equal("21.125;50.5;0", (await Export(DataExport.Interpolation.Linear))[2]);
+    }
+
+    [Fact]
+    public async Task C8_DataZip_SavedAndLoadedBack()
+    {
+        var input = Input();
+        var dpc = Open(input);
+        dpc.Attributes.BinFilePath = input.Dat;
+        dpc.Attributes.SaveAttributes();
+        var read = new[] { dpc["Скорость"], dpc["Высота"], dpc["Напор воздуха"] };
+        dpc.ReadParams(read);
+        var zip = await dpc.SaveDataZipFileAsync();
+
+        var loaded = Open(input);
+        await loaded.LoadZipFileDataAsync(zip.FullName);
+        foreach (var p in read)
+        {
+            var q = loaded[p.ID];
+            Assert.True(q.WasAlreadyRead, q.NameRus);
+            Assert.Equal(p.Values.RegistredValues, q.Values.RegistredValues);
+            Assert.Equal(p.Values.Indexes, q.Values.Indexes);
+            Assert.Equal(p[9.9], q[9.9]);
+        }
+    }
+
+    [Fact]
+    public async Task C9_FlightAttributes_FromXmlAndTxt()
+    {
+        var input = Input();
+        var saved = new FlightAttributes { BinFilePath = input.Dat, FlightNo = "SU100", AirplaneID = "RA-89001", G = 41.5, Xt = 22.25 };
+        saved["route"] = "UUEE-ULLI";
+        Assert.NotNull(saved.SaveAttributes());
+
+        var xml = FlightAttributes.LoadAttributes(input.Dat);
+        Assert.Equal(("SU100", "RA-89001", 41.5, 22.25, "UUEE-ULLI"), (xml.FlightNo, xml.AirplaneID, xml.G, xml.Xt, xml["route"]));
+        Assert.Equal(Path.ChangeExtension(input.Dat, "xml"), xml.AttributesFilePath);
+
+        File.Delete(Path.ChangeExtension(input.Dat, "xml"));
+        var dpc = Open(input);
+        File.WriteAllLines(Path.ChangeExtension(input.Dat, "txt"),
+            ["Дата\t2024-05-01", "Борт\tRA-89002", "Рейс\tSU200", "КВС\tИванов", "2П\tПетров", "Маршрут\tUUEE\tULLI",
+             "", "", "", "", "", "", "Вес\t40,5", "Центровка\t23.5"], Encoding.Unicode);
+        var txt = await dpc.LoadAttributesAsync();
+        Assert.Equal(("SU200", "RA-89002", "Иванов", "UUEE", "ULLI", 40.5, 23.5, new DateTime(2024, 5, 1)),
+            (txt.FlightNo, txt.AirplaneID, txt.CommanderID, txt.AirportDepartureIATA, txt.AirportDestinationIATA, txt.G, txt.Xt, txt.FlightDate));
+        Assert.Same(txt, dpc.Attributes);
+    }
+
+    [Fact]
+    public async Task C10_InvalidAndUnchangedValues()
+    {
+        var dpc = Open(Input());
+        var speed = dpc["Скорость"];
+        speed.MaximumValidRange = 40;
+        speed.MinimumValidRange = 0;
+        var pressure = dpc["Напор воздуха"];
+        pressure.MaximumValidRange = 5;
+
+        Assert.True(await dpc.HasInvalidParameterValues());
+        var ranges = (await dpc.GetInvalidParameterValues()).ToArray();
+        var above = Assert.Single(ranges, r => r.Parameter == speed);
+        Assert.Equal(InvalidParameterRangeType.MaximumLimit, above.InvalidType);
+        Assert.Equal((10.125, 40.125), (above.TimeStart, above.TimeEnd));
+        // above its maximum from its first sample to the end of the record
+        var open = Assert.Single(ranges, r => r.Parameter == pressure && r.InvalidType == InvalidParameterRangeType.MaximumLimit);
+        Assert.Equal((0.3125, 59.3125), (open.TimeStart, open.TimeEnd));
+        Assert.Contains(ranges, r => r.Parameter == pressure && r.InvalidType == InvalidParameterRangeType.Unchanged);
+        Assert.Equal(new[] { pressure }, await dpc.GetUnchangedParameters());
+    }
+
+    [Fact]
+    public async Task C11_RegistrationSequence_SavedAndLoaded()
+    {
+        var sequence = new RegistrationSequence(2);
+        using (var writer = sequence.LoadData(5))
+            foreach (var (t, v) in new[] { (0.0, 1.0), (0.5, 1.0), (1.0, 3.0), (1.5, 3.0), (2.0, 3.0), (2.5, -2.5) })
+                writer.Add(t, v);
+        using var stream = new MemoryStream();
+        sequence.SaveTo(stream);
+
+        foreach (var load in new Func<RegistrationSequence, Stream, Task>[] { (s, d) => { s.LoadFrom(d); return Task.CompletedTask; }, (s, d) => s.LoadFromAsync(d) })
+        {
+            stream.Position = 0;
+            var loaded = new RegistrationSequence(2);
+            await load(loaded, stream);
+            Assert.Equal(sequence.RegistredValues, loaded.RegistredValues);
+            Assert.Equal(sequence.Indexes, loaded.Indexes);
+            Assert.Equal(3, loaded[1.7], 3);
+            Assert.Equal((0f, 2.5f), (loaded.StartTime, loaded.EndTime));
+        }
+    }
+}
