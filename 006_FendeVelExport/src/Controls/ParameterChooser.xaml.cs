@@ -196,9 +196,11 @@ public partial class ParameterChooser
         {
             Header = _DPC.Name != string.Empty ? _DPC.Name : _DPC.DatabaseFileName,
             ItemTemplate = tvGroups.ItemTemplate,
-            ItemsSource = _DPC.Groups,
             IsExpanded = true
         };
+        // Groups without parameters are left out of the tree.
+        root_item.SetBinding(ItemsControl.ItemsSourceProperty,
+            new System.Windows.Data.Binding(nameof(_DPC.Groups)) { Source = _DPC, Converter = new Converters.ParameterGroupWithParameters() });
 
         items.Add(root_item);
     }
