@@ -31,8 +31,9 @@ public class AcarsReaderService : IAcarsReaderService
 
         acarsReader.Read();
 
-        // Messages whose body type could not be parsed have Type UNKNOWN and are dropped here.
+        // Messages whose body type could not be parsed have Type UNKNOWN, and frames of fewer than four rows
+        // no Message: both are dropped here.
         return acarsReader.Messages
-           .Where(m => m.Message.Type is AcarsMessageTypeEnum.CFR or AcarsMessageTypeEnum.CLR);
+           .Where(m => m.Message?.Type is AcarsMessageTypeEnum.CFR or AcarsMessageTypeEnum.CLR);
     }
 }

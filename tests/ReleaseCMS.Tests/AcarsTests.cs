@@ -25,7 +25,8 @@ public class AcarsTests
             "noise" +
             Message("CFR01122310304506#CAS0001230070112800702128@00141128") +
             Message("CLR#02122311450007CAS0004560070112800300141128012@0212231200000800FF2128001") +
-            Message("XYZ SOMETHING ELSE"));
+            Message("XYZ SOMETHING ELSE") +
+            "\x02QU ANY\r\nFI SU1/RA-1\r\n\x03");
 
         var messages = (await new AcarsReaderService().ReadAcarsData(path)).ToArray();
 
