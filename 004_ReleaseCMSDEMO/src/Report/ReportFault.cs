@@ -2,7 +2,7 @@ using System.Linq;
 
 using ReleaseCMS.DEMO.Classes.ComplexInfo;
 using ReleaseCMS.DEMO.Classes.Fault;
-using FendeVel.Utilities.Information;
+using FlightPhaseEnum = BSTO.Domain.Enums.FlightPhaseEnum;
 
 namespace ReleaseCMS.DEMO.Report;
 

@@ -15,7 +15,6 @@ using Ookii.Dialogs.Wpf;
 using ReleaseCMS.DEMO.Classes;
 using ReleaseCMS.DEMO.Entities.Enums;
 
-using MathCore.WPF.DocumentReports;
 
 using FendeVel.Utilities;
 using FendeVel.Utilities.Logging;

@@ -14,7 +14,7 @@ using ReleaseCMS.DEMO.Interfaces;
 using ReleaseCMS.DEMO.Report.Base;
 
 using FendeVel.Utilities.Commands;
-using FendeVel.Utilities.Information;
+using BSTO.Domain.Enums;
 
 namespace ReleaseCMS.DEMO.Classes.ComplexInfo;
 

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Data;
 using System.Collections.Generic;
-using FendeVel.Utilities.Information;
+using BSTO.Domain.Enums;
 
 namespace ReleaseCMS.DEMO.Classes.Fault
 {

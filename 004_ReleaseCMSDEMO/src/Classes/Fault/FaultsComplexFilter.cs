@@ -3,7 +3,7 @@ using System.Windows;
 using MathCore.WPF.ViewModels;
 using ReleaseCMS.DEMO.Classes.ComplexInfo;
 using FendeVel.Utilities;
-using FendeVel.Utilities.Information;
+using BSTO.Domain.Enums;
 
 namespace ReleaseCMS.DEMO.Classes.Fault
 {

@@ -2,9 +2,7 @@ using System.Globalization;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using ReleaseCMS.DEMO.ViewModels.Tasks;
-using FendeVel.Localization.ViewModels;
 using FendeVel.Utilities.Commands;
-using FendeVel.Utilities.Models;
 using FendeVel.Utilities.WPF.Notifications;
 
 namespace ReleaseCMS.DEMO.Classes.Tasks;

@@ -1,8 +1,6 @@
 using System.Threading;
 using System.Windows.Input;
 
-using BSTO.Domain.CasModel;
-using BSTO.Domain.FaultsModel;
 
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using ClosedXML.Report;
 
 using Ookii.Dialogs.Wpf;
-using ReleaseCMS.DEMO.Infrastructure.Reports;
 using ReleaseCMS.DEMO.Properties;
 using FendeVel.Utilities.WPF.Notifications;
 

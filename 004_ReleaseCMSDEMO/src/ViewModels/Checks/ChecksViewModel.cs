@@ -15,7 +15,6 @@ using Notification.Wpf;
 using Ookii.Dialogs.Wpf;
 
 using FendeVel.Utilities.Commands;
-using FendeVel.Utilities.WPF;
 using FendeVel.Utilities.WPF.Notifications;
 
 using ReleaseCMS.DEMO.Classes;

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using ReleaseCMS.DEMO.Models;
 
 namespace ReleaseCMS.DEMO.ViewModels.Filter
 {

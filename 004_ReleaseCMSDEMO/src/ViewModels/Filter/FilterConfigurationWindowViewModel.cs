@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 
 using ReleaseCMS.DEMO.Classes;
-using ReleaseCMS.DEMO.Classes.EventArguments;
 using ReleaseCMS.DEMO.Classes.Filter;
 using FendeVel.Utilities.Logging;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using MathCore.ViewModels;
 using FendeVel.Utilities.Commands;
-using FendeVel.Utilities.Information;
+using BSTO.Domain.Enums;
 
 namespace ReleaseCMS.DEMO.ViewModels.Filter
 {

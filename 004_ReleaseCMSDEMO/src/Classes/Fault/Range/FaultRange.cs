@@ -1,4 +1,4 @@
-using FendeVel.Utilities.Information;
+using BSTO.Domain.Enums;
 
 namespace ReleaseCMS.DEMO.Classes.Fault.Range
 {

@@ -14,12 +14,10 @@ using ReleaseCMS.DEMO.Classes.ComplexInfo;
 using ReleaseCMS.DEMO.Classes.Fault;
 using ReleaseCMS.DEMO.Classes.Fault.Range;
 using ReleaseCMS.DEMO.Classes.Fault.Range.Base;
-using ReleaseCMS.DEMO.Classes.Logic;
 using ReleaseCMS.DEMO.Properties;
 using ReleaseCMS.DEMO.Service.Interfaces.Range;
 
 using FendeVel.Utilities.Serializer;
-using FendeVel.Utilities.Validation;
 using FendeVel.Utilities.WPF.Notifications;
 
 namespace ReleaseCMS.DEMO.Service.Implementations.Range;

@@ -8,8 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using ClosedXML.Excel;
-using MathCore.ValueRange;
-using MathCore.ValueRange.Collections;
 
 using Notification.Wpf.Classes;
 
@@ -21,7 +19,6 @@ using ReleaseCMS.DEMO.Views.Tasks;
 
 using FendeVel.Utilities.Serializer;
 using FendeVel.Utilities.WPF.Notifications;
-using FendeVel.Utilities.WPF.Notifications.ViewModels;
 
 namespace ReleaseCMS.DEMO.Service.Implementations.Task;
 
