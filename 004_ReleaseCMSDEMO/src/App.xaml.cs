@@ -37,10 +37,10 @@ public sealed partial class App
         Culture.CultureChanging += OnCultureChanging;
         Culture.CultureChanged += (_, e) =>
         {
-            Properties.Settings.Default.Culture = e.NewCulture.Name;
-            Properties.Settings.Default.Save();
+            DEMO.Properties.Settings.Default.Culture = e.NewCulture.Name;
+            DEMO.Properties.Settings.Default.Save();
         };
-        var culture = Properties.Settings.Default.Culture;
+        var culture = DEMO.Properties.Settings.Default.Culture;
         // An empty saved culture falls back to ru-RU.
         var def_culture = culture == string.Empty ? "ru-RU" : culture;
         var args = Environment.GetCommandLineArgs();
@@ -57,7 +57,7 @@ public sealed partial class App
 
     private static void OnCultureChanging([CanBeNull] object Sender, [NotNull] Culture.CultureChangedEventArgs E)
     {
-        Properties.Resources.Culture = E.NewCulture;
+        DEMO.Properties.Resources.Culture = E.NewCulture;
     }
 
     public static void SetCulture([NotNull] string CultureName) => Culture.ChangeCulture(CultureInfo.GetCultureInfo(CultureName));
@@ -82,7 +82,7 @@ public sealed partial class App
     public static bool IsInDesignMode => LicenseManager.UsageMode == LicenseUsageMode.Designtime;
 
     [NotNull]
-    internal static Properties.Settings Settings => Properties.Settings.Default;
+    internal static DEMO.Properties.Settings Settings => DEMO.Properties.Settings.Default;
 
     [CanBeNull]
     public static Window? ActiveWindow => Current.Windows.Cast<Window>().FirstOrDefault(w => w.IsActive);
@@ -129,7 +129,7 @@ public sealed partial class App
         services.RegisterViewModels();
 
         // Injected settings are the same Settings.Default instance the app saves.
-        services.AddSingleton(Properties.Settings.Default);
+        services.AddSingleton(DEMO.Properties.Settings.Default);
     }
 
     private static void RegisterBstoRepositories(IServiceCollection services) { }

@@ -64,8 +64,8 @@ namespace ReleaseCMS.DEMO.ViewModels
             // Only ID 112 from HydraulicCentral or AFCmain is kept; an empty input yields an empty
             // array.
             Faults = faults.Length > 0 ? [.. faults.Where(f
-                     => (f.Fault.MsID == MS_Info.MS_ID.HydraulicCentral && f.Fault.FaultID == 112) ||
-                        (f.Fault.MsID == MS_Info.MS_ID.AFCmain && f.Fault.FaultID == 112))
+                     => (f.Fault.MsID == Classes.MS_Info.MS_ID.HydraulicCentral && f.Fault.FaultID == 112) ||
+                        (f.Fault.MsID == Classes.MS_Info.MS_ID.AFCmain && f.Fault.FaultID == 112))
                     .Select(f => f)] : [];
             HydroSystemData = new HydroSystemId112Data[Faults.Length];
 

@@ -12,6 +12,12 @@ public struct MS_ID : IEquatable<MS_ID>, IEquatable<int>
     /// <summary>Системный номер</summary>
     public readonly int SystemNumber;
 
+    /// <summary>Центральный блок гидросистемы (0x1128)</summary>
+    public static readonly MS_ID HydraulicCentral = new(0x128, 1);
+
+    /// <summary>Основной блок AFC (0x2128)</summary>
+    public static readonly MS_ID AFCmain = new(0x128, 2);
+
     /// <summary>Конструктор упаковки идентификатора системы и её порядкового номера</summary>
     /// <param name="ID">Конвертилируемый из int идентификатор</param>
     public MS_ID(int ID) : this(ID & 0xfff, ID >> 0xc & 0xf) { }
