@@ -166,9 +166,13 @@ public class ContainerJobsTests : IDisposable
     [Fact]
     public async Task C6_Flights_FoundAndCutToFile()
     {
-        // 1000 subframes of a flight (wheels on ground, airborne from 100 to 949), then the frame
-        // counter jumps and 100 more follow; the clock starts at 15.06.2024 10:00:00.
+        // Two flights of 1000 subframes (wheels on ground, airborne from 100 to 949), the frame counter
+        // restarting at 0 for the second, then a counter jump and 60 more; each section has its own
+        // flight number (characters in words 15 and 16 of subframes 1..4), clock and latitude.
+        string[] numbers = ["SU1401MO", "FV1402LE", "KJ1403AB"];
+        int Clock(int i) => new[] { 36000, 45000, 50000 }[i / 1000] + i % 1000;
         var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, "flights.cfg"), W, ["Общие"], ["Common"],
+        [
             ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "Все", 1, 12, "2"),
             ContainerFixture.Row(4, 0, "DISC", "Обжатие", "LG_WOW", false, "Все", 1, 1, "3"),
             ContainerFixture.Row(115, 0, "DISC", "АЗС", "AZS", false, "Все", 1, 1, "4"),
@@ -181,30 +185,38 @@ public class ContainerJobsTests : IDisposable
             ContainerFixture.Row(830, 0, "BIN", "Год", "Year", false, "Все", 1, 12, "11"),
             ContainerFixture.Row(280, 0, "BIN", "Часы", "Hours", false, "Все", 1, 12, "12"),
             ContainerFixture.Row(281, 0, "BIN", "Минуты", "Minutes", false, "Все", 1, 12, "13"),
-            ContainerFixture.Row(282, 0, "BIN", "Секунды", "Seconds", false, "Все", 1, 12, "14"));
-        var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, "flights.dat"), W, 1100, (i, w) => w switch
+            ContainerFixture.Row(282, 0, "BIN", "Секунды", "Seconds", false, "Все", 1, 12, "14"),
+            .. Enumerable.Range(0, 8).Select(c => ContainerFixture.Row(403 + c, 0, "BIN", "Рейс " + c, "Flight " + c, false, $"{c / 2 + 1}", 1, 12, $"{15 + c % 2}")),
+        ]);
+        var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, "flights.dat"), W, 2060, (i, w) => w switch
         {
-            1 => i < 1000 ? i : 2000 + i,
-            2 => i is < 100 or >= 950 ? 1 : 0,
-            4 => 5, 5 => 55, 6 => 7, 7 => 37,
-            8 => 15, 9 => 6, 10 => 24, 11 => 10,
-            12 => i / 60 % 60,
-            13 => i % 60,
+            1 => i < 2000 ? i % 1000 : 2000 + i,
+            2 => i % 1000 is < 100 or >= 950 ? 1 : 0,
+            4 => i % 1000, 5 => 55 + i / 1000, 6 => 7, 7 => 37,
+            8 => 15, 9 => 6, 10 => 24, 11 => Clock(i) / 3600,
+            12 => Clock(i) / 60 % 60,
+            13 => Clock(i) % 60,
+            14 or 15 => numbers[i / 1000][i % 4 * 2 + w - 14],
             _ => 0,
         });
         var dpc = Open((cfg, dat));
 
         Assert.True(dpc.FramesSequenceExists(20));
-        var flight = Assert.Single(dpc.EnumFlightsLocations());
-        Assert.Equal((0f, 1000.0625f, 0, 1000), (flight.StartTimeSec, flight.EndTimeSec, flight.StartFrame, flight.FramesCount));
-        Assert.Equal((55.005f, 37.007f), (flight.StartLat, flight.StartLon));
-        Assert.Equal((new DateTime(2024, 6, 15, 10, 0, 0), new DateTime(2024, 6, 15, 10, 16, 40)), (flight.StartTimeUTC, flight.EndTimeUTC));
+        var flights = dpc.EnumFlightsLocations().ToArray();
+        Assert.Equal([(0f, 1000.0625f, 0, 1000), (1000.0625f, 2000.0625f, 1000, 1000)], flights.Select(f => (f.StartTimeSec, f.EndTimeSec, f.StartFrame, f.FramesCount)));
+        Assert.Equal([(55f, 55.999f, "SU1401MO"), (56f, 56.999f, "FV1402LE")], flights.Select(f => (f.StartLat, f.EndLat, f.FlightNumber)));
+        Assert.Equal([(new DateTime(2024, 6, 15, 10, 0, 0), new DateTime(2024, 6, 15, 10, 16, 39)), (new DateTime(2024, 6, 15, 12, 30, 0), new DateTime(2024, 6, 15, 12, 46, 39))],
+            flights.Select(f => (f.StartTimeUTC, f.EndTimeUTC)));
 
         var ((first_counter, first_time), (last_counter, last_time, _)) = dpc.GetFrameCounterInfo();
-        Assert.Equal((0, new DateTime(2024, 6, 15, 10, 0, 0), 3099, new DateTime(2024, 6, 15, 10, 18, 19)), (first_counter, first_time, last_counter, last_time));
+        Assert.Equal((0, new DateTime(2024, 6, 15, 10, 0, 0), 4059, new DateTime(2024, 6, 15, 13, 54, 19)), (first_counter, first_time, last_counter, last_time));
 
-        var cut = await dpc.CutToFileAsync(flight, Path.Combine(_Folder, "cut", "flight.dat"));
-        Assert.Equal(File.ReadAllBytes(dat).Take(1000 * W * 2), File.ReadAllBytes(cut.FullName));
+        var data = File.ReadAllBytes(dat);
+        foreach (var flight in flights)
+        {
+            var cut = await dpc.CutToFileAsync(flight, Path.Combine(_Folder, "cut", flight.StartFrame + ".dat"));
+            Assert.Equal(data.Skip(flight.StartFrame * W * 2).Take(1000 * W * 2), File.ReadAllBytes(cut.FullName));
+        }
     }
 
     [Fact]

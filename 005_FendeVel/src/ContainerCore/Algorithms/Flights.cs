@@ -166,6 +166,7 @@ namespace FendeVel.ContainerCore.Algorithms
             var   breaks_count                  = -1;
             var   last_azs_value                = 1.0F;
             var   first_break_utc               = DateTime.MinValue;
+            var   section_end                   = (FlightNumber: "", TailNumber: "", UTC: DateTime.MinValue, Lat: float.NaN, Lon: float.NaN);
 
             var all_parameters = flightNumberParams
                .AppendLast(tailNumberParams)
@@ -188,7 +189,11 @@ namespace FendeVel.ContainerCore.Algorithms
                     // A counter step of 1 to 3 (or a wrap from 4095/4096 back to a small value) is
                     // a normal advance; a break is registered only when the stream resumes normal
                     // stepping after an abnormal step, and the step two frames back was not normal
-                    // either. This keeps single glitches from splitting a flight.
+                    // either. This keeps single glitches from splitting a flight. By then the subframe of
+                    // the abnormal step, the first of the next section, has been read, so the values
+                    // before each abnormal step are kept as the end of the section.
+                    if (frame_number_delta is not (1 or 2 or 3 or -4095 or -4094))
+                        section_end = (new(flightNumber), new(tailNumber), GetEndTime(), lat1, lon1);
                     if (frame_number_delta is 1 or 2 or 3 or -4095 or -4094
                         && last_frame_number_delta is not (1 or 2 or 3 or -4095 or -4094)
                         && three_frames_delta is not (3 or 4 or 5 or -4093 or -4092))
@@ -214,7 +219,7 @@ namespace FendeVel.ContainerCore.Algorithms
                         {
                             if (dataTimeBegin < 1) dataTimeBegin = 0;
                             var timeBegin = GetStartTime();
-                            var timeEnd   = GetEndTime();
+                            var timeEnd   = section_end.UTC;
                             if (timeBegin != DateTime.MinValue && timeEnd != DateTime.MinValue)
                             {
                                 var length = timeEnd - timeBegin;
@@ -229,10 +234,10 @@ namespace FendeVel.ContainerCore.Algorithms
                                         EndTimeSec   = dataTimeEnd,
                                         StartLat     = lat,
                                         StartLon     = lon,
-                                        EndLat       = lat1,
-                                        EndLon       = lon1,
-                                        FlightNumber = new(flightNumber),
-                                        TailNumber   = new(tailNumber),
+                                        EndLat       = section_end.Lat,
+                                        EndLon       = section_end.Lon,
+                                        FlightNumber = section_end.FlightNumber,
+                                        TailNumber   = section_end.TailNumber,
                                         StartTimeUTC = timeBegin,
                                         EndTimeUTC   = timeEnd
                                     };
@@ -240,15 +245,17 @@ namespace FendeVel.ContainerCore.Algorithms
                             }
                         }
 
-                        // Reset clears the date/time and takeoff state, so the next section starts
-                        // its clock from the first valid values recorded after this break.
+                        // Reset clears the date/time and takeoff state; the next section starts at the
+                        // subframe of the abnormal step, whose clock and position are its first values.
+                        var clock = (day_value, month_value, year_value, hour_value, minute_value, second_value);
                         Reset();
+                        (day_last_value, month_last_value, year_last_value, hour_last_value, minute_last_value, second_last_value) = clock;
                         wow_start_value = -1;
                         wow_end_value   = -1;
                         wow_value       = -1;
-                        dataTimeBegin   = time;
-                        lat             = float.NaN;
-                        lon             = float.NaN;
+                        dataTimeBegin   = current_frame_number < 0 ? time : dataTimeEnd;
+                        lat             = lat1;
+                        lon             = lon1;
                         // Only the flight number is cleared between sections; the tail number
                         // carries over because it belongs to the aircraft, not the flight.
                         flightNumber.Initialize(' ');
