@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Input;
 
 using MathCore.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 
 using Notification.Wpf;
 using Ookii.Dialogs.Wpf;

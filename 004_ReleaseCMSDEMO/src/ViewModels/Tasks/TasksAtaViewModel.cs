@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Input;
 
 using MathCore.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 
 using ReleaseCMS.DEMO.Classes;
 using ReleaseCMS.DEMO.Classes.ComplexInfo;

@@ -131,13 +131,13 @@ public class RangeLogicService : IRangeLogic
                 {
                     Name = "21 and 36",
                     SimpleData = RangeSimpleAta.GenerateSimpleSectionFromString(
-                        "21", "36")
+                        new[] { "21", "36" })
                 },
                 new()
                 {
                     Name = "From 70 to 80",
                     SimpleData = RangeSimpleAta.GenerateSimpleSectionFromString(
-                        "70", "71", "72", "73", "74", "75", "76", "77", "78", "79", "80")
+                        new[] { "70", "71", "72", "73", "74", "75", "76", "77", "78", "79", "80" })
                 }
             };
 

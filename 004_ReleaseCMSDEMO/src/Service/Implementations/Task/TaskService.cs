@@ -100,7 +100,7 @@ public class TaskService : ITaskService
     }
 
     public IEnumerable<BstoAtaTask_info>? ReadTasksDataBaseFromFile(string path,
-        IProgress<(double? Progress, string? Text, string? Info, bool? Show)>? progress = null,
+        IProgress<(double? Value, string? Category, string? OperationDescription, bool? IsTerminated)>? progress = null,
         CancellationToken cancel = default)
     {
         try
@@ -305,7 +305,7 @@ public class TaskService : ITaskService
     /// <summary>
     /// Failures are written to the console and reported only through the false return value.
     /// </summary>
-    public bool Save(string FileName, IEnumerable<BstoAtaTask_info> tasks, IProgress<(double? Progress, string? Text, string? Info, bool? Show)>? progress = null)
+    public bool Save(string FileName, IEnumerable<BstoAtaTask_info> tasks, IProgress<(double? Value, string? Category, string? OperationDescription, bool? IsTerminated)>? progress = null)
     {
         try
         {

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace ReleaseCMS.DEMO.Views.Range.Logic
+{
+    public partial class RangeAtaLogicWindow : Window
+    {
+        public RangeAtaLogicWindow() => InitializeComponent();
+    }
+}
