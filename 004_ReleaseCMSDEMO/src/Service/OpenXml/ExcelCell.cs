@@ -80,13 +80,13 @@ public sealed class ExcelCell([NotNull] ExcelRow Row, [NotNull] DocumentFormat.O
         get => _XmlCell.CellValue?.Text;
         // For a shared-string cell, the value is used as a key into the string table and the
         // stored result replaces it. Other types store the text as it is.
-        set => (_XmlCell.CellValue ??= new()).Text = ValueType is CellValues.SharedString ? StringTable[value].ToString() : value;
+        set => (_XmlCell.CellValue ??= new()).Text = ValueType == CellValues.SharedString ? StringTable[value].ToString() : value;
     }
 
     public string SharedStringValue => Value switch
     {
         null => null,
-        { } text when ValueType is CellValues.SharedString => StringTable[int.Parse(text)],
+        { } text when ValueType == CellValues.SharedString => StringTable[int.Parse(text)],
         { } text => text
     };
 
@@ -110,7 +110,7 @@ public sealed class ExcelCell([NotNull] ExcelRow Row, [NotNull] DocumentFormat.O
 
     #endregion
 
-    public override string ToString() => ValueType is CellValues.SharedString
+    public override string ToString() => ValueType == CellValues.SharedString
         ? $"{Address}:({ValueType}[{Value}]){SharedStringValue}"
         : $"{Address}:({ValueType}){Value}";
 }

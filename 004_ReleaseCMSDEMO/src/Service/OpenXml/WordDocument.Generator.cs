@@ -91,7 +91,7 @@ public partial class WordDocument
         /// </summary>
         private static void GenerateExtendedFileProperties(ExtendedFilePropertiesPart ExtendedFileProperties)
         {
-            ExtendedFileProperties.Properties = new Properties(new OpenXmlElement[] {
+            ExtendedFileProperties.Properties = new DocumentFormat.OpenXml.ExtendedProperties.Properties(new OpenXmlElement[] {
             new Template(c_TemplateFileName), 
             new TotalTime(){Text = "1"},
             new Pages(){Text = "1"},
