@@ -47,7 +47,7 @@ public abstract class ReportBase : IReportBase
         ShowReportPopUpMessage(f);
     }
 
-    public bool Save<T>(T obj, string FilePath, string TemplateFilePath, IProgress<(double? Percent, string Operation, string? CurrentFileName, bool? IsIndeterminate)>? progress = default, CancellationToken Cancel = default)
+    public bool Save<T>(T obj, string FilePath, string TemplateFilePath, IProgress<(double? Value, string Category, string? OperationDescription, bool? IsTerminated)>? progress = default, CancellationToken Cancel = default)
     {
         progress?.Report((null, "Generate report", null, true));
 
