@@ -285,15 +285,13 @@ public partial class MainWindow
 
 		switch (button.Name)
 		{
-			// The folder button opens the report file itself and the file button opens its folder;
-			// the names and actions are crossed.
-			case "_OpenReportFolgerButton":
+			case "_OpenReportFileButton":
 				new System.Diagnostics.Process
 				{
 					StartInfo = new(report_file.FullName) { UseShellExecute = true }
 				}.Start();
 				break;
-			case "_OpenReportFileButton":
+			case "_OpenReportFolgerButton":
 				new System.Diagnostics.Process
 				{
 					StartInfo = new(GetDirectoryName(report_file.FullName)!) { UseShellExecute = true }

@@ -53,7 +53,7 @@ public class CASComplexInfo : ReportBase, IHeaderedInfo
             FilePath = file_path;
         }
 
-        if (await BSTO.Report.GetReport(FilePath, this))
+        if (await BSTO.Report.GetReport(FilePath, this, true, true, true))
             ShowReportPopUpMessage(FilePath);
     }
 

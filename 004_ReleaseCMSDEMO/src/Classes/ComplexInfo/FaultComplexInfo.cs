@@ -45,7 +45,7 @@ public class FaultComplexInfo : ReportBase, IHeaderedInfo
             else FilePath = file_path;
 
         // The pop-up is shown only when report generation reports success.
-        if (await BSTO.Report.GetReport(FilePath, this)) ShowReportPopUpMessage(FilePath);
+        if (await BSTO.Report.GetReport(FilePath, this, true, true)) ShowReportPopUpMessage(FilePath);
     }
 
     #region IHeaderedInfo

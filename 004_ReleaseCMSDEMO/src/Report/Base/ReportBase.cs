@@ -122,7 +122,7 @@ public abstract class ReportBase : IReportBase
         return true;
     }
 
-    public void ShowReportPopUpMessage(string FilePath) => Notifier.ShowFilePopUpMessage(FilePath);
+    public void ShowReportPopUpMessage(string FilePath) => Notifier.ShowFilePopUpMessage(BSTO.Model.ReportFileName = FilePath);
 
     public void OpenReportFile(string FilePath)
     {

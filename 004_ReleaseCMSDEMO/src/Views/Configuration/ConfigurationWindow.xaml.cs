@@ -25,6 +25,15 @@ namespace ReleaseCMS.DEMO.Views.Configuration
         /// </summary>
         private ReleaseCMS.DEMO.Properties.Settings Default => ReleaseCMS.DEMO.Properties.Settings.Default;
 
+        /// <summary>Chooses the systems configuration file (.xml or gzip .xmlz); read at the next start.</summary>
+        public static readonly System.Windows.Input.RoutedUICommand SelectMSConfigFile = new("Select", nameof(SelectMSConfigFile), typeof(ConfigurationWindow));
+
+        private System.Windows.Input.CommandBinding SelectMSConfigFile_Bind => new(SelectMSConfigFile, (_, _) =>
+        {
+            var dialog = new OpenFileDialog { Filter = "MS configuration (*.xmlz;*.xml)|*.xmlz;*.xml", CheckFileExists = true };
+            if (dialog.ShowDialog() == true) Default.MSConfigFilePath = dialog.FileName;
+        });
+
 
         public static void ShowWindow(System.Windows.Window? Owner = null, Action? OnClosed = null)
         {
@@ -68,6 +77,8 @@ namespace ReleaseCMS.DEMO.Views.Configuration
 
         private void Button_SelectWatchDir_OnClick(object? Sender, RoutedEventArgs E)
         {
+            var dialog = new OpenFolderDialog { InitialDirectory = Default.WatchDirectoryPath };
+            if (dialog.ShowDialog() == true) Default.WatchDirectoryPath = dialog.FolderName;
         }
 
         private void Button_SelectFIM_OnClick(object? Sender, RoutedEventArgs E)
@@ -87,13 +98,11 @@ namespace ReleaseCMS.DEMO.Views.Configuration
 
         private void Button_OpenWatchDir_OnClick(object? Sender, RoutedEventArgs E)
         {
-
+            if (Directory.Exists(Default.WatchDirectoryPath))
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Default.WatchDirectoryPath) { UseShellExecute = true });
         }
 
-        private void Button_ClearWatchDir_OnClick(object Sender, RoutedEventArgs E)
-        {
-
-        }
+        private void Button_ClearWatchDir_OnClick(object Sender, RoutedEventArgs E) => Default.WatchDirectoryPath = string.Empty;
 
         private void CloseButton_OnClick(object Sender, RoutedEventArgs E)
         {
