@@ -8,3 +8,5 @@ namespace MathCore.Annotations;
 [AttributeUsage(AttributeTargets.All)] public sealed class ItemCanBeNullAttribute : Attribute { }
 
 [AttributeUsage(AttributeTargets.All)] public sealed class ItemNotNullAttribute : Attribute { }
+
+[AttributeUsage(AttributeTargets.Method)] public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute { }

@@ -10,7 +10,7 @@ using System.Xml.XPath;
 
 namespace System
 {
-    public static class StringExtensions
+    public static partial class StringExtensions
     {
         public static bool IsNotNullOrWhiteSpace(this string s) => !string.IsNullOrWhiteSpace(s);
 
@@ -90,7 +90,7 @@ namespace System
 
 namespace System.Threading.Tasks
 {
-    public static class TaskEx
+    public static partial class TaskEx
     {
         public static Task WhenAll(IEnumerable<Task> tasks) => Task.WhenAll(tasks);
     }

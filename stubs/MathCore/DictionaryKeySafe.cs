@@ -24,6 +24,10 @@ public class DictionaryKeySafe<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TV
 
     public int Count => _Dictionary.Count;
 
+    public ICollection<TValue> Values => _Dictionary.Values;
+
+    public bool TryGetValue(TKey Key, out TValue Value) => _Dictionary.TryGetValue(Key, out Value);
+
     public void Clear() => _Dictionary.Clear();
 
     public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() => _Dictionary.GetEnumerator();

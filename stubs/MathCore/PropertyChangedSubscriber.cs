@@ -1,6 +1,8 @@
 // Stand-in for MathCore (package not served here): property-change subscription, only the members this
 // product's files call.
-namespace System.ComponentModel;
+using System.ComponentModel;
+
+namespace System;
 
 public static class INotifyPropertyChangedExtensions
 {
@@ -11,6 +13,9 @@ public static class INotifyPropertyChangedExtensions
 
         public event PropertyChangedEventHandler OnPropertyChangedEvent;
 
+        /// <summary>Raised with OnPropertyChangedEvent, without its arguments</summary>
+        public event Action ValueChangeEvent;
+
         internal Subscriber(T Obj, string PropertyName)
         {
             _PropertyName = PropertyName;
@@ -20,7 +25,10 @@ public static class INotifyPropertyChangedExtensions
         private void OnPropertyChanged(object Sender, PropertyChangedEventArgs E)
         {
             if (string.IsNullOrEmpty(E.PropertyName) || E.PropertyName == _PropertyName)
+            {
                 OnPropertyChangedEvent?.Invoke(Sender, E);
+                ValueChangeEvent?.Invoke();
+            }
         }
     }
 

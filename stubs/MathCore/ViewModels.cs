@@ -30,6 +30,9 @@ public abstract class ViewModel : INotifyPropertyChanged, IDisposable
         return true;
     }
 
+    /// <summary>The same as Set(ref field, value)</summary>
+    protected bool SetValue<T>(ref T field, T value, [CallerMemberName] string PropertyName = null) => Set(ref field, value, PropertyName);
+
     public void Dispose()
     {
         if (!_Disposable || _Disposed) return;

@@ -1,0 +1,55 @@
+// Stand-in for MathCore.WPF (package not served here): the ViewModel base class, written from its callers
+// in ReleaseCMS.DEMO. A MarkupExtension that gives itself, so a view model can be made in XAML.
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Markup;
+
+namespace MathCore.WPF.ViewModels;
+
+public abstract class ViewModel : MarkupExtension, INotifyPropertyChanged
+{
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    /// <summary>True: PropertyChanged raised off the UI thread is raised on the application's dispatcher</summary>
+    private readonly bool _UseDispatcher;
+
+    /// <summary>Values of the properties kept by Get/Set(value)</summary>
+    private readonly Dictionary<string, object> _Values = new();
+
+    protected ViewModel(bool use_dispatcher = false) => _UseDispatcher = use_dispatcher;
+
+    public override object ProvideValue(IServiceProvider ServiceProvider) => this;
+
+    protected virtual void OnPropertyChanged([CallerMemberName] string PropertyName = null)
+    {
+        var handlers = PropertyChanged;
+        if (handlers is null) return;
+        var args = new PropertyChangedEventArgs(PropertyName);
+        var dispatcher = _UseDispatcher ? Application.Current?.Dispatcher : null;
+        if (dispatcher is null || dispatcher.CheckAccess()) handlers(this, args);
+        else dispatcher.Invoke(() => handlers(this, args));
+    }
+
+    /// <summary>Sets the field and raises PropertyChanged if the value differs; true when it changed</summary>
+    protected virtual bool Set<T>(ref T field, T value, [CallerMemberName] string PropertyName = null)
+    {
+        if (EqualityComparer<T>.Default.Equals(field, value)) return false;
+        field = value;
+        OnPropertyChanged(PropertyName);
+        return true;
+    }
+
+    /// <summary>The value the property last got through Set(value); default before that</summary>
+    protected T Get<T>([CallerMemberName] string PropertyName = null) =>
+        _Values.TryGetValue(PropertyName, out var value) ? (T)value : default;
+
+    /// <summary>Keeps the property's value and raises PropertyChanged if it differs; true when it changed</summary>
+    protected bool Set<T>(T value, [CallerMemberName] string PropertyName = null)
+    {
+        if (EqualityComparer<T>.Default.Equals(Get<T>(PropertyName), value)) return false;
+        _Values[PropertyName] = value;
+        OnPropertyChanged(PropertyName);
+        return true;
+    }
+}
