@@ -1,13 +1,12 @@
 // Stand-in for MathCore.WPF (package not served here): the ViewModel base class, written from its callers
-// in ReleaseCMS.DEMO. A MarkupExtension that gives itself, so a view model can be made in XAML.
+// in ReleaseCMS.DEMO. It names no WPF type outside the dispatcher hand-off, so models built on it load without WPF.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Markup;
 
 namespace MathCore.WPF.ViewModels;
 
-public abstract class ViewModel : MarkupExtension, INotifyPropertyChanged
+public abstract class ViewModel : INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler PropertyChanged;
 
@@ -19,14 +18,19 @@ public abstract class ViewModel : MarkupExtension, INotifyPropertyChanged
 
     protected ViewModel(bool use_dispatcher = false) => _UseDispatcher = use_dispatcher;
 
-    public override object ProvideValue(IServiceProvider ServiceProvider) => this;
-
     protected virtual void OnPropertyChanged([CallerMemberName] string PropertyName = null)
     {
         var handlers = PropertyChanged;
         if (handlers is null) return;
         var args = new PropertyChangedEventArgs(PropertyName);
-        var dispatcher = _UseDispatcher ? Application.Current?.Dispatcher : null;
+        if (_UseDispatcher) RaiseOnDispatcher(handlers, args);
+        else handlers(this, args);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void RaiseOnDispatcher(PropertyChangedEventHandler handlers, PropertyChangedEventArgs args)
+    {
+        var dispatcher = Application.Current?.Dispatcher;
         if (dispatcher is null || dispatcher.CheckAccess()) handlers(this, args);
         else dispatcher.Invoke(() => handlers(this, args));
     }

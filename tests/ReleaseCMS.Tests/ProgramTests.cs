@@ -1,0 +1,80 @@
+using System.Data;
+
+using ReleaseCMS.DEMO;
+using ReleaseCMS.DEMO.Classes;
+using ReleaseCMS.DEMO.Classes.Engineering_data.Lobs;
+using ReleaseCMS.DEMO.Classes.MS_Info;
+using ReleaseCMS.DEMO.Commands.Scripts;
+using ReleaseCMS.DEMO.Properties;
+
+namespace ReleaseCMS.Tests;
+
+/// <summary>The program's data (004) on the paths that run without WPF: the demo script read into tables, and the databases read at start.</summary>
+public class ProgramTests
+{
+    private static DataRow[] Rows(DataSet Data, string Table) => Data.Tables[Table]!.Rows.Cast<DataRow>().ToArray();
+
+    // P2: Open reads Demo/Demo.tgz: its script into tables, its .lobs entry into the engineering data the HS screen decodes
+    [Fact]
+    public void P2_the_demo_script_is_read_into_tables_and_its_lobs_give_the_HS_counters()
+    {
+        var script = new BSTO_Script(new FileInfo(Path.Combine(AppContext.BaseDirectory, "Demo", "Demo.tgz")));
+
+        var data = script.Read();
+
+        Assert.Equal((3, 5, 7, 3), (Rows(data, "HEADER").Length, Rows(data, "ORIGIN").Length, Rows(data, "FAULT").Length, Rows(data, "CAS").Length));
+        var fault = Rows(data, "FAULT")[0];
+        Assert.Equal((112, 0x1128, new DateTime(2023, 12, 1, 8, 45, 10)), (fault.Field<int>("FAULTID"), fault.Field<int>("MSID"), fault.Field<DateTime>("STAMPINGTIME")));
+        Assert.Null(fault.Field<int?>("FAULTMODE"));
+        Assert.Equal("5001", fault.Field<byte[]>("ENGINEERINGDATA").GetStringHexFromUlong());
+
+        var lobs = new LobsBlock(Rows(data, "BLOCKS")[0],
+            Rows(data, "LOBS").ToDictionary(r => r.Field<int>("FILE_ADDRESS")),
+            Rows(data, "LOB_IDS").ToDictionary(r => r.Field<byte[]>("LOBID")),
+            script.File.FullName);
+        var hs = lobs.Lobs_Value.Single(v => v.Lob_Ids.GetStringHexFromUlong() == "5001");
+        var counters = new HydroSystemId112Data(hs.LobsFileData, hs.Id);
+        Assert.Equal((1520, 4310, 3980, 14), (counters.HSCUPowerCycle, counters.HSCURuntime, counters.AircraftFlightTime, counters.ACMP3PumpCycle));
+    }
+
+    // The script's rules: CREATE makes the columns (constraints are no columns), INSERT fills them by
+    // position, rejects a null in a NOT NULL column, drops rows of unknown tables; a plain .script
+    // BLOB is hex pairs; an unknown command stops the read.
+    [Fact]
+    public void Script_commands_build_typed_tables_and_refuse_what_they_do_not_know()
+    {
+        var path = Path.Combine(ContainerFixture.NewFolder(), "rules.script");
+        File.WriteAllLines(path, [
+            "CREATE MEMORY TABLE PUBLIC.T(ID INTEGER NOT NULL,NAME VARCHAR(10),DATA BLOB(1G),FOREIGN KEY(ID) REFERENCES PUBLIC.X(ID))",
+            @"INSERT INTO T VALUES(1,'a\u0042',0A1B)",
+            "INSERT INTO T VALUES(NULL,'b',NULL)",
+            "INSERT INTO OTHER VALUES(1)",
+            "GRANT DBA TO SA"]);
+
+        var table = new BSTO_Script(new FileInfo(path)).Read().Tables["T"]!;
+
+        Assert.Equal(["ID", "NAME", "DATA"], table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        Assert.False(table.Columns["ID"]!.AllowDBNull);
+        var row = Assert.Single(table.Rows.Cast<DataRow>());
+        Assert.Equal((1, "aB"), (row.Field<int>("ID"), row.Field<string>("NAME")));
+        Assert.Equal([0x0A, 0x1B], row.Field<byte[]>("DATA"));
+
+        File.AppendAllLines(path, ["DROP TABLE T"]);
+        Assert.Throws<NotSupportedException>(() => new BSTO_Script(new FileInfo(path)).Read());
+    }
+
+    // P3: at start the model reads the systems configuration, the main window adds the FIM list and the CAS-to-ATA map
+    [Fact]
+    public async Task P3_at_start_the_systems_configuration_FIM_list_and_CAS_to_ATA_map_are_loaded()
+    {
+        var bsto = ReleaseCMS.DEMO.BSTO.Model;
+        bsto.SetFIMs(Settings.Default.ListOfFailuresFilePath);
+        await bsto.LoadCAS2ATAAsync(Settings.Default.CasAtaDatabaseFilePath);
+
+        var hydraulic = bsto.MsBase[MS_ID.HydraulicCentral];
+        Assert.Equal(("HYD CENTRAL", "29-11"), (hydraulic.Name, hydraulic.FIMCode));
+        Assert.Equal(["29-11-00-810-802", "29-12-00-810-801"], hydraulic.FaultsDict[112].FIMs.Select(f => f.FIMStr));
+        Assert.Equal("HSCU", hydraulic.LRU.Single(l => l.id == 1).Name);
+        Assert.Equal("21, 36", Assert.Single(bsto.CAS2ATA["CABIN ALT"]).Ata);
+    }
+}
