@@ -149,6 +149,9 @@ public sealed partial class App
         base.OnStartup(e);
 
         await host.StartAsync();
+
+        // The task database (its cache, else the Excel database) that faults take their tasks from.
+        Services.GetRequiredService<ITaskService>().InitServiceData();
     }
 
     protected override async void OnExit(ExitEventArgs e)

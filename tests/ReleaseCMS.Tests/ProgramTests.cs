@@ -1,11 +1,24 @@
 using System.Data;
+using System.Reflection;
+using System.Text;
+
+using ACARS.Service;
+using ACARS.Service.Enums;
+
+using ClosedXML.Excel;
+
+using OpenXmlEx;
+using OpenXmlEx.Styles;
+using OpenXmlEx.Styles.Base;
 
 using ReleaseCMS.DEMO;
 using ReleaseCMS.DEMO.Classes;
+using ReleaseCMS.DEMO.Classes.ComplexInfo;
 using ReleaseCMS.DEMO.Classes.Engineering_data.Lobs;
 using ReleaseCMS.DEMO.Classes.MS_Info;
 using ReleaseCMS.DEMO.Commands.Scripts;
 using ReleaseCMS.DEMO.Properties;
+using ReleaseCMS.DEMO.ViewModels;
 
 namespace ReleaseCMS.Tests;
 
@@ -76,5 +89,41 @@ public class ProgramTests
         Assert.Equal(["29-11-00-810-802", "29-12-00-810-801"], hydraulic.FaultsDict[112].FIMs.Select(f => f.FIMStr));
         Assert.Equal("HSCU", hydraulic.LRU.Single(l => l.id == 1).Name);
         Assert.Equal("21, 36", Assert.Single(bsto.CAS2ATA["CABIN ALT"]).Ata);
+    }
+
+    // P6: the ACARS screen turns a dump into fault and CAS rows named from the systems configuration,
+    // the FIM list and the CAS-to-ATA map, and writes them to Excel (the report's sheet writers, as
+    // its command calls them; the command itself needs WPF). A fault of a system the configuration
+    // does not know is written with an empty ATA and FIM.
+    [Fact]
+    public async Task P6_the_ACARS_report_writes_the_dump_faults_and_CAS_with_their_systems()
+    {
+        var bsto = ReleaseCMS.DEMO.BSTO.Model;
+        bsto.SetFIMs(Settings.Default.ListOfFailuresFilePath);
+        await bsto.LoadCAS2ATAAsync(Settings.Default.CasAtaDatabaseFilePath);
+        var dump = Path.Combine(ContainerFixture.NewFolder(), "acars.txt");
+        File.WriteAllBytes(dump, Encoding.Latin1.GetBytes(
+            "\x02QU ANY\r\nFI SU1234/RA-89001\r\nDT DDL MOW 011223 M01\r\nCFR01122310304506#CAS0001230070112800FF1999\r\n\x03"));
+        var messages = (await new AcarsReaderService().ReadAcarsData(dump)).ToArray();
+        var faults = messages.MapAcarsFault().Select(f => new FaultComplexInfo(f, bsto.MsBase)).ToArray();
+        var cas = messages.MapAcarsCas().Select(c => new CASComplexInfo(bsto.CAS2ATA, c)).ToArray();
+
+        var report = Path.ChangeExtension(dump, ".xlsx");
+        void Write(string Method, params object[] Args) =>
+            typeof(AcarsViewModel).GetMethod(Method, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, Args);
+        using (var writer = new EasyWriter(report, new OpenXmlExStyles([new() { IsBoldFont = true }, new()])))
+        {
+            Write("WriteFaults", writer, AcarsMessageTypeEnum.CFR, faults);
+            Write("WriteCases", writer, AcarsMessageTypeEnum.CFR, cas);
+            Write("PrintFileInfoSheet", writer, messages, "acars");
+        }
+
+        using var book = new XLWorkbook(report);
+        Assert.Equal(["CFR Faults", "CFR CAS", "file info"], book.Worksheets.Select(w => w.Name));
+        var rows = book.Worksheet("CFR Faults").RowsUsed().Skip(1)
+           .Select(r => (r.Cell(5).GetString(), r.Cell(6).GetString(), r.Cell(7).GetString(), r.Cell(8).GetString())).ToArray();
+        Assert.Equal([("HYD CENTRAL", "29-11", "112", "29-11-00-810-802\n29-12-00-810-801"), ("{MsID:6553(id:999|#:1)}", "", "255", "")], rows);
+        var alert = book.Worksheet("CFR CAS").Row(2);
+        Assert.Equal(("RA-89001", "29", "CAS000123", "HYD 1 LO PRESS"), (alert.Cell(4).GetString(), alert.Cell(5).GetString(), alert.Cell(6).GetString(), alert.Cell(7).GetString()));
     }
 }

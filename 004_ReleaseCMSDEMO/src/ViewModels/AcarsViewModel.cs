@@ -385,10 +385,10 @@ public class AcarsViewModel : ViewModel
             writer.AddCell(fault.Header.FlightNo,                       3U, row_idx,3,CellValues.String);
             writer.AddCell(fault.Header.RegistrationNo,                 4U, row_idx,3,CellValues.String);
             writer.AddCell(fault.Fault.MSName,                          5U, row_idx,3,CellValues.String);
-            writer.AddCell(fault.Fault.MS.FIMCode,                      6U, row_idx,3,CellValues.String);
+            writer.AddCell(fault.Fault.MS?.FIMCode,                     6U, row_idx,3,CellValues.String);
             writer.AddCell($"{fault.Fault.FaultID}",                    7U, row_idx,3,CellValues.String);
             // All FIM references of a fault go into one cell, one per line.
-            writer.AddCell(string.Join("\n", fault.Fault.Info.FIMs.Select(r=>r.FIMStr)), 8U, row_idx,3,CellValues.String);
+            writer.AddCell(string.Join("\n", fault.Fault.Info?.FIMs.Select(r=>r.FIMStr) ?? []), 8U, row_idx,3,CellValues.String);
             writer.AddCell(fault.Fault.TroubleShutingText,              9U, row_idx,3,CellValues.String);
             writer.AddCell(fault.Fault.FlightPhase.ToString(),          10U, row_idx,3,CellValues.String);
             if (export_flight_count)

@@ -236,7 +236,7 @@ public partial class MainWindow
 	private void OnRecentFileContextMenuItem_Click(object Sender, RoutedEventArgs E)
 	{
 		if (Sender is not ContextMenu context_menu) return;
-		if (((FrameworkElement)context_menu.Parent).DataContext is not string command_file || string.IsNullOrWhiteSpace(command_file)) return;
+		if (context_menu.DataContext is not string command_file || string.IsNullOrWhiteSpace(command_file)) return;
 		if (E.Source is not MenuItem item) return;
 
 		var menu_item_name = item.Name;
