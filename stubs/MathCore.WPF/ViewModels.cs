@@ -1,8 +1,7 @@
 // Stand-in for MathCore.WPF (package not served here): the ViewModel base class, written from its callers
-// in ReleaseCMS.DEMO. It names no WPF type outside the dispatcher hand-off, so models built on it load without WPF.
+// in ReleaseCMS.DEMO. It names no WPF type, so models built on it also load without WPF.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using System.Windows;
 
 namespace MathCore.WPF.ViewModels;
 
@@ -10,29 +9,24 @@ public abstract class ViewModel : INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler PropertyChanged;
 
-    /// <summary>True: PropertyChanged raised off the UI thread is raised on the application's dispatcher</summary>
-    private readonly bool _UseDispatcher;
+    /// <summary>
+    /// With use_dispatcher, the context of the thread the model was made on (on the UI thread, WPF's
+    /// dispatcher): PropertyChanged raised on another thread is raised there
+    /// </summary>
+    private readonly SynchronizationContext _Context;
 
     /// <summary>Values of the properties kept by Get/Set(value)</summary>
     private readonly Dictionary<string, object> _Values = new();
 
-    protected ViewModel(bool use_dispatcher = false) => _UseDispatcher = use_dispatcher;
+    protected ViewModel(bool use_dispatcher = false) => _Context = use_dispatcher ? SynchronizationContext.Current : null;
 
     protected virtual void OnPropertyChanged([CallerMemberName] string PropertyName = null)
     {
         var handlers = PropertyChanged;
         if (handlers is null) return;
         var args = new PropertyChangedEventArgs(PropertyName);
-        if (_UseDispatcher) RaiseOnDispatcher(handlers, args);
-        else handlers(this, args);
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    private void RaiseOnDispatcher(PropertyChangedEventHandler handlers, PropertyChangedEventArgs args)
-    {
-        var dispatcher = Application.Current?.Dispatcher;
-        if (dispatcher is null || dispatcher.CheckAccess()) handlers(this, args);
-        else dispatcher.Invoke(() => handlers(this, args));
+        if (_Context is null || SynchronizationContext.Current == _Context) handlers(this, args);
+        else _Context.Send(_ => handlers(this, args), null);
     }
 
     /// <summary>Sets the field and raises PropertyChanged if the value differs; true when it changed</summary>

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text;
 
 using ACARS.Service;
+using ACARS.Service.Entities;
 using ACARS.Service.Enums;
 
 using ClosedXML.Excel;
@@ -19,6 +20,8 @@ using ReleaseCMS.DEMO.Classes.MS_Info;
 using ReleaseCMS.DEMO.Commands.Scripts;
 using ReleaseCMS.DEMO.Properties;
 using ReleaseCMS.DEMO.ViewModels;
+using ReleaseCMS.DEMO.ViewModels.CAS;
+using ReleaseCMS.DEMO.ViewModels.Faults;
 
 namespace ReleaseCMS.Tests;
 
@@ -91,6 +94,72 @@ public class ProgramTests
         Assert.Equal("21, 36", Assert.Single(bsto.CAS2ATA["CABIN ALT"]).Ata);
     }
 
+    /// <summary>
+    /// A dump of two CFR messages, read and made into the ACARS screen's rows with the shipped systems
+    /// configuration, FIM list and CAS-to-ATA map: faults 112 of HYD CENTRAL, 255 of an unknown
+    /// system 0x1999 and 7 of CPCS; alerts CAS000123 (HYD 1 LO PRESS) and CAS000456 (CABIN ALT).
+    /// </summary>
+    private static async Task<(string Dump, AcarsMessage[] Messages, FaultComplexInfo[] Faults, CASComplexInfo[] Cas)> ReadAcarsDump()
+    {
+        var bsto = ReleaseCMS.DEMO.BSTO.Model;
+        bsto.SetFIMs(Settings.Default.ListOfFailuresFilePath);
+        await bsto.LoadCAS2ATAAsync(Settings.Default.CasAtaDatabaseFilePath);
+        var dump = Path.Combine(ContainerFixture.NewFolder(), "acars.txt");
+        static string Message(string Body) => $"\x02QU ANY\r\nFI SU1234/RA-89001\r\nDT DDL MOW 011223 M01\r\n{Body}\r\n\x03";
+        File.WriteAllBytes(dump, Encoding.Latin1.GetBytes(
+            Message("CFR01122310304506#CAS0001230070112800FF1999") + Message("CFR01122312300505#CAS00045600071021")));
+        var messages = (await new AcarsReaderService().ReadAcarsData(dump)).ToArray();
+        return (dump, messages,
+            messages.MapAcarsFault().Select(f => new FaultComplexInfo(f, bsto.MsBase)).ToArray(),
+            messages.MapAcarsCas().Select(c => new CASComplexInfo(bsto.CAS2ATA, c)).ToArray());
+    }
+
+    /// <summary>Waits for a search pass (run in the background on each settings change) to give the expected rows.</summary>
+    private static async Task AssertEventually<T>(T[] Expected, Func<IEnumerable<T>> Rows)
+    {
+        for (var i = 0; i < 100 && !Rows().SequenceEqual(Expected); i++) await Task.Delay(50);
+        Assert.Equal(Expected, Rows());
+    }
+
+    // P4: the faults screen searches in the fields its settings choose (at first: ID, ATA, text,
+    // time); the choice is saved and read back by the next screen
+    [Fact]
+    public async Task P4_the_fault_search_looks_in_the_chosen_fields_and_the_choice_is_saved()
+    {
+        var (_, _, faults, _) = await ReadAcarsDump();
+        var model = await Task.Run(() => new FaultsViewModel(faults, "Faults"));
+
+        model.FilterSetting.FindString = "CPC";
+        await AssertEventually([], () => model.FiltredFaults.Select(f => f.Fault.FaultID));
+        model.FilterSetting.FindInMSName = true;
+        await AssertEventually([7], () => model.FiltredFaults.Select(f => f.Fault.FaultID));
+        model.FilterSetting.FindString = "LOW";
+        await AssertEventually([112], () => model.FiltredFaults.Select(f => f.Fault.FaultID));
+
+        model.FilterSetting.Save();
+        try
+        {
+            Assert.True(new FaultFilterSettings(true).FindInMSName);
+        }
+        finally
+        {
+            File.Delete(Settings.Default.FaultFiltersSettingFilePath);
+        }
+    }
+
+    // P5: the CAS screen's search (at first in the ATA, the title and the time)
+    [Fact]
+    public async Task P5_the_CAS_search_finds_alerts_by_title_and_ATA()
+    {
+        var (_, _, _, cas) = await ReadAcarsDump();
+        var model = await Task.Run(() => new CasViewModel(cas, "CAS"));
+
+        model.FilterSetting.FindString = "CABIN";
+        await AssertEventually(["CAS000456"], () => model.FiltredCAS.Select(c => c.CasID));
+        model.FilterSetting.FindString = "29";
+        await AssertEventually(["CAS000123"], () => model.FiltredCAS.Select(c => c.CasID));
+    }
+
     // P6: the ACARS screen turns a dump into fault and CAS rows named from the systems configuration,
     // the FIM list and the CAS-to-ATA map, and writes them to Excel (the report's sheet writers, as
     // its command calls them; the command itself needs WPF). A fault of a system the configuration
@@ -98,15 +167,7 @@ public class ProgramTests
     [Fact]
     public async Task P6_the_ACARS_report_writes_the_dump_faults_and_CAS_with_their_systems()
     {
-        var bsto = ReleaseCMS.DEMO.BSTO.Model;
-        bsto.SetFIMs(Settings.Default.ListOfFailuresFilePath);
-        await bsto.LoadCAS2ATAAsync(Settings.Default.CasAtaDatabaseFilePath);
-        var dump = Path.Combine(ContainerFixture.NewFolder(), "acars.txt");
-        File.WriteAllBytes(dump, Encoding.Latin1.GetBytes(
-            "\x02QU ANY\r\nFI SU1234/RA-89001\r\nDT DDL MOW 011223 M01\r\nCFR01122310304506#CAS0001230070112800FF1999\r\n\x03"));
-        var messages = (await new AcarsReaderService().ReadAcarsData(dump)).ToArray();
-        var faults = messages.MapAcarsFault().Select(f => new FaultComplexInfo(f, bsto.MsBase)).ToArray();
-        var cas = messages.MapAcarsCas().Select(c => new CASComplexInfo(bsto.CAS2ATA, c)).ToArray();
+        var (dump, messages, faults, cas) = await ReadAcarsDump();
 
         var report = Path.ChangeExtension(dump, ".xlsx");
         void Write(string Method, params object[] Args) =>
@@ -122,7 +183,11 @@ public class ProgramTests
         Assert.Equal(["CFR Faults", "CFR CAS", "file info"], book.Worksheets.Select(w => w.Name));
         var rows = book.Worksheet("CFR Faults").RowsUsed().Skip(1)
            .Select(r => (r.Cell(5).GetString(), r.Cell(6).GetString(), r.Cell(7).GetString(), r.Cell(8).GetString())).ToArray();
-        Assert.Equal([("HYD CENTRAL", "29-11", "112", "29-11-00-810-802\n29-12-00-810-801"), ("{MsID:6553(id:999|#:1)}", "", "255", "")], rows);
+        Assert.Equal([
+                ("HYD CENTRAL", "29-11", "112", "29-11-00-810-802\n29-12-00-810-801"),
+                ("{MsID:6553(id:999|#:1)}", "", "255", ""),
+                ("CPCS", "21-31", "7", "21-31-00-810-801")],
+            rows);
         var alert = book.Worksheet("CFR CAS").Row(2);
         Assert.Equal(("RA-89001", "29", "CAS000123", "HYD 1 LO PRESS"), (alert.Cell(4).GetString(), alert.Cell(5).GetString(), alert.Cell(6).GetString(), alert.Cell(7).GetString()));
     }
