@@ -94,26 +94,6 @@ public class ProgramTests
         Assert.Equal("21, 36", Assert.Single(bsto.CAS2ATA["CABIN ALT"]).Ata);
     }
 
-    /// <summary>
-    /// A dump of two CFR messages, read and made into the ACARS screen's rows with the shipped systems
-    /// configuration, FIM list and CAS-to-ATA map: faults 112 of HYD CENTRAL, 255 of an unknown
-    /// system 0x1999 and 7 of CPCS; alerts CAS000123 (HYD 1 LO PRESS) and CAS000456 (CABIN ALT).
-    /// </summary>
-    private static async Task<(string Dump, AcarsMessage[] Messages, FaultComplexInfo[] Faults, CASComplexInfo[] Cas)> ReadAcarsDump()
-    {
-        var bsto = ReleaseCMS.DEMO.BSTO.Model;
-        bsto.SetFIMs(Settings.Default.ListOfFailuresFilePath);
-        await bsto.LoadCAS2ATAAsync(Settings.Default.CasAtaDatabaseFilePath);
-        var dump = Path.Combine(ContainerFixture.NewFolder(), "acars.txt");
-        static string Message(string Body) => $"\x02QU ANY\r\nFI SU1234/RA-89001\r\nDT DDL MOW 011223 M01\r\n{Body}\r\n\x03";
-        File.WriteAllBytes(dump, Encoding.Latin1.GetBytes(
-            Message("CFR01122310304506#CAS0001230070112800FF1999") + Message("CFR01122312300505#CAS00045600071021")));
-        var messages = (await new AcarsReaderService().ReadAcarsData(dump)).ToArray();
-        return (dump, messages,
-            messages.MapAcarsFault().Select(f => new FaultComplexInfo(f, bsto.MsBase)).ToArray(),
-            messages.MapAcarsCas().Select(c => new CASComplexInfo(bsto.CAS2ATA, c)).ToArray());
-    }
-
     /// <summary>Waits for a search pass (run in the background on each settings change) to give the expected rows.</summary>
     private static async Task AssertEventually<T>(T[] Expected, Func<IEnumerable<T>> Rows)
     {
@@ -126,7 +106,7 @@ public class ProgramTests
     [Fact]
     public async Task P4_the_fault_search_looks_in_the_chosen_fields_and_the_choice_is_saved()
     {
-        var (_, _, faults, _) = await ReadAcarsDump();
+        var (_, _, faults, _) = await ProgramFixture.ReadAcarsDump();
         var model = await Task.Run(() => new FaultsViewModel(faults, "Faults"));
 
         model.FilterSetting.FindString = "CPC";
@@ -151,7 +131,7 @@ public class ProgramTests
     [Fact]
     public async Task P5_the_CAS_search_finds_alerts_by_title_and_ATA()
     {
-        var (_, _, _, cas) = await ReadAcarsDump();
+        var (_, _, _, cas) = await ProgramFixture.ReadAcarsDump();
         var model = await Task.Run(() => new CasViewModel(cas, "CAS"));
 
         model.FilterSetting.FindString = "CABIN";
@@ -167,7 +147,7 @@ public class ProgramTests
     [Fact]
     public async Task P6_the_ACARS_report_writes_the_dump_faults_and_CAS_with_their_systems()
     {
-        var (dump, messages, faults, cas) = await ReadAcarsDump();
+        var (dump, messages, faults, cas) = await ProgramFixture.ReadAcarsDump();
 
         var report = Path.ChangeExtension(dump, ".xlsx");
         void Write(string Method, params object[] Args) =>
