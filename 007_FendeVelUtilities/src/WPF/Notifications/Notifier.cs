@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -26,9 +27,21 @@ public static class Notifier
 {
     private static readonly INotificationManager __Manager = new NotificationManager();
 
-    /// <summary>Shows a toast (the common call; it names no WPF type, so callers load WPF only when it runs).</summary>
-    public static void Show(string message, NotifyType type, string title, TimeSpan? expirationTime) =>
+    /// <summary>
+    /// Shows a toast (the common call, of one to four arguments; it names no WPF type, so its callers
+    /// load without WPF, and in a process without WPF, as the tests', it shows nothing).
+    /// </summary>
+    public static void Show(string message, NotifyType type = NotifyType.Information, string title = null, TimeSpan? expirationTime = null)
+    {
+        if (WpfLoaded) ShowToast(message, type, title, expirationTime);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static void ShowToast(string message, NotifyType type, string title, TimeSpan? expirationTime) =>
         Show(message, type, title, expirationTime, areaName: "");
+
+    /// <summary>Whether WPF runs in this process (a WPF application loads it before anything calls here)</summary>
+    private static bool WpfLoaded => AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework");
 
     /// <summary>
     /// Shows a toast. A null <paramref name="expirationTime"/> closes it after a few seconds. The
@@ -36,9 +49,9 @@ public static class Notifier
     /// </summary>
     public static void Show(
         string message,
-        NotifyType type = NotifyType.Information,
-        string title = null,
-        TimeSpan? expirationTime = null,
+        NotifyType type,
+        string title,
+        TimeSpan? expirationTime,
         string areaName = "",
         NotificationTextTrimType trimType = NotificationTextTrimType.NoTrim,
         uint rowsCount = 2,
@@ -108,7 +121,8 @@ public static class Notifier
     /// <summary>
     /// Shows a progress notice until disposed. It takes reports of (percent, text, title, show the
     /// bar): a null part keeps what is shown, a null percent runs the bar without a value. Its
-    /// <c>Cancel</c> token is cancelled by the cancel button.
+    /// <c>Cancel</c> token is cancelled by the cancel button. Without WPF in the process the notice
+    /// shows nothing.
     /// </summary>
     public static NotifierProgress<(double? Value, string Message, string Title, bool? ShowProgress)> ShowProgressBar(
         string title,
@@ -118,7 +132,9 @@ public static class Notifier
         bool trimText = false,
         uint defaultRowsCount = 1,
         string baseWaitingMessage = "Elapsed time") =>
-        __Manager.ShowProgressBar(title, showCancelButton, showProgress, trimText, defaultRowsCount, baseWaitingMessage);
+        WpfLoaded
+            ? __Manager.ShowProgressBar(title, showCancelButton, showProgress, trimText, defaultRowsCount, baseWaitingMessage)
+            : new(_ => { }, () => { });
 
     private static NotificationType ToNotificationType(NotifyType Type) => Type switch
     {
