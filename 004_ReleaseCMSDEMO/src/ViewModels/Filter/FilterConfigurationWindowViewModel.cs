@@ -861,7 +861,7 @@ namespace ReleaseCMS.DEMO.ViewModels.Filter
                                         continue;
                                     }
 
-                            if(FindByFlightPhase && m.FlightPhase != null && Regular.FindString(FindString.ToLower(), m.FlightPhase.ToString().ToLower())) list.Add(m);
+                            if(FindByFlightPhase && m.FlightPhase != null && Regular.FindString(FindString.ToLower(), m.FlightPhase.GetActivePhases())) list.Add(m);
                             else if(FindByOriginSTName && m.OriginSTName.IsNotNullOrWhiteSpace() && Regular.FindString(FindString.ToLower(), m.OriginSTName.ToLower())) list.Add(m);
                             else if(FindByFilterStatus)
                             {

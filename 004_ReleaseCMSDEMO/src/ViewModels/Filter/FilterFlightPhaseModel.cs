@@ -9,8 +9,7 @@ using BSTO.Domain.Enums;
 namespace ReleaseCMS.DEMO.ViewModels.Filter
 {
     /// <summary>
-    /// Clone relies on MemberwiseClone, so a copy shares the same PhasesFilter list and
-    /// EnableDiasbleAllCommand instance as the original.
+    /// Flight-phase flags of a filter; PhasesFilter follows them, one enum value per flag.
     /// </summary>
     [Serializable]
     public class FilterFlightPhaseModel : ViewModel, ICloneable
@@ -24,7 +23,7 @@ namespace ReleaseCMS.DEMO.ViewModels.Filter
                 // The phase list is updated even when Set sees no change. The Contains checks in
                 // OnFilterValueChanged keep that from adding a duplicate.
                 Set(ref _GateDeparture, value);
-                OnFilterValueChanged(nameof(GateDeparture), value);
+                OnFilterValueChanged(nameof(GateDeparture), value || GateDeparture_5_Minute_after_GateArrival);
             }
         }
 
@@ -128,8 +127,9 @@ namespace ReleaseCMS.DEMO.ViewModels.Filter
         }
 
         /// <summary>
-        /// This flag never calls OnFilterValueChanged, so it never appears in PhasesFilter. It is
-        /// also left untouched by the select/clear-all command.
+        /// Phase 1 (gate departure) 5 minutes after the gate arrival: faults are matched on their
+        /// phase, so it puts GateDeparture into PhasesFilter, as the GateDeparture flag does. It is
+        /// left untouched by the select/clear-all command.
         /// </summary>
         private bool _GateDeparture_5_Minute_after_GateArrival;
         public bool GateDeparture_5_Minute_after_GateArrival
@@ -138,6 +138,7 @@ namespace ReleaseCMS.DEMO.ViewModels.Filter
             set
             {
                 Set(ref _GateDeparture_5_Minute_after_GateArrival, value);
+                OnFilterValueChanged(nameof(GateDeparture), value || GateDeparture);
             }
         }
 
@@ -177,7 +178,13 @@ namespace ReleaseCMS.DEMO.ViewModels.Filter
                 PhasesFilter.Add(phaseState);
         }
 
-        public FilterFlightPhaseModel Clone() => (FilterFlightPhaseModel)MemberwiseClone();
+        /// <summary>A copy of the flags with its own PhasesFilter and command</summary>
+        public FilterFlightPhaseModel Clone() => new()
+        {
+            GateDeparture = GateDeparture, TaxiOut = TaxiOut, InitialTakeOff = InitialTakeOff, TakeOff = TakeOff, Departure = Departure, Cruise = Cruise,
+            Approach = Approach, Landing = Landing, TaxiIn = TaxiIn, GateArrival = GateArrival,
+            GateDeparture_5_Minute_after_GateArrival = GateDeparture_5_Minute_after_GateArrival
+        };
 
         object ICloneable.Clone() => Clone();
 
