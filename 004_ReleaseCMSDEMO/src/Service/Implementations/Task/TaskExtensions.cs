@@ -52,13 +52,15 @@ public static class TaskExtensions
             var perc = ready_counter++ * 100 / total;
             progress?.Report((perc, default, $"Task for ATA {task.ATA}", true));
 
-            var i = 1;
             foreach (var group in sorted)
             {
+                // The "NA" group is there even with no record: a filter without filters would pass every fault.
+                if (group.Tasks.Count == 0) continue;
                 cancel.ThrowIfCancellationRequested();
                 progress?.Report((default, $"Task {group.TaskNo}", default, true));
 
                 var taskFilter = new TaskFilter($"{task.ATA} - {group.TaskNo}");
+                var i = 1;
                 foreach (var filter in group.Tasks)
                 {
                     cancel.ThrowIfCancellationRequested();
@@ -67,7 +69,7 @@ public static class TaskExtensions
                     {
                         FaultID = filter.Data.Cms.FaultID,
                         MSName = filter.Data.Cms.Source,
-                        FilterID = i
+                        FilterID = i++
                     });
                 }
                 Result.Add(taskFilter);

@@ -78,7 +78,7 @@ public class TaskService : ITaskService
         progress.Report((null, "Reading from default data", default, true));
         var tasks = ReadTasksDataBaseFromFile(FilePath, progress, progress.Cancel)?.ToArray();
 
-        if(GenerateTasks)
+        if(GenerateTasks && tasks is not null)
         {
             // Cancellation here propagates out of this method as an exception, while cancellation
             // during reading is caught and turned into a notification.
@@ -127,7 +127,7 @@ public class TaskService : ITaskService
                 // dash, GetSystemName returns an empty string.
                 var reduce_systemName = full_systemName.Length == 2 
                     ? full_systemName[1].Trim(' ') 
-                    : GetSystemName(full_systemName);
+                    : GetSystemName(full_systemName).Trim(' ');
 
                 task.ATA                            = full_ata_number;
                 task.SystemName                     = reduce_systemName;
@@ -171,13 +171,13 @@ public class TaskService : ITaskService
                     string[] task_description;
                     if(row.Cell(5).IsMerged())
                         task_description = sheet.MergedRanges.First(r => r.Contains($"E{row_number}")).FirstRow().Cell(1)
-                           .GetString().Split('\r')
+                           .GetString().Split(new[] { '\r', '\n' })
                            .Select(t => t.Trim(new[] { '\n', '\r' }))
                            .Where(t => t.IsNotNullOrWhiteSpace())
                            .ToArray();
                     else
                         task_description = row.Cell(5).GetString()
-                           .Split('\r')
+                           .Split(new[] { '\r', '\n' })
                            .Select(t => t.Trim(new[] { '\n', '\r' }))
                            .Where(t => t.IsNotNullOrWhiteSpace())
                            .ToArray();
@@ -196,7 +196,8 @@ public class TaskService : ITaskService
                         {
                             Cms = new()
                             {
-                                FaultID = row.Cell(6).GetValue<int>(),
+                                // A blank or non-integer ID gives 0, a task of no fault
+                                FaultID = row.Cell(6).TryGetValue<int>(out var fault_id) ? fault_id : 0,
                                 TroubleshootingText = row.Cell(7).GetString(),
                                 Source = source,
                                 SystemCode = row.Cell(9).GetString()
