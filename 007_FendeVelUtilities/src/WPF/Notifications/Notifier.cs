@@ -30,6 +30,11 @@ public static class Notifier
     public static void Show(string message, NotifyType type, string title, TimeSpan? expirationTime) =>
         Show(message, type, title, expirationTime, areaName: "");
 
+    /// <summary>Shows a toast (the common calls, likewise naming no WPF type).</summary>
+    public static void Show(string message, NotifyType type) => Show(message, type, null, null);
+
+    public static void Show(string message, NotifyType type, string title) => Show(message, type, title, null);
+
     /// <summary>
     /// Shows a toast. A null <paramref name="expirationTime"/> closes it after a few seconds. The
     /// toast goes to the screen, whatever <paramref name="areaName"/> is given.
