@@ -17,10 +17,9 @@ internal class ReportFaultTask
     {
         _Task = task;
 
-        // Parts are joined with a newline and a space, e.g. "A\n B". Aggregate without a seed
-        // throws on an empty sequence, so TaskNo and TaskDescription need at least one entry.
-        TaskNo = task.TaskNo.Aggregate((current, next) => current + "\n " + next);
-        Description = task.TaskDescription.Aggregate((current, next) => current + "\n " + next);
+        // Parts are joined with a newline and a space, e.g. "A\n B"; none give an empty string.
+        TaskNo = task.NumsFormatedRow;
+        Description = task.DescriptionsFormatedRow;
 
         Data = task.Data;
 

@@ -38,13 +38,12 @@ public static class FaultsFilter
                            .Filters
                            .Where(f => f.FilterStatus)
                            .ToArray();
-                        // Pairs every fault with every active filter, so a fault is added once per
-                        // filter it matches and may appear several times. Output follows fault
-                        // order.
+                        // Pairs every fault with every active filter; a fault that several filters
+                        // match is kept once. Output follows fault order.
                         new_list_faults.AddRange(faults_data
                            .SelectMany(fault => filters_find, (fault, filter) => new { fault, filter })
                            .Where(a => FindFaultInFilter(a.fault, a.filter, cancel))
-                           .Select(a => a.fault));
+                           .Select(a => a.fault).Distinct());
                     }
                     catch (OperationCanceledException)
                     {

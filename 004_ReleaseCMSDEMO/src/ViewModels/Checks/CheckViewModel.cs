@@ -248,10 +248,9 @@ public class CheckViewModel : ViewModel
     /// <summary>Добавить в проверку все задачи по фильтру</summary>
     private void OnAddAllTaskCommandExecuted()
     {
-        // Adds only the tasks that pass the current filter, but then empties the whole
-        // not-included list.
+        // Adds the tasks that pass the current filter; the others stay in the not-included list.
         Check.TaskNames.AddRange(NotIncludingTask);
-        _NotIncludedTask.Clear();
+        _NotIncludedTask.RemoveAll(Check.TaskNames.Contains);
         NotIncludingTask.Clear();
     }
 

@@ -315,7 +315,7 @@ namespace ReleaseCMS.DEMO.ViewModels.Checks
 
         private static void OnOpenCheckResultWindowCommandExecuted(CheckViewModel task)
         {
-            task.Tasks.OpenFullResultWindowCommand.Execute(null);
+            task.Tasks?.OpenFullResultWindowCommand.Execute(null);
         }
 
 
@@ -408,13 +408,14 @@ namespace ReleaseCMS.DEMO.ViewModels.Checks
         #region Methods
 
         /// <summary>
-        /// Each file in Check.ChecksPath becomes one check, named after the file name without its
-        /// extension. The order is whatever the enumeration returns.
+        /// Each .check file in Check.ChecksPath becomes one check, named after the file name without
+        /// its extension. The order is whatever the enumeration returns.
         /// </summary>
         private void GetAllChecks()
         {
             var checkViewModels = Directory
                 .EnumerateFiles(Check.ChecksPath)
+                .Where(f => Path.GetExtension(f) == Check.FileExtension)
                 .Select(group_name => new CheckViewModel(Faults, _ScriptFileName, new FileInfo(group_name).GetFileNameWithoutExtension(), _KnownTask))
                 .ToArray();
             Checks = new(checkViewModels);

@@ -196,6 +196,7 @@ public class ReportTemplateViewModel : ViewModel
     {
         IsModalVisible = false;
         NewTemplateName = string.Empty;
+        IsNameEdit = null;
     }
 
     public ICommand CreateNewTemplateCommand { get; }

@@ -483,7 +483,7 @@ public class TaskFiltersViewModel : MathCore.ViewModels.ViewModel
         {
             Title = "Save task: " + task.Name,
             Filter = "Excel Files (*.xlsx)|*.xlsx",
-            FileName = $"Task report {task.Name} {date.ToShortDateString()} {date.ToShortTimeString().Replace(':', '.')}",
+            FileName = $"Task report {task.Name} {date.ToShortDateString()} {date.ToShortTimeString().Replace(':', '.')}".GetValidFileName('_'),
             InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
             RestoreDirectory = true,
             DefaultExt = ".xlsx",
