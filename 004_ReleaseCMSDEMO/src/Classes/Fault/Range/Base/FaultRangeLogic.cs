@@ -31,7 +31,7 @@ namespace ReleaseCMS.DEMO.Classes.Fault.Range.Base
     {
         #region LogicData
 
-        public ObservableCollection<RangeSimpleAta> SimpleAtaList { get; set; }
+        public ObservableCollection<RangeSimpleAta> SimpleAtaList { get; set; } = new();
         public ObservableCollection<RangeAtaLogic> AtaLogic { get; set; } = new();
         public ObservableCollection<RangePractics> PracticeRange { get; set; } = new();
         public int TimePeriod { get; set; } = 30;
@@ -153,10 +153,8 @@ namespace ReleaseCMS.DEMO.Classes.Fault.Range.Base
             IEnumerable<FaultComplexInfo> CurrentFlightFaults = null)
         {
             var faults = AllFaults.ToArray();
-            // The window compares time of day only, so a fault at 23:59:50 and an alert at
-            // 00:00:10 are 86380 seconds apart, not 20, and fall outside a 30-second window.
             return (CurrentFlightFaults is null ? GetCurrentFlightsFaults(faults, Cas.Header).ToArray() : CurrentFlightFaults.ToArray())
-                .Where(fault => Math.Abs(fault.Time.TimeOfDay.TotalSeconds - Cas.Time.TimeOfDay.TotalSeconds) <= TimePeriod)
+                .Where(fault => Math.Abs((fault.Time - Cas.Time).TotalSeconds) <= TimePeriod)
                 .Select(fault => GetFaultRange(faults, Cas, fault));
         }
 
@@ -179,13 +177,10 @@ namespace ReleaseCMS.DEMO.Classes.Fault.Range.Base
             // if that list is empty.
             if(fault_ranges.Count == 0 ) return result;
 
-            // Ranges 5 and above are taken here, so a range-5 fault is also added again by the
-            // 4-or-5 filter below and can appear twice in the result.
             var range_practic_3 = fault_ranges.Where(f => f.Range >= 5).ToArray();
             if (range_practic_3.Length != 0) result.AddRange(range_practic_3);
 
-            // This filter overlaps the one above on range 5; the result list is not deduplicated.
-            var range_4 = fault_ranges.Where(f => f.Range == 5 || f.Range == 4).ToArray();
+            var range_4 = fault_ranges.Where(f => f.Range == 4).ToArray();
 
             if (range_4.Length != 0) result.AddRange(range_4);
 
@@ -254,10 +249,9 @@ namespace ReleaseCMS.DEMO.Classes.Fault.Range.Base
 
         private static bool CheckSimpleAta(IEnumerable<RangeSimpleAta> simple, string current, string system)
         {
-            // A chapter group matches only when both values are the same member of the group, so
-            // it adds nothing beyond plain equality of the two strings.
+            // Two chapters of one group count as the same chapter.
             return simple.Any(ata =>
-                ata.Values.Any(v => current == v && system == v));
+                ata.Values.Contains(current) && ata.Values.Contains(system));
         }
 
         private static bool CheckSimpleAta(IEnumerable<IEnumerable<string>> simple, string current, string system)
@@ -287,7 +281,7 @@ namespace ReleaseCMS.DEMO.Classes.Fault.Range.Base
             var IsOriginByAta = CheckOriginByAta(CurrentFault, Cas);
             var HasLogic = CheckLogic(CurrentFault, faults, fault_ata);
             var IsInBestPractice = this.IsInBestPractice(CurrentFault, faults, Cas.Title);
-            var IsInTimePeriod = Math.Abs(CurrentFault.Time.TimeOfDay.TotalSeconds - Cas.Time.TimeOfDay.TotalSeconds) <= TimePeriod;
+            var IsInTimePeriod = Math.Abs((CurrentFault.Time - Cas.Time).TotalSeconds) <= TimePeriod;
 
             var result = new FaultRange(CurrentFault,
                 IsInTimePeriod, 
@@ -336,9 +330,8 @@ namespace ReleaseCMS.DEMO.Classes.Fault.Range.Base
             if (ata_logic is null) return false;
             var blocks = ata_logic.RangeLogics.Where(l => l.FaultList.Contains(CurrentFault.Fault.FaultID));
             // Dependency blocks are looked up across all chapters by block name, so a block named
-            // in another chapter's sheet can satisfy the dependency; ToDictionary throws if two
-            // blocks share a name.
-            var all_blocks = BSTO.RangeLogic.AtaLogic.SelectMany(l => l.RangeLogics).ToDictionary(b => b.BlockName);
+            // in another chapter's sheet (or any of several blocks of one name) can satisfy it.
+            var all_blocks = AtaLogic.SelectMany(l => l.RangeLogics).ToLookup(b => b.BlockName);
 
             return blocks.Any(block =>
             {
@@ -347,10 +340,7 @@ namespace ReleaseCMS.DEMO.Classes.Fault.Range.Base
 
                 foreach (var required_block in block.Dependences.Where(b => b != block.BlockName))
                 {
-                    if (all_blocks.TryGetValue(required_block, out var b))
-                    {
-                        if (b.FaultList.Any(current_flight_faults_hash.Contains)) return true;
-                    }
+                    if (all_blocks[required_block].Any(b => b.FaultList.Any(current_flight_faults_hash.Contains))) return true;
                 }
 
                 return false;

@@ -52,9 +52,9 @@ public class RangeAtaLogic : INamedElement, INotifyPropertyChanged
     {
         if (sheet is null)
             throw new ArgumentNullException(nameof(sheet), "Sheet can't be null");
-        // Strips any leading or trailing Latin or Cyrillic A and T characters, so sheet "ATA21"
-        // gives "21".
-        AtaName = sheet.Name.Trim('A', 'T', 'А', 'Т');
+        // Strips any leading or trailing Latin or Cyrillic A and T characters and spaces, so sheet
+        // "ATA21" or "ATA 21" gives "21".
+        AtaName = sheet.Name.Trim('A', 'T', 'А', 'Т', ' ');
         foreach (var row in sheet.RowsUsed())
         {
             // Row 1 is the header.
