@@ -68,12 +68,13 @@ public class OpenXmlWriterHelper
     }
 
     /// <summary>
-    /// Row attributes for an outline level: none for level 0; otherwise the row is put on that
-    /// level and hidden, so the group starts collapsed under the row above it.
+    /// Attributes of row RowIndex on an outline level: its index (OpenXmlWriter.WriteStartElement
+    /// writes the attributes given in place of the row's own), and for a level above 0 that level
+    /// and hidden, so the group starts collapsed under the row above it.
     /// </summary>
-    public IEnumerable<OpenXmlAttribute> GetCollapsedAttributes(int OutlineLevel) => OutlineLevel <= 0
-        ? []
-        : [new("outlineLevel", string.Empty, OutlineLevel.ToString()), new("hidden", string.Empty, "1")];
+    public IEnumerable<OpenXmlAttribute> GetCollapsedAttributes(int OutlineLevel, uint RowIndex) => OutlineLevel <= 0
+        ? [new("r", string.Empty, RowIndex.ToString())]
+        : [new("r", string.Empty, RowIndex.ToString()), new("outlineLevel", string.Empty, OutlineLevel.ToString()), new("hidden", string.Empty, "1")];
 
     /// <summary>A merge over columns StartColumn to EndColumn (1-based, inclusive) in one row.</summary>
     public MergeCell MergeCells(int StartColumn, uint Row, int EndColumn) => MergeCells(StartColumn, Row, EndColumn, Row);

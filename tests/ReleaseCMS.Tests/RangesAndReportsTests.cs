@@ -16,12 +16,14 @@ using ReleaseCMS.DEMO.Classes.Fault.Range;
 using ReleaseCMS.DEMO.Classes.Fault.Range.Base;
 using ReleaseCMS.DEMO.Classes.MS_Info;
 using ReleaseCMS.DEMO.Properties;
+using ReleaseCMS.DEMO.Report.Base;
 using ReleaseCMS.DEMO.Service.Implementations.Range;
+using ReleaseCMS.DEMO.ViewModels.CasFault;
 
 namespace ReleaseCMS.Tests;
 
 /// <summary>
-/// The fault ranges behind a CAS alert (P13), over faults and alerts of one
+/// The fault ranges behind a CAS alert (P13) and the BSTO report (P14), over faults and alerts of one
 /// ACARS flight made through the ACARS constructors. The loading of the databases (LoadingRangeLogicData,
 /// RangePracticsService.LoadDataFromExcel) names WPF types (App, the toasts), so its parts are called.
 /// </summary>
@@ -146,5 +148,44 @@ public class RangesAndReportsTests
             Cas("CAS000123", "HYD 1 LO PRESS", "29", midnight.AddSeconds(-5))));
 
         Assert.True(range.Time);
+    }
+
+    // P14: the BSTO report's sheets: faults; CAS with their ranged faults grouped (collapsed) under
+    // them; the CAS-and-faults list, each CAS with its ranged faults
+    [Fact]
+    public async Task P14_the_BSTO_report_writes_the_faults_the_CAS_with_their_ranges_and_the_CAS_fault_list()
+    {
+        var (cpcs, bleed) = (Fault(7, 0x1021, -5), Fault(15, 0x1036, 10));
+        var cas = Cas("CAS000456", "CABIN ALT", "21, 36");
+        cas.RangeCasFaults = [new FaultRange(cpcs, true, true, false, false, true, false)];
+        CASFaultViewModel Item(string Type, object Value) => (CASFaultViewModel)Activator.CreateInstance(
+            typeof(CASFaultViewModel).Assembly.GetType("ReleaseCMS.DEMO.ViewModels.CasFault." + Type)!, Value)!;
+        var file = Path.Combine(ContainerFixture.NewFolder(), "BSTO.xlsx");
+
+        Assert.True(await ReleaseCMS.DEMO.BSTO.Report.GetReport(file, new BstoReportModel
+        {
+            Faults = [cpcs, bleed],
+            CAS = [cas],
+            CasFaults = [Item("CASFaultFaultViewModel", cpcs), Item("CASFaultCASViewModel", cas), Item("CASFaultFaultViewModel", bleed)],
+        }, WriteTask: true, RangeCas: true, Notifi: false));
+
+        using var book = new XLWorkbook(file);
+        Assert.Equal(["Faults", "Cas", "CasFaults"], book.Worksheets.Select(s => s.Name));
+        var faults = book.Worksheet("Faults");
+        Assert.Equal([("CPCS", "21-31", "7"), ("BLEED", "36-11", "15")],
+            faults.RowsUsed().Skip(1).Select(r => (r.Cell(10).GetString(), r.Cell(11).GetString(), r.Cell(12).GetString())));
+
+        (int, bool, string)[] Outline(IXLWorksheet Sheet, int Column) =>
+            Sheet.RowsUsed().Select(r => (r.OutlineLevel, r.IsHidden, r.Cell(Column).GetString())).ToArray();
+        var cas_sheet = book.Worksheet("Cas");
+        Assert.Equal("A1:U1", cas_sheet.AutoFilter.Range.RangeAddress.ToString());
+        Assert.Equal(("3", "21, 36", "CABIN ALT"), (cas_sheet.Cell(2, 1).GetString(), cas_sheet.Cell(2, 10).GetString(), cas_sheet.Cell(2, 12).GetString()));
+        Assert.Equal([(0, false, "Max Range"), (0, false, "3"), (1, true, "Range"), (1, true, "3"), (1, true, "")], Outline(cas_sheet, 1));
+        Assert.Equal("Условия:", cas_sheet.Cell(5, 3).GetString());
+
+        var list = book.Worksheet("CasFaults");
+        Assert.Equal([(0, false, "Тип"), (0, false, "Fault"), (0, false, "CAS"), (1, true, "Range"), (1, true, "3"), (1, true, ""), (0, false, "Fault")],
+            Outline(list, 1));
+        Assert.Equal(("7", "CABIN ALT", "15"), (list.Cell(2, 10).GetString(), list.Cell(3, 11).GetString(), list.Cell(7, 10).GetString()));
     }
 }

@@ -150,6 +150,7 @@ namespace ReleaseCMS.DEMO.Report.Base
 
             var faults = Model.Faults?.ToArray();
             var cases = Model.CAS?.ToArray();
+            var cas_faults = Model.CasFaults?.ToArray();
 
             var row_index = 1U;
             var first_column_index = 1;
@@ -169,7 +170,7 @@ namespace ReleaseCMS.DEMO.Report.Base
 
             workbookpart.Workbook = new Workbook();
 
-            // Each sheet is written at most once, so the fixed SheetId values 1 and 2 never
+            // Each sheet is written at most once, so the fixed SheetId values 1 to 3 never
             // collide.
             var sheets = workbookpart.Workbook.AppendChild(new Sheets());
 
@@ -294,8 +295,8 @@ namespace ReleaseCMS.DEMO.Report.Base
                     MergedCells.AddRange(_MergedCells);
                     writer.WriteEndElement();
 
-                    // The filter on the CAS header row covers columns 1 to 20.
-                    writer.SetFilter(helper, SheetName, 1, 20, row_index, row_index);
+                    // The filter covers the CAS header row: 20 columns, 21 with the range column.
+                    writer.SetFilter(helper, SheetName, 1, RangeCas ? 21 : 20, row_index, row_index);
 
                     if (MergedCells.Count > 0)
                         writer.SetMergedList(MergedCells);
@@ -304,6 +305,28 @@ namespace ReleaseCMS.DEMO.Report.Base
 
                     writer.Close();
                 }
+            }
+
+            if (cas_faults is not null)
+            {
+                Progress?.Report((percent: null, title: "Создание таблицы CasFaults", msg: null, visible: true));
+
+                var SheetName = "CasFaults";
+                var worksheet_part = workbookpart.AddNewPart<WorksheetPart>();
+                sheets.Append(new Sheet { Id = workbookpart.GetIdOfPart(worksheet_part), SheetId = 3, Name = SheetName });
+
+                using var writer = OpenXmlWriter.Create(worksheet_part);
+                writer.WriteStartElement(new Worksheet());
+                writer.SetGrouping();
+                writer.SetWidth([(1, 2, 7), (3, 10, 11), (11, 11, 40)]);
+                writer.WriteStartElement(new SheetData());
+                WriteCasFaults(writer, helper, first_column_index, row_index, cas_faults, out var MergedCells, WriteTask, RangeCas, Progress: Progress, Cancel: Cancel);
+                writer.WriteEndElement();
+                writer.SetFilter(helper, SheetName, 1, 11, row_index, row_index);
+                if (MergedCells.Count > 0)
+                    writer.SetMergedList(MergedCells);
+                writer.WriteEndElement();//Worksheet/End
+                writer.Close();
             }
 
             return true;
@@ -408,7 +431,7 @@ namespace ReleaseCMS.DEMO.Report.Base
         //Шапка
         private static uint WriteFaultHeader(OpenXmlWriter writer, OpenXmlWriterHelper helper, int first_column_index, uint row_index, uint StyleIndex = 28, bool IsRange = false)
         {
-            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 1 : 0));
+            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 1 : 0, row_index));
 
             if (IsRange)
                 writer.Add(helper, "Range", first_column_index++, row_index, StyleIndex);//Condition Range
@@ -472,7 +495,7 @@ namespace ReleaseCMS.DEMO.Report.Base
             var column_index = first_column_index;
             // The level passed for the collapse attributes rises with nesting depth: 0 for a
             // top-level fault and 1 for a fault listed under a CAS range.
-            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(RangeFault is null ? 0 : 1));
+            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(RangeFault is null ? 0 : 1, row_index));
             if (RangeFault is not null)
             {
                 // Ranges 0 and 1 share one style. Any value above 4, or below 0, falls through to
@@ -522,7 +545,7 @@ namespace ReleaseCMS.DEMO.Report.Base
             var column_distance = first_column_index + 2;
             if (RangeFault is not null)
             {
-                writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(1));
+                writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(1, row_index));
                 writer.Add(helper, "Условия:", column_distance++, row_index, FaultCellStyleIndex);
                 writer.Add(helper, "Время", column_distance++, row_index, FaultCellStyleIndex);
                 writer.Add(helper, RangeFault.Time ? "+" : "-", column_distance++, row_index, FaultCellStyleIndex);
@@ -559,6 +582,71 @@ namespace ReleaseCMS.DEMO.Report.Base
             return row_index;
         }
 
+        /// <summary>
+        /// Writes the header and a row for each CAS or fault of the combined list, in its order (the
+        /// columns of CASFaultViewModel). As on the other two sheets, a CAS is followed by its ranged
+        /// faults when RangeCas is set, and a fault by its tasks when WriteTask is set.
+        /// </summary>
+        private uint WriteCasFaults(
+            OpenXmlWriter writer,
+            OpenXmlWriterHelper helper,
+            int first_column_index,
+            uint row_index,
+            CASFaultViewModel[] Items,
+            out List<MergeCell> MergedCells,
+            bool WriteTask,
+            bool RangeCas,
+            uint HeaderStyleIndex = 26,
+            uint DataStyleIndex = 9,
+            IProgress<(double? percent, string? title, string? msg, bool? visible)>? Progress = null,
+            CancellationToken Cancel = default)
+        {
+            MergedCells = new();
+            writer.WriteStartElement(new Row { RowIndex = row_index });
+            var column_index = first_column_index;
+            foreach (var header in new[] { "Тип", "#", "Дата", "Время", "Leg Id", "Flight No", "А/п взлёта", "А/п посадки", "АТА", "ID Отказа", "Текст отказа" })
+                writer.Add(helper, header, column_index++, row_index, HeaderStyleIndex);
+            writer.WriteEndElement();
+            row_index++;
+
+            for (var i = 0; i < Items.Length; i++)
+            {
+                Cancel.ThrowIfCancellationRequested();
+                Progress?.Report((percent: (double)(i * 100 / Items.Length), null, null, visible: true));
+                var item = Items[i];
+                writer.WriteStartElement(new Row { RowIndex = row_index });
+                column_index = first_column_index;
+                writer.Add(helper, item.ItemType, column_index++, row_index, DataStyleIndex);
+                writer.Add(helper, $"{item.ID}", column_index++, row_index, DataStyleIndex, CellValues.Number);
+                writer.Add(helper, item.Time.Date.ToString("yy.MM.dd"), column_index++, row_index, DataStyleIndex);
+                writer.Add(helper, item.Time.ToString("HH:mm:ss"), column_index++, row_index, DataStyleIndex);
+                writer.Add(helper, item.LegID, column_index++, row_index, DataStyleIndex, CellValues.Number);
+                writer.Add(helper, item.TailNumber, column_index++, row_index, DataStyleIndex);
+                writer.Add(helper, item.Takeoff, column_index++, row_index, DataStyleIndex);
+                writer.Add(helper, item.Landing, column_index++, row_index, DataStyleIndex);
+                writer.Add(helper, item.ATA, column_index++, row_index, DataStyleIndex);
+                writer.Add(helper, item.FaultID, column_index++, row_index, DataStyleIndex, CellValues.Number);
+                writer.Add(helper, item.FailText, column_index, row_index, DataStyleIndex);
+                writer.WriteEndElement();
+                row_index++;
+
+                if (RangeCas && item.Item is CASComplexInfo { RangeCasFaults.Count: > 0 } cas)
+                {
+                    row_index = WriteFaults(writer, helper, first_column_index, row_index, null, cas.RangeCasFaults, out var MergedFaultCells, true, FaultsHeaderStyle: 28);
+                    MergedCells.AddRange(MergedFaultCells);
+                }
+                else if (WriteTask && item.Item is FaultComplexInfo fault)
+                    foreach (var task in fault.Tasks)
+                    {
+                        row_index = WriteFaultTaskHeaderRow(writer, helper, first_column_index, row_index, out var MergedHeaderCells);
+                        MergedCells.AddRange(MergedHeaderCells);
+                        row_index = WriteFaultTaskData(writer, helper, first_column_index, row_index, task, out var MergedTaskCells);
+                        MergedCells.AddRange(MergedTaskCells);
+                    }
+            }
+            return row_index;
+        }
+
         #region Task
         /// <summary>
         /// Writes the task caption row. The merges here (2, 4, 2, 2 and 3 columns wide) must line
@@ -569,7 +657,7 @@ namespace ReleaseCMS.DEMO.Report.Base
             MergedCells = new();
             var column_index = first_column_index;
             // Task rows sit one level deeper than the fault they belong to.
-            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 2 : 1));
+            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 2 : 1, row_index));
             MergedCells.Add(helper.MergeCells(column_index, row_index, column_index + 1, row_index));
             writer.Add(helper, "Task", column_index, row_index, TaskHeaderStyleIndex);
 
@@ -629,7 +717,7 @@ namespace ReleaseCMS.DEMO.Report.Base
         {
             MergedCells = new();
             var column_index = first_column_index;
-            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 2 : 1));
+            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 2 : 1, row_index));
             // The task number cell is merged downward over the whole six-row block: row_index to
             // row_index + 5.
             MergedCells.Add(helper.MergeCells(column_index, row_index, column_index + 1, row_index + 5));
@@ -678,7 +766,7 @@ namespace ReleaseCMS.DEMO.Report.Base
             // only when first_column_index is 1. The cells to its left are filled with empty cells
             // because the number merge covers them.
             column_index = 3;
-            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 2 : 1));
+            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 2 : 1, row_index));
             writer.PrintEmptyCells(helper, first_column_index, column_index - 1, row_index);
 
             // The "Описание" label and the description text both merge down over this row and the
@@ -764,7 +852,7 @@ namespace ReleaseCMS.DEMO.Report.Base
         {
             var results = new List<MergeCell>();
             var column_index = first_column_index;
-            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 2 : 1));
+            writer.WriteStartElement(new Row { RowIndex = row_index }, helper.GetCollapsedAttributes(IsRange ? 2 : 1, row_index));
             // Fills from the block's base column up to just before the data start. This sits under
             // the merged number, label and description cells above.
             writer.PrintEmptyCells(helper, base_start_column, column_index - 1, row_index);
