@@ -147,7 +147,7 @@ public class TaskFiltersAndChecksTests
     }
 
     // The task report of a task filter and the check report of two, from the shipped templates (the
-    // report commands hand these a progress notice, which needs WPF): the standard template lists the
+    // report commands ask for the file, which needs WPF): the standard template lists the
     // task, its filters, its faults and their tasks (a task record without a task number included);
     // a task without faults gets the empty template
     [Fact]
@@ -168,14 +168,10 @@ public class TaskFiltersAndChecksTests
         none.Filter.Filters.Add(new FilterConfigurationModel { FaultID = 999 });
         await hyd.EnableFilter(faults);
         await none.EnableFilter(faults);
-        IProgress<(double?, string, string, bool?)> progress = new Progress<(double?, string, string, bool?)>();
-        Task<bool> Report(string Method, string File, object Tasks) => (Task<bool>)typeof(TaskReport).GetMethod(Method, Private)!
-            .Invoke(null, [File, TaskReport.StandardTemplateFilePath, Tasks, "Demo", progress, CancellationToken.None])!;
-
         var task_report = Path.ChangeExtension(dump, ".task.xlsx");
-        Assert.True(await Report("ExcelExportAsync", task_report, hyd));
+        Assert.True(await TaskReport.InitExportAsync(task_report, TaskReport.StandardTemplateFilePath, hyd, "Demo"));
         var check_report = Path.ChangeExtension(dump, ".check.xlsx");
-        Assert.True(await Report("GetMultyTaskReport", check_report, new[] { hyd, none }));
+        Assert.True(await TaskReport.InitMultyExportAsync(check_report, TaskReport.StandardTemplateFilePath, [hyd, none], "Demo"));
 
         using (var book = new XLWorkbook(task_report))
         {
