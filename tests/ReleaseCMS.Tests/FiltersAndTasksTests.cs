@@ -20,7 +20,9 @@ namespace ReleaseCMS.Tests;
 /// The program's (004) filter sets (P8) and task database (P11) on the paths that run without WPF.
 /// The task tests write the task cache, task filters and checks into the folders of the settings
 /// (under the test output folder) and remove what they wrote.
+/// Runs apart from the other class of the "Program folders" collection, which reads those folders.
 /// </summary>
+[Collection("Program folders")]
 public class FiltersAndTasksTests
 {
     private sealed class NoProgress : IProgress<(double?, string, string, bool?)>

@@ -79,13 +79,12 @@ public class ProgramTests
         Assert.Throws<NotSupportedException>(() => new BSTO_Script(new FileInfo(path)).Read());
     }
 
-    // P3: at start the model reads the systems configuration, the main window adds the FIM list and the CAS-to-ATA map
+    // P3: at start the model reads the systems configuration, the main window adds the FIM list and the
+    // CAS-to-ATA map (ProgramFixture.StartedModel, as MainWindow.InitializeAsync does)
     [Fact]
     public async Task P3_at_start_the_systems_configuration_FIM_list_and_CAS_to_ATA_map_are_loaded()
     {
-        var bsto = ReleaseCMS.DEMO.BSTO.Model;
-        bsto.SetFIMs(Settings.Default.ListOfFailuresFilePath);
-        await bsto.LoadCAS2ATAAsync(Settings.Default.CasAtaDatabaseFilePath);
+        var bsto = await ProgramFixture.StartedModel;
 
         var hydraulic = bsto.MsBase[MS_ID.HydraulicCentral];
         Assert.Equal(("HYD CENTRAL", "29-11"), (hydraulic.Name, hydraulic.FIMCode));

@@ -30,14 +30,7 @@ namespace ReleaseCMS.Tests;
 public class RangesAndReportsTests
 {
     /// <summary>The model's systems configuration (the shipped one) with the FIM list</summary>
-    private static readonly MS_Base __MsBase = LoadMsBase();
-
-    private static MS_Base LoadMsBase()
-    {
-        var bsto = ReleaseCMS.DEMO.BSTO.Model;
-        bsto.SetFIMs(Settings.Default.ListOfFailuresFilePath);
-        return bsto.MsBase;
-    }
+    private static readonly MS_Base __MsBase = ProgramFixture.StartedModel.Result.MsBase;
 
     private static readonly DateTime __Time = new(2023, 12, 1, 8, 45, 20);
 

@@ -18,7 +18,9 @@ namespace ReleaseCMS.Tests;
 /// Task filters (P9), checks (P10), report templates (P12) and the task and check reports, on the paths
 /// that run without WPF. Checks and templates live in the program's folders (Settings-relative), so each
 /// test names its own files uniquely and removes them.
+/// Runs apart from the other class of the "Program folders" collection, which reads those folders.
 /// </summary>
+[Collection("Program folders")]
 public class TaskFiltersAndChecksTests
 {
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
