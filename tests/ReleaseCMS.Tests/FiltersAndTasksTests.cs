@@ -164,6 +164,28 @@ public class FiltersAndTasksTests
         }
     }
 
+    // P11: read again with the cache deleted, a task filter holds its workbook filters once
+    [Fact]
+    public async Task A_task_workbook_read_again_gives_each_task_filter_its_filters_once()
+    {
+        var workbook = WriteWorkbook(Path.Combine(ContainerFixture.NewFolder(), "tasks.xlsx"), "ATA 32", "ATA 32 - Landing gear",
+            ["", "", "", "32-41-00-710-801", "Test of the brakes", 3, "", "BSCU"],
+            ["", "", "", "32-41-00-710-801", "Test of the brakes", 4, "", "BSCU"]);
+        try
+        {
+            await new TaskService().ReadTaskDataBaseFromFileAndSaveAfterAsync(workbook, true);
+            File.Delete(Settings.Default.TasksDataFilePath);
+            await new TaskService().ReadTaskDataBaseFromFileAndSaveAfterAsync(workbook, true);
+
+            XmlSerializer<FilterConfigurationWindowViewModel>.Deserialize(Assert.Single(GeneratedFor("32").Filters), out var filter);
+            Assert.Equal([(1, 3), (2, 4)], filter.Filters.Select(f => (f.FilterID, f.FaultID ?? -1)));
+        }
+        finally
+        {
+            RemoveGenerated("32");
+        }
+    }
+
     // P11: a task workbook that is not there gives no tasks, and no task filters are made of none
     [Fact]
     public async Task Without_a_task_workbook_the_import_gives_no_tasks_and_does_not_fail()

@@ -1,4 +1,6 @@
 using System.Data;
+using System.Globalization;
+using System.IO.Compression;
 using System.Reflection;
 using System.Text;
 
@@ -79,6 +81,24 @@ public class ProgramTests
         Assert.Throws<NotSupportedException>(() => new BSTO_Script(new FileInfo(path)).Read());
     }
 
+    // P2: the program starts in Russian; the script's DOUBLE values are written with a point
+    [Fact]
+    public void Script_numbers_are_read_whatever_the_UI_culture()
+    {
+        var path = Path.Combine(ContainerFixture.NewFolder(), "double.script");
+        File.WriteAllLines(path, ["CREATE MEMORY TABLE PUBLIC.T(V DOUBLE)", "INSERT INTO T VALUES(612.5)", "INSERT INTO T VALUES(6.125E2)"]);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+        try
+        {
+            Assert.Equal([612.5, 612.5], new BSTO_Script(new FileInfo(path)).Read().Tables["T"]!.Rows.Cast<DataRow>().Select(r => r.Field<double>("V")));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     // P3: at start the model reads the systems configuration, the main window adds the FIM list and the
     // CAS-to-ATA map (ProgramFixture.StartedModel, as MainWindow.InitializeAsync does)
     [Fact]
@@ -91,6 +111,19 @@ public class ProgramTests
         Assert.Equal(["29-11-00-810-802", "29-12-00-810-801"], hydraulic.FaultsDict[112].FIMs.Select(f => f.FIMStr));
         Assert.Equal("HSCU", hydraulic.LRU.Single(l => l.id == 1).Name);
         Assert.Equal("21, 36", Assert.Single(bsto.CAS2ATA["CABIN ALT"]).Ata);
+    }
+
+    // P3 / P15: a plain .xml systems configuration is read as it is, and stays
+    [Fact]
+    public void A_plain_xml_systems_configuration_is_read_and_kept()
+    {
+        var xml = Path.Combine(ContainerFixture.NewFolder(), "MS_Config.xml");
+        using (var packed = new GZipStream(File.OpenRead(Settings.Default.MSConfigFilePath), CompressionMode.Decompress))
+        using (var file = File.Create(xml))
+            packed.CopyTo(file);
+
+        Assert.Equal("HYD CENTRAL", MS_Base.Load(xml)[MS_ID.HydraulicCentral].Name);
+        Assert.True(File.Exists(xml));
     }
 
     /// <summary>Waits for a search pass (run in the background on each settings change) to give the expected rows.</summary>
@@ -137,6 +170,19 @@ public class ProgramTests
         await AssertEventually(["CAS000456"], () => model.FiltredCAS.Select(c => c.CasID));
         model.FilterSetting.FindString = "29";
         await AssertEventually(["CAS000123"], () => model.FiltredCAS.Select(c => c.CasID));
+    }
+
+    // P7: the HS screen shows no counters for a fault 112 without engineering data
+    [Fact]
+    public async Task P7_a_hydraulic_fault_without_LOBS_shows_no_counters()
+    {
+        var (_, _, faults, _) = await ProgramFixture.ReadAcarsDump();
+        var model = new HsFaultViewModel(faults, new BSTO_Script(new FileInfo("Demo/Demo.tgz")), false);
+        model.SelectedDataFault = new HydroSystemId112Data(new byte[48], 1);
+
+        model.SelectedFault = Assert.Single(model.Faults);
+
+        Assert.Null(model.SelectedDataFault);
     }
 
     // P6: the ACARS screen turns a dump into fault and CAS rows named from the systems configuration,

@@ -30,8 +30,8 @@ namespace ReleaseCMS.DEMO.ViewModels
             {
                 Set(ref _SelectedFault, value);
                 // Picks the data whose DataId matches the fault's LobsValue.Id; null when nothing
-                // is selected or no entry matches.
-                SelectedDataFault = value != null ? HydroSystemData.FirstOrDefault(f => f?.DataId == value.LobsValue.Id) : null;
+                // is selected, the fault has no LOBS entry or no entry matches.
+                SelectedDataFault = value?.LobsValue != null ? HydroSystemData.FirstOrDefault(f => f?.DataId == value.LobsValue.Id) : null;
             }
         }
 

@@ -57,10 +57,9 @@ namespace ReleaseCMS.DEMO.Classes.MS_Info
         {
             var new_conf = new FileInfo(Path.ChangeExtension(ConfigurationFile.FullName, ".xml"));
 
-            // Compares the .xml write time with the target's creation time, not its write time. If
-            // the target is itself .xml, new_conf is the same file, so the check depends on its
-            // own timestamps.
-            if (!new_conf.Exists || new_conf.LastWriteTimeUtc < ConfigurationFile.CreationTimeUtc) return;
+            // Compares the .xml write time with the target's creation time, not its write time. A
+            // target that is itself .xml is read as it is.
+            if (!new_conf.Exists || new_conf.FullName == ConfigurationFile.FullName || new_conf.LastWriteTimeUtc < ConfigurationFile.CreationTimeUtc) return;
 
             Log.Add("Обнаружено что файл конфигурации авионики обновился.", FendeVel.Utilities.Logging.LogType.Debug);
             var update_log = Log.Add("Обновляю файл конфигурации систем...", FendeVel.Utilities.Logging.LogType.Debug);

@@ -75,9 +75,10 @@ internal class BSTO_ScriptCommand_Insert : BSTO_SriptCommand
                 continue;
             }
 
-            // Parsing uses the current culture for double and DateTime values.
+            // Doubles are read as the script writes them (a point), whatever the UI culture;
+            // DateTime values with the current culture.
             Row[i] = __Type == typeof(int) ? int.Parse(value)
-                   : __Type == typeof(double) ? double.Parse(value)
+                   : __Type == typeof(double) ? double.Parse(value, CultureInfo.InvariantCulture)
                    : __Type == typeof(DateTime) ? DateTime.Parse(value)
                    : __Type == typeof(string) ? value
                    : TypeDescriptor.GetConverter(__Type).ConvertFromString(value);

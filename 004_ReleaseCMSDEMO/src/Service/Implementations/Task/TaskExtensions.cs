@@ -59,7 +59,11 @@ public static class TaskExtensions
                 cancel.ThrowIfCancellationRequested();
                 progress?.Report((default, $"Task {group.TaskNo}", default, true));
 
-                var taskFilter = new TaskFilter($"{task.ATA} - {group.TaskNo}");
+                var name = $"{task.ATA} - {group.TaskNo}";
+                // The workbook's filters replace those of the old file, which the constructor would load.
+                var old_file = Path.Combine(TaskFilter.TaskFiltersStandardPath, name + TaskFilter.FileExtension);
+                if (File.Exists(old_file)) File.Delete(old_file);
+                var taskFilter = new TaskFilter(name);
                 var i = 1;
                 foreach (var filter in group.Tasks)
                 {
