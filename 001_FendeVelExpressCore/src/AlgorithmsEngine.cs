@@ -208,11 +208,11 @@ namespace FendeVel.ExpressCore
         /// <returns>Режим работы двигателя в заданное время</returns>
         private RegimesNames? DetermineRegime(double time, EngineInfo engineSide)
         {
-            // Stays null when the throttle is at or below the MCT lower bound (39), so time in
+            // Stays null when the throttle is at or below the CLIMB lower bound (20), so time in
             // lower regimes is not attributed to any regime.
             RegimesNames? result = default;
             //Перебираем возможные варианты режимов
-            for (var name = RegimesNames.APR; name <= RegimesNames.MCT; name = (RegimesNames)((int)name + 1))
+            for (var name = RegimesNames.APR; name <= RegimesNames.CLIMB; name = (RegimesNames)((int)name + 1))
             {
                 //Получаем верхние и нижние пределы работы двигателища на заданном режиме
                 RegimeLimits value = GetRegimeLimits(name);
@@ -227,7 +227,7 @@ namespace FendeVel.ExpressCore
                 break;
             }
 
-            // Only APR through MCT can be returned; a null result means the sample adds no regime
+            // Only APR through CLIMB can be returned; a null result means the sample adds no regime
             // time.
             return result;
         }
@@ -383,7 +383,7 @@ namespace FendeVel.ExpressCore
             /// <param name="timeSpanToAdd">Добавляемое время</param>
             public void AddTimeAtRegime(RegimesNames? regimeIn, double timeSpanToAdd)
             {
-                // A null regime means the throttle was outside APR..MCT; that time is dropped.
+                // A null regime means the throttle was outside APR..CLIMB; that time is dropped.
                 if (!regimeIn.HasValue) return;
                 _ArrayOfValues[(int) regimeIn.Value] += timeSpanToAdd;
             }
