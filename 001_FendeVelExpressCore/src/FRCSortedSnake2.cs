@@ -13,9 +13,10 @@ namespace FendeVel.ExpressCore
     {
         private readonly List<FRCRestriction> _Restrictions;
         /// <summary>
-        /// Each value is a key and the int is unused, so the dictionaries act as sorted sets.
+        /// Each value is a key and the int is how many times it occurs in the window.
         /// </summary>
         private readonly SortedDictionary<double, int>[] _SortedDicts;
+        private int _ElementsNumber;
         private readonly double[,] _ArrayIntegralMedium;
 
         /// <summary>
@@ -47,14 +48,15 @@ namespace FendeVel.ExpressCore
         public void InsertElem(List<double> elem)
         {
             CheckElem(elem);
+            _ElementsNumber++;
             for (int i = 0; i < elem.Count; i++)
             {
-                // Add throws ArgumentException if the same value is already present for this
-                // parameter. Because earlier parameters in the loop are already updated by then,
-                // the snake is left partly modified.
-                _SortedDicts[i].Add(elem[i], 0);
+                // A value already present for this parameter has its occurrence count increased.
+                int count;
+                _SortedDicts[i].TryGetValue(elem[i], out count);
+                _SortedDicts[i][elem[i]] = count + 1;
                 _ArrayIntegralMedium[i, 0] += elem[i];
-                // The divisor is the count of dictionary 0, which already includes the new value,
+                // The divisor is the element count, which already includes the new element,
                 // so the mean uses the new count.
                 _ArrayIntegralMedium[i, 1] = _ArrayIntegralMedium[i, 0] / ElementsNumber;
             }
@@ -67,11 +69,19 @@ namespace FendeVel.ExpressCore
         public void RemoveElem(List<double> elem)
         {
             CheckElem(elem);
+            _ElementsNumber--;
             for (int i = 0; i < _Restrictions.Count; i++)
             {
-                // Remove returns false for an absent value without throwing, but the sum is still
+                // An absent value is ignored without throwing, but the sum is still
                 // reduced, so the mean drifts from the keys actually held.
-                _SortedDicts[i].Remove(elem[i]);
+                int count;
+                if (_SortedDicts[i].TryGetValue(elem[i], out count))
+                {
+                    if (count > 1)
+                        _SortedDicts[i][elem[i]] = count - 1;
+                    else
+                        _SortedDicts[i].Remove(elem[i]);
+                }
                 _ArrayIntegralMedium[i, 0] -= elem[i];
                 // When the window is emptied, the mean becomes 0/0, which is NaN.
                 _ArrayIntegralMedium[i, 1] = _ArrayIntegralMedium[i, 0] / ElementsNumber;
@@ -81,7 +91,7 @@ namespace FendeVel.ExpressCore
         ///<summary>
         /// Количество элементов
         /// </summary>
-        public int ElementsNumber => _SortedDicts[0].Count;
+        public int ElementsNumber => _ElementsNumber;
 
         /// <summary>
         /// Параметер, вышедший за границы
