@@ -30,8 +30,8 @@ public class MessageBody
 
         var message = row_message.Trim(' ', '-', '\r');
 
-        // message[..3] throws when the trimmed row is shorter than 3 characters.
-        if (Enum.TryParse(message[..3], true, out AcarsMessageTypeEnum type)) Type = type;
+        // A trimmed row shorter than 3 characters keeps the default type.
+        if (message.Length >= 3 && Enum.TryParse(message[..3], true, out AcarsMessageTypeEnum type)) Type = type;
 
         switch (Type)
         {
