@@ -55,10 +55,12 @@ public class AcarsTests
     }
 
     [Fact]
-    public async Task AMessageEndBeforeAnyStartFailsTheRead()
+    public async Task AMessageEndBeforeAnyStartIsSkipped()
     {
         var path = WriteDump("\x03" + Message("CFR01122310304506@00141128"));
 
-        await Assert.ThrowsAnyAsync<ArgumentOutOfRangeException>(() => new AcarsReaderService().ReadAcarsData(path));
+        var messages = await new AcarsReaderService().ReadAcarsData(path);
+
+        Assert.Equal(AcarsMessageTypeEnum.CFR, Assert.Single(messages).Message.Type);
     }
 }

@@ -46,9 +46,9 @@ public class ACARS_Reader
         all.ForEach(c =>
         {
             if (c == start_Message) byte_messages.Add((counter + 1, 0));
-            // An end marker before any start marker makes byte_messages empty, and indexing [^1]
-            // then throws. A second end marker overwrites the end of the same message.
-            if (c == end_Message) byte_messages[^1] = (byte_messages[^1].a, counter);
+            // An end marker before any start marker is skipped. A second end marker overwrites
+            // the end of the same message.
+            if (c == end_Message && byte_messages.Count > 0) byte_messages[^1] = (byte_messages[^1].a, counter);
             counter++;
         });
 
