@@ -76,18 +76,18 @@ public class FaultMessage : Entity, IFlightInfo
 
         // Engineering data is matched first, then FDE (only if some LOBS id carries the same hex),
         // then the third, second and first origin ids, so a set third origin wins over the first.
-        // Matching compares hex strings; the origin branches parse that hex string as a decimal
-        // int, which throws if it holds letters A–F.
+        // Matching compares hex strings; the origin branches read that hex string as a decimal
+        // int, as the script writes the id; one that is no decimal number matches nothing.
         if (fault.EngineeringData != null)
             LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => v.Lob_Ids.GetStringHexFromUlong() == fault.EngineeringData.GetStringHexFromUlong());
         else if (fault.FaultFDE != null && CheckFDE(fault.FaultFDE, DataBlock?.Lobs_Value?.Select(v => v.Lob_Ids)))
             LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => v.Lob_Ids.GetStringHexFromUlong() == fault.FaultFDE.GetStringHexFromUlong());
         else if (fault.FaultOrigin3rt.HasValue)
-            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.Parse(v.Lob_Ids.GetStringHexFromUlong()) == fault.FaultOrigin3rt);
+            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.TryParse(v.Lob_Ids.GetStringHexFromUlong(), out var id) && id == fault.FaultOrigin3rt);
         else if (fault.FaultOrigin2nd.HasValue)
-            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.Parse(v.Lob_Ids.GetStringHexFromUlong()) == fault.FaultOrigin2nd);
+            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.TryParse(v.Lob_Ids.GetStringHexFromUlong(), out var id) && id == fault.FaultOrigin2nd);
         else
-            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.Parse(v.Lob_Ids.GetStringHexFromUlong()) == fault.FaultOrigin1st);
+            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.TryParse(v.Lob_Ids.GetStringHexFromUlong(), out var id) && id == fault.FaultOrigin1st);
 
         // MSinfo may be null; origins are then built with a null ms and the message is not
         // registered anywhere.
