@@ -96,10 +96,10 @@ namespace BSTO.Domain.EngineeringData.Lobs
         {
             List<Lobs> bloks_list = new();
             // Only the first entry whose name ends in ".lobs", ignoring case, is used; with none,
-            // the method returns null.
+            // the rows are loaded without file data.
             var lobs = TarGZip.Open(file_path).FirstOrDefault(e => e.Name.EndsWith(".lobs", StringComparison.InvariantCultureIgnoreCase));
             if (lobs is null)
-                return null!;
+                return GetData(lobs_dict, LobIds);
 
             var file_data = new List<byte[]>((int)(lobs.Data.Length / 1024));
 

@@ -35,7 +35,7 @@ public class LobsBlock
             try
             {
                 // Blocks synchronously on the async read. If the archive has no .lobs entry,
-                // Lobs_Value becomes null rather than falling back.
+                // the rows are loaded without file data.
                 Lobs_Value = GetDataFromFileAsync(lobs_dict, LobIds, Script).Result;
             }
             catch (Exception)
@@ -78,7 +78,7 @@ public class LobsBlock
            .FirstOrDefault(e => e.Name.EndsWith(".lobs", StringComparison.InvariantCultureIgnoreCase));
 
         if (lobs is null)
-            return null;
+            return GetData(lobs_dict, LobIds);
 
         // Sizes the list by whole 1024-byte chunks; a trailing partial chunk still gets its own
         // slot.
