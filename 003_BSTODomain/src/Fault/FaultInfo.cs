@@ -198,18 +198,21 @@ namespace BSTO.Domain.Fault
         public override bool Equals(object value) => value is FaultInfo info
             && EqualityComparer<MS_ID>.Default.Equals(info.MsID, MsID)
             && EqualityComparer<int>.Default.Equals(info.FaultID, FaultID)
-            && EqualityComparer<byte[]>.Default.Equals(info.FaultFDE, FaultFDE)
+            && BytesEqual(info.FaultFDE, FaultFDE)
             && EqualityComparer<int>.Default.Equals(info.FaultClass, FaultClass)
             && EqualityComparer<int?>.Default.Equals(info.FaultMode, FaultMode)
             && EqualityComparer<int>.Default.Equals(info.FaultOrigin1st, FaultOrigin1st)
             && EqualityComparer<int?>.Default.Equals(info.FaultOrigin2nd, FaultOrigin2nd)
             && EqualityComparer<int?>.Default.Equals(info.FaultOrigin3rt, FaultOrigin3rt)
             && EqualityComparer<System.DateTime>.Default.Equals(info.Time, Time)
-            && EqualityComparer<byte[]>.Default.Equals(info.EngineeringData, EngineeringData)
+            && BytesEqual(info.EngineeringData, EngineeringData)
             && EqualityComparer<FaultStateEnum>.Default.Equals(info.FaultState, FaultState)
             && EqualityComparer<int>.Default.Equals(info.Occurrence, Occurrence)
             && EqualityComparer<FlightPhaseEnum>.Default.Equals(info.FlightPhase, FlightPhase)
         ;
+
+        private static bool BytesEqual(byte[] a, byte[] b) =>
+            ReferenceEquals(a, b) || a != null && b != null && a.SequenceEqual(b);
 
         /// <summary>Код хеширования объекта</summary>
         /// <returns>Уникальный код объекта</returns>
@@ -218,14 +221,14 @@ namespace BSTO.Domain.Fault
             var hashCode = 2049903426;
             hashCode = hashCode * -1521134295 + EqualityComparer<MS_ID>.Default.GetHashCode(MsID);
             hashCode = hashCode * -1521134295 + EqualityComparer<int>.Default.GetHashCode(FaultID);
-            hashCode = hashCode * -1521134295 + EqualityComparer<byte[]>.Default.GetHashCode(FaultFDE);
+            hashCode = hashCode * -1521134295 + (FaultFDE?.Length ?? 0);
             hashCode = hashCode * -1521134295 + EqualityComparer<int>.Default.GetHashCode(FaultClass);
             hashCode = hashCode * -1521134295 + EqualityComparer<int?>.Default.GetHashCode(FaultMode);
             hashCode = hashCode * -1521134295 + EqualityComparer<int>.Default.GetHashCode(FaultOrigin1st);
             hashCode = hashCode * -1521134295 + EqualityComparer<int?>.Default.GetHashCode(FaultOrigin2nd);
             hashCode = hashCode * -1521134295 + EqualityComparer<int?>.Default.GetHashCode(FaultOrigin3rt);
             hashCode = hashCode * -1521134295 + EqualityComparer<System.DateTime>.Default.GetHashCode(Time);
-            hashCode = hashCode * -1521134295 + EqualityComparer<byte[]>.Default.GetHashCode(EngineeringData);
+            hashCode = hashCode * -1521134295 + (EngineeringData?.Length ?? 0);
             hashCode = hashCode * -1521134295 + EqualityComparer<FaultStateEnum>.Default.GetHashCode(FaultState);
             hashCode = hashCode * -1521134295 + EqualityComparer<int>.Default.GetHashCode(Occurrence);
             hashCode = hashCode * -1521134295 + EqualityComparer<FlightPhaseEnum>.Default.GetHashCode(FlightPhase);
