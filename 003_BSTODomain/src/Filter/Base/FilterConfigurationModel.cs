@@ -90,6 +90,7 @@ namespace BSTO.Domain.Filter.Base
         public FilterConfigurationModel Clone() =>
             new FilterConfigurationModel
             {
+                Type = this.Type,
                 ATACode = this.ATACode,
                 Departure = this.Departure,
                 Destination = this.Destination,
