@@ -55,10 +55,10 @@ namespace BSTO.Domain.MSInfo
             Equals(ID);
 
         /// <summary>
-        /// A null left operand makes both == and != return false, even when both sides are null.
+        /// A null operand is equal only to another null operand.
         /// </summary>
-        public static Boolean operator ==(MS_ID left, MS_ID right) => !ReferenceEquals(left, null) && left.Equals(right);
-        public static Boolean operator !=(MS_ID left, MS_ID right) => !ReferenceEquals(left, null) && !left.Equals(right);
+        public static Boolean operator ==(MS_ID left, MS_ID right) => ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals(right);
+        public static Boolean operator !=(MS_ID left, MS_ID right) => !(left == right);
         /// <summary>
         /// Repacks from the fields using the same layout as DataID, rather than returning the
         /// stored DataID.
