@@ -107,11 +107,11 @@ public class FaultComplexInfo : ReportBase, IHeaderedInfo
         else if (fault.FaultFDE is not null && CheckFDE(fault.FaultFDE, DataBlock?.Lobs_Value?.Select(v => v.Lob_Ids)))
             LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => v.Lob_Ids.GetStringHexFromUlong() == fault.FaultFDE.GetStringHexFromUlong());
         else if (fault.FaultOrigin3rt.HasValue)
-            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.Parse(v.Lob_Ids.GetStringHexFromUlong()) == fault.FaultOrigin3rt);
+            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.TryParse(v.Lob_Ids.GetStringHexFromUlong(), out var id) && id == fault.FaultOrigin3rt);
         else if (fault.FaultOrigin2nd.HasValue)
-            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.Parse(v.Lob_Ids.GetStringHexFromUlong()) == fault.FaultOrigin2nd);
+            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.TryParse(v.Lob_Ids.GetStringHexFromUlong(), out var id) && id == fault.FaultOrigin2nd);
         else
-            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.Parse(v.Lob_Ids.GetStringHexFromUlong()) == fault.FaultOrigin1st);
+            LobsValue = DataBlock?.Lobs_Value?.FirstOrDefault(v => int.TryParse(v.Lob_Ids.GetStringHexFromUlong(), out var id) && id == fault.FaultOrigin1st);
 
         var ms = _Fault.MS;
 
