@@ -70,8 +70,28 @@ public abstract class BSTO_SriptCommand
         _Terms = terms_str.Split(' ');
         _Header = _Terms[0];
 
-        // The split is a plain comma split: a comma inside a quoted value splits that value too.
+        // The split is on commas outside single-quoted values, so a quoted value keeps its commas.
         // With no brackets the result is a single empty parameter.
-        _Parameters = parameters_str.Split(',');
+        _Parameters = SplitParameters(parameters_str);
+    }
+
+    private static string[] SplitParameters(string str)
+    {
+        var result = new List<string>();
+        var in_quotes = false;
+        var start = 0;
+        for (var i = 0; i < str.Length; i++)
+            switch (str[i])
+            {
+                case '\'':
+                    in_quotes = !in_quotes;
+                    break;
+                case ',' when !in_quotes:
+                    result.Add(str[start..i]);
+                    start = i + 1;
+                    break;
+            }
+        result.Add(str[start..]);
+        return result.ToArray();
     }
 }
