@@ -230,11 +230,11 @@ public class RangeLogicService : IRangeLogic
                                  .ToArray();
         if (range_5.Length != 0) max_ranges.AddRange(range_5);
 
-        // 4-5
-        var range_4_5 = fault_ranges.Where(f => f.Range is 5 or 4)
+        // 4
+        var range_4 = fault_ranges.Where(f => f.Range is 4)
                                    .ToArray();
 
-        if (range_4_5.Length != 0) max_ranges.AddRange(range_4_5);
+        if (range_4.Length != 0) max_ranges.AddRange(range_4);
 
         // 3
         var range_3 = fault_ranges.Where(f => f.Range == 3)
@@ -309,12 +309,12 @@ public class RangeLogicService : IRangeLogic
     }
 
     /// <summary>
-    /// A pair counts as matching only when both codes equal the same listed value, so this list
-    /// adds no link between two different chapters and only repeats the plain equality check.
+    /// A pair counts as matching when both codes appear in the same listed group, so this list
+    /// links different chapters of one group. A missing list matches nothing.
     /// </summary>
     private static bool CheckSimpleAta(IEnumerable<RangeSimpleAta> simple, string? current, string system)
-        => simple.Any(
-            ata => ata.Values.Any(v => current == v && system == v));
+        => simple?.Any(
+            ata => ata.Values.Any(v => current == v) && ata.Values.Any(v => system == v)) is true;
 
     private static bool CheckSimpleAta(IEnumerable<IEnumerable<string>> simple, string? current, string system)
         => simple.Any(
