@@ -48,7 +48,14 @@ public class TaskService : ITaskService
         // the cache is read and the spreadsheet is ignored.
         if(!File.Exists(Settings.Default.TasksDataFilePath))
         {
-            Tasks = (await ReadTaskDataBaseFromFileAndSaveAfterAsync(Settings.Default.TasksDatabaseFilePath, true).ConfigureAwait(false))?.ToList() ?? new();
+            try
+            {
+                Tasks = (await ReadTaskDataBaseFromFileAndSaveAfterAsync(Settings.Default.TasksDatabaseFilePath, true).ConfigureAwait(false))?.ToList() ?? new();
+            }
+            catch(OperationCanceledException)
+            {
+                Notifier.ShowCancellation();
+            }
         }
         else
         {
