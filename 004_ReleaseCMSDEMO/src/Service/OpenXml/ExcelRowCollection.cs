@@ -121,10 +121,10 @@ namespace ReleaseCMS.DEMO.Service.OpenXml
             {
                 RowIndex = (uint)index,
             };
-            // With no earlier row the new row is appended, which places it after any rows with
+            // With no earlier row the new row is prepended, which places it before any rows with
             // higher indexes.
             if (prev_row is null)
-                _SheetData.AppendChild(row);
+                _SheetData.PrependChild(row);
             else
                 _SheetData.InsertAfter(row, prev_row);
             return new ExcelRow(_Sheet, row);
