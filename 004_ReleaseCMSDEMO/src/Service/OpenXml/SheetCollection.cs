@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using MathCore.Annotations;
 
@@ -24,15 +25,14 @@ public class SheetCollection : ExcelDocumentElement, IEnumerable<ExcelSheet>, IE
         get
         {
             // Cached wrappers are held weakly so the cache does not keep them alive. A dead or
-            // removed entry is dropped and this call returns null; the next call scans again.
+            // removed or moved entry is dropped and the sheets are scanned again.
             if (_SheetIndexesDictionary.ContainsKey(Index))
             {
                 var sheet_weak_ref = _SheetIndexesDictionary[Index];
                 var sheet          = sheet_weak_ref.IsAlive ? (ExcelSheet)sheet_weak_ref.Target : null;
-                if (sheet is { Removed: false }) return sheet;
+                if (sheet is { Removed: false } && ReferenceEquals(sheet.XmlSheet, SheetsEnum.Skip(Index).FirstOrDefault())) return sheet;
 
                 _SheetIndexesDictionary.Remove(Index);
-                return null;
             }
 
             // Skip treats a negative index as 0, so it returns the first sheet. Past the end the
@@ -59,7 +59,6 @@ public class SheetCollection : ExcelDocumentElement, IEnumerable<ExcelSheet>, IE
                 if (sheet is { Removed: false }) return sheet;
 
                 _SheetNamesDictionary.Remove(Name);
-                return null;
             }
 
             // Takes the first sheet whose name matches exactly, case-sensitive.
@@ -86,9 +85,11 @@ public class SheetCollection : ExcelDocumentElement, IEnumerable<ExcelSheet>, IE
         var last_sheet_id = SheetsEnum.Select(s => s.SheetId.Value).DefaultIfEmpty().Max() + 1;
         if (string.IsNullOrWhiteSpace(SheetName))
             SheetName = $"Лист {last_sheet_id}";
+        var worksheet_part = _Document.XmlDocument.WorkbookPart.AddNewPart<WorksheetPart>();
+        worksheet_part.Worksheet = new Worksheet(new SheetData());
         return new()
         {
-            Id      = _Document.XmlDocument.WorkbookPart.GetIdOfPart(_Document.XmlDocument.WorkbookPart.WorksheetParts.First()),
+            Id      = _Document.XmlDocument.WorkbookPart.GetIdOfPart(worksheet_part),
             SheetId = last_sheet_id,
             Name    = SheetName,
         };
