@@ -176,7 +176,8 @@ public class AcarsViewModel : ViewModel
         {
             var dlg = new SaveFileDialog
             {
-                AddExtension     = false,
+                AddExtension     = true,
+                DefaultExt       = ".xlsx",
                 CheckPathExists  = true,
                 FileName         = AcarsFileName ?? "",
                 Filter           = "Excel Files (*.xlsx)|*.xlsx",
