@@ -19,6 +19,7 @@ public class CasViewModel : ViewModel
     private string _Title;
     private CasFilterSettings _FilterSetting;
     private bool _ShowSpiner;
+    private int _FilterVersion;
 
     /// <summary>
     /// This constructor creates no commands and no filter settings, so the command properties stay
@@ -120,12 +121,15 @@ public class CasViewModel : ViewModel
 
     private async Task FilterAsync()
     {
+        var version = Interlocked.Increment(ref _FilterVersion);
         await TaskEx.YieldAsync();
+        if (version != Volatile.Read(ref _FilterVersion)) return;
         ShowSpiner = true;
         // An empty or whitespace search string shows every message again instead of matching
         // nothing.
         if (FilterSetting.FindString.IsNullOrWhiteSpace())
         {
+            if (version != Volatile.Read(ref _FilterVersion)) return;
             FiltredCAS = new ObservableCollection<CASComplexInfo>(CAS);
             ShowSpiner = false;
             return;
@@ -176,6 +180,7 @@ public class CasViewModel : ViewModel
 
             // A new collection is assigned instead of editing the old one, so the view gets a
             // single property change.
+            if (version != Volatile.Read(ref _FilterVersion)) return;
             if (filtred_CAS_list.Count == 0)
                 FiltredCAS = new ObservableCollection<CASComplexInfo>();
             else
