@@ -32,6 +32,8 @@ public class FaultsViewModel : ViewModel
     private ObservableCollection<FaultComplexInfo> _FiltredFaults = new ObservableCollection<FaultComplexInfo>();
     public ObservableCollection<FaultComplexInfo> FiltredFaults { get => _FiltredFaults; set => Set(ref _FiltredFaults, value); }
 
+    private int _FilterVersion;
+
     private FaultFilterSettings _FilterSetting;
     public FaultFilterSettings FilterSetting { get => _FilterSetting; set => Set(ref _FilterSetting, value); }
 
@@ -127,12 +129,14 @@ public class FaultsViewModel : ViewModel
         await Task
            .Run(async () =>
            {
+               var version = Interlocked.Increment(ref _FilterVersion);
                ShowSpiner = true;
                // An empty or whitespace search shows every fault again, in Faults order, instead
                // of matching against each field.
                if (FilterSetting.FindString.IsNullOrWhiteSpace())
                {
                    await TaskEx.YieldAsync();
+                   if (version != Volatile.Read(ref _FilterVersion)) return;
                    FiltredFaults = new ObservableCollection<FaultComplexInfo>(Faults);
                    ShowSpiner = false;
                    return;
@@ -283,8 +287,9 @@ public class FaultsViewModel : ViewModel
                    }
                }
 
-               // A new collection is always built, even when empty, so the view sees a new
-               // FiltredFaults instance after every pass.
+               // A pass overtaken by a newer one publishes nothing. Otherwise a new collection is
+               // always built, even when empty, so the view sees a new FiltredFaults instance.
+               if (version != Volatile.Read(ref _FilterVersion)) return;
                FiltredFaults = buff.Count == 0 ? new ObservableCollection<FaultComplexInfo>() : new ObservableCollection<FaultComplexInfo>(buff);
                ShowSpiner = false;
            })
