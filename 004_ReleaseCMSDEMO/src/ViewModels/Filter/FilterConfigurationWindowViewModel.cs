@@ -648,23 +648,31 @@ namespace ReleaseCMS.DEMO.ViewModels.Filter
             {
                 // Reading and merging run off the UI thread with the progress bar's cancellation
                 // token. Only the adds inside the merge return to the dispatcher.
-                await Task.Run(() =>
+                try
                 {
-                    var model = excel_document_reader.Read(filePath, progress);
-                    progress.Report((null, "Synchronize current filter", "Syncronize", null));
-                    foreach(var filters_by_source in model)
+                    await Task.Run(() =>
                     {
-                        // The count is only touched inside this worker delegate and is read after
-                        // the await.
-                        count += MergeFilterModels(filters_by_source.Value);
-                    }
-                }, progress.Cancel);
-                var postfix = count > 1 ? "s" : string.Empty;
-                Notifier.Show($"Was added {count} filter{postfix}", NotifyType.Information);
-                // Synchronized filters are saved straight back to FiltersFilePath without a
-                // dialog, and the search view is refreshed.
-                OnLocalSaveFilterCommandExecute(Filters);
-                OnFindRowOnChanged();
+                        var model = excel_document_reader.Read(filePath, progress);
+                        progress.Report((null, "Synchronize current filter", "Syncronize", null));
+                        foreach(var filters_by_source in model)
+                        {
+                            // The count is only touched inside this worker delegate and is read after
+                            // the await.
+                            count += MergeFilterModels(filters_by_source.Value);
+                        }
+                    }, progress.Cancel);
+                    var postfix = count > 1 ? "s" : string.Empty;
+                    Notifier.Show($"Was added {count} filter{postfix}", NotifyType.Information);
+                    // Synchronized filters are saved straight back to FiltersFilePath without a
+                    // dialog, and the search view is refreshed.
+                    OnLocalSaveFilterCommandExecute(Filters);
+                    OnFindRowOnChanged();
+                }
+                catch(Exception e)
+                {
+                    Notifier.Show(e.Message, NotifyType.Error, "Synchronize filters");
+                    OnFindRowOnChanged();
+                }
             }
         }
 
