@@ -356,7 +356,14 @@ public class ReportTemplateViewModel : ViewModel
 
     private void OnOpenTemplateFolderCommandExecuted()
     {
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(TaskReport._StandardTemlatePath) { UseShellExecute = true });
+        try
+        {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(TaskReport._StandardTemlatePath) { UseShellExecute = true });
+        }
+        catch (Exception)
+        {
+            Notifier.Show("Can`t open folder", NotifyType.Error);
+        }
     }
 
     /// <summary>Получение списка всех шаблонов</summary>
