@@ -108,8 +108,14 @@ namespace ReleaseCMS.DEMO.ViewModels.Tasks
         public async Task EnableFilter([MathCore.Annotations.NotNull] IEnumerable<FaultComplexInfo> faults, CancellationToken cancel = default)
         {
             IsProcessStart = true;
-            FiltredFaults = await FaultsFilter.GetFiltredFaultsAsync(faults, Filter, cancel);
-            IsProcessStart = false;
+            try
+            {
+                FiltredFaults = await FaultsFilter.GetFiltredFaultsAsync(faults, Filter, cancel);
+            }
+            finally
+            {
+                IsProcessStart = false;
+            }
 
             // The count comes after IsProcessStart is cleared, so the sequence may be enumerated
             // again here.
