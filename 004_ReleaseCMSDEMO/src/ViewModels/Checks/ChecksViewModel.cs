@@ -143,9 +143,8 @@ namespace ReleaseCMS.DEMO.ViewModels.Checks
 
         private void OnCreateNewCheckCommandExecuted(string name)
         {
-            // Only spaces are trimmed here, not other whitespace. The CanExecute check runs on the
-            // untrimmed text, so a name that only matches an existing check after trimming still
-            // gets through to Rename or to the constructor.
+            // Only spaces are trimmed here, not other whitespace. The CanExecute check compares the
+            // text trimmed the same way.
             name = name.Trim(' ');
             // The same modal serves both rename and create. IsNameEdit decides which one this is,
             // and a rename that is rejected leaves the modal open with the name as typed.
@@ -168,10 +167,10 @@ namespace ReleaseCMS.DEMO.ViewModels.Checks
         }
 
         /// <summary>
-        /// A name is accepted only when it is not blank and no check has the same name. The
-        /// comparison is exact and case-sensitive.
+        /// A name is accepted only when it is not blank and no check has the same name once its
+        /// spaces are trimmed. The comparison is case-sensitive.
         /// </summary>
-        private bool CanCreateNewTaskFilterCommandExecuted(string name) => !name.IsNullOrWhiteSpace() && !Checks.Contains(m=>m.Check.Name == name);
+        private bool CanCreateNewTaskFilterCommandExecuted(string name) => !name.IsNullOrWhiteSpace() && !Checks.Contains(m=>m.Check.Name == name.Trim(' '));
 
         #endregion
 

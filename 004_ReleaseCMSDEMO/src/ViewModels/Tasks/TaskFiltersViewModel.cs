@@ -179,8 +179,8 @@ public class TaskFiltersViewModel : MathCore.ViewModels.ViewModel
     /// <param name="name">Имя создаваемого TaskFilter'а</param>
     private void OnCreateNewTaskFilterCommandExecuted(string name)
     {
-        // Only spaces are trimmed, not tabs. The CanExecute test compares the untrimmed text, so "
-        // A" passes it even when a filter named "A" already exists.
+        // Only spaces are trimmed, not tabs. The CanExecute test compares the text trimmed the same
+        // way.
         name = name.Trim(' '); // Отрезаем пробелы в начале и в конце имени
         (bool Is, TaskFilter? Task)? par = IsNameEdit;
         // A pending rename routes the confirmed name to Rename instead of creating a new filter.
@@ -221,7 +221,7 @@ public class TaskFiltersViewModel : MathCore.ViewModels.ViewModel
     /// <summary>Проверка возможности выполнения команды "Создать новый TaskFilter"</summary>
     /// <param name="name">Имя создаваемого TaskFilter'а</param>
     private bool CanCreateNewTaskFilterCommandExecuted(string name) => !string.IsNullOrWhiteSpace(name)
-         && !TaskFilterModels.Contains(m => m.Name == name);
+         && !TaskFilterModels.Contains(m => m.Name == name.Trim(' '));
 
     #endregion
 
