@@ -454,7 +454,7 @@ namespace FendeVel.ContainerCore.Algorithms
             if (wow_start_value != 1 || wow_end_value != 0 || first_break_wow != 1)
                 yield break;
 
-            var last_time_utc = GetEndTime();
+            var last_time_utc = GetStartTime();
             if (last_time_utc != DateTime.MinValue && first_break_utc != DateTime.MinValue)
             {
                 // This flight runs from the last section start in the tail through the wrap to the
