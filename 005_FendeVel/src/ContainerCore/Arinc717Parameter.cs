@@ -273,13 +273,18 @@ public class Arinc717Parameter : Parameter
         //11 - WORDS
         if(!WordsStr.Contains('('))
         {
-            var strs = WordsStr.Split(',');
+            var parts = WordsStr.Split(',');
+            var strs = parts.Where(s => int.TryParse(s, out _)).ToArray();
+            if(strs.Length != parts.Length)
+            {
+                Trace.TraceError($"Error in [{Name}]. Cannot parse words");
+                Valid = false;
+            }
             Words = new int[strs.Length];
             for(var i = 0; i < strs.Length; i++)
             {
                 int.TryParse(strs[i], out var sw);
-                // Word numbers in the table are one-based; a number that fails to parse becomes
-                // -1.
+                // Word numbers in the table are one-based; entries that fail to parse are skipped.
                 Words[i] = sw - 1;
             }
             IsSuperframe = false;
@@ -287,11 +292,9 @@ public class Arinc717Parameter : Parameter
         else
         {
             // Superframe form "word(superframe)": only one word, with the superframe number in the
-            // parentheses.
+            // parentheses. A word number that fails to parse leaves no word.
             var strs = WordsStr.Split('(');
-            Words = new int[1];
-            int.TryParse(strs[0].Trim(['(', ')']), out var word);
-            Words[0] = word - 1;
+            Words = int.TryParse(strs[0].Trim(['(', ')']), out var word) ? [word - 1] : [];
             int.TryParse(strs[1].Trim(['(', ')']), out var superframe);
             SuperFrame = superframe;
             IsSuperframe = true;
