@@ -21,8 +21,8 @@ namespace FendeVel.ContainerCore.Containers
         {
             Id = parameter.ID;
             Name = new LocalStr(parameter.NameRus, parameter.NameEng);
-            // Both slots take the Russian comment; the English one is not read here.
-            Description = new LocalStr(parameter.CommentRus, parameter.CommentRus);
+            // Each slot takes the comment in its own language.
+            Description = new LocalStr(parameter.CommentRus, parameter.CommentEng);
             GroupId = parameter.GroupID;
             // A null group leaves both names null instead of failing.
             Group = ParameterGroup != null ? new LocalStr(ParameterGroup.NameRus, ParameterGroup.NameEng) : default;
