@@ -390,9 +390,14 @@ namespace FendeVel.ContainerCore
         }
 
         /// <summary>
-        /// The loaded result is discarded, so this instance stays unchanged.
+        /// The loaded result is copied field by field into this instance.
         /// </summary>
-        public void Reload() => LoadAttributes(BinFilePath);
+        public void Reload()
+        {
+            var loaded = LoadAttributes(BinFilePath);
+            foreach (var field in typeof(FlightAttributes).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                field.SetValue(this, field.GetValue(loaded));
+        }
 
         #region Implementation of IClonable
 
@@ -403,7 +408,12 @@ namespace FendeVel.ContainerCore
             /// <summary>Клонировать объект с копированием данных всех свойств</summary>
             /// <returns>Точная копия объекта</returns>
             [NotNull]
-            public FlightAttributes Clone() => (FlightAttributes)MemberwiseClone();
+            public FlightAttributes Clone()
+            {
+                var clone = (FlightAttributes)MemberwiseClone();
+                clone.MetaInfo = MetaInfo.ToDictionary(info => info.Key, info => info.Value);
+                return clone;
+            }
 
         #endregion
 
@@ -442,13 +452,12 @@ namespace FendeVel.ContainerCore
             G               = double.Parse(xml.GetXPathValue(nameof(G)), NumberFormatInfo.InvariantInfo);
             Xt              = double.Parse(xml.GetXPathValue(nameof(Xt)), NumberFormatInfo.InvariantInfo);
             Comment         = xml.GetXPathValue(nameof(Comment));
-            // These four parse with the current culture while the elevation and runway fields use
-            // the invariant culture, so on a comma-decimal culture the same file can read
-            // differently; a failed parse stores 0, not null.
-            TakeoffTransitionAltitude = double.TryParse(xml.GetXPathValue(nameof(TakeoffTransitionAltitude)), out var tta) ? tta : 0;
-            TakeoffTransitionLevel = double.TryParse(xml.GetXPathValue(nameof(TakeoffTransitionLevel)), out var tlv) ? tlv : 0;
-            LandingTransitionAltitude  = double.TryParse(xml.GetXPathValue(nameof(LandingTransitionAltitude)), out var vta) ? vta : 0;
-            LandingTransitionLevel     = double.TryParse(xml.GetXPathValue(nameof(LandingTransitionLevel)), out var vtl) ? vtl : 0;
+            // These four, like the elevation and runway fields, parse with the invariant culture;
+            // a failed parse stores 0, not null.
+            TakeoffTransitionAltitude = double.TryParse(xml.GetXPathValue(nameof(TakeoffTransitionAltitude)), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out var tta) ? tta : 0;
+            TakeoffTransitionLevel = double.TryParse(xml.GetXPathValue(nameof(TakeoffTransitionLevel)), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out var tlv) ? tlv : 0;
+            LandingTransitionAltitude  = double.TryParse(xml.GetXPathValue(nameof(LandingTransitionAltitude)), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out var vta) ? vta : 0;
+            LandingTransitionLevel     = double.TryParse(xml.GetXPathValue(nameof(LandingTransitionLevel)), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out var vtl) ? vtl : 0;
             TakeoffAirportElevation      = double.TryParse(xml.GetXPathValue(nameof(TakeoffAirportElevation)), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out var tst) ? tst : 0;
             LandingAirportElevation      = double.TryParse(xml.GetXPathValue(nameof(LandingAirportElevation)), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out var tsv) ? tsv : 0;
             LandingRunwayLattitude        = double.TryParse(xml.GetXPathValue(nameof(LandingRunwayLattitude)), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out var tLM) ? tLM : 0;
@@ -505,7 +514,7 @@ namespace FendeVel.ContainerCore
                     new XElement("Takeoff", MetarDataTakeoff), 
                     new XElement("Landing", MetarDataLanding) 
                 ),
-                new XElement(nameof(MetaInfo), MetaInfo.Select(info => new XElement("info", new XAttribute("key", info.Key), new XAttribute("value", info.Value))))
+                new XElement(nameof(MetaInfo), MetaInfo.Select(info => new XElement("info", new XAttribute("key", info.Key), info.Value is null ? null : new XAttribute("value", info.Value))))
             );
             foreach (var node in xml.Elements())
                 node.WriteTo(writer);
