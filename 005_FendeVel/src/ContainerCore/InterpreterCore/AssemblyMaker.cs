@@ -71,7 +71,7 @@ public sealed class AssemblyMaker : IDisposable
 
     #endregion
 
-    private static readonly char[] __InvalidPathChars = Path.GetInvalidPathChars();
+    private static readonly char[] __InvalidPathChars = Path.GetInvalidFileNameChars();
 
     /// <summary>
     /// Slashes are replaced as well, so a name cannot add subfolders under the interpreter folder.
