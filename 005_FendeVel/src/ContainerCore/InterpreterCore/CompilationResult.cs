@@ -47,9 +47,8 @@ namespace FendeVel.ContainerCore.InterpreterCore
                 var LineInfo = Info.Location.GetLineSpan();
                 Line = LineInfo.StartLinePosition.Line;
                 Column = LineInfo.StartLinePosition.Character;
-                // Takes the descriptor's message format, not the formatted message, so argument
-                // placeholders stay unfilled.
-                Description = Info.Descriptor.MessageFormat.ToString();
+                // Takes the formatted message, so argument placeholders are filled.
+                Description = Info.GetMessage();
             }
 
             public override String ToString()
