@@ -47,7 +47,7 @@ namespace FendeVel.ContainerCore.InterpreterCore
             Task<AlgorithmProgram> task;
             // The lock ensures only one compile task is ever started; later callers reuse it.
             // Result blocks, and a compile failure surfaces wrapped in AggregateException.
-            lock (_AssemblyMaker) task = _GetComputerTask ?? (_GetComputerTask = Task.Run(() => MakeComputerTask()));
+            lock (_AssemblyMaker) task = _GetComputerTask is { IsCanceled: false } ? _GetComputerTask : (_GetComputerTask = Task.Run(() => MakeComputerTask()));
             return task.Result;
         }
 
@@ -55,7 +55,7 @@ namespace FendeVel.ContainerCore.InterpreterCore
         {
             Task<AlgorithmProgram> task;
             lock(_AssemblyMaker)
-                task = _GetComputerTask ?? (_GetComputerTask = MakeComputerTask(Cancel));
+                task = _GetComputerTask is { IsCanceled: false } ? _GetComputerTask : (_GetComputerTask = MakeComputerTask(Cancel));
             return await task;
         }
 
