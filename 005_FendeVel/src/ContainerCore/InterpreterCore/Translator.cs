@@ -124,7 +124,9 @@ namespace FendeVel.ContainerCore.InterpreterCore
                 if (ContainerMatch != null && ContainerMatch.Success)
                 {
                     var ParameterValue = ContainerMatch.Value;
-                    Tokens[i] = $"DPC.GetAlgorithmParameterValue(\"{ParameterName}\", \"{ParameterValue}\", time)";
+                    Tokens[i] = CurrentToken.Substring(0, ContainerMatch.Index - 4)
+                        + $"DPC.GetAlgorithmParameterValue(\"{ParameterName}\", \"{ParameterValue}\", time)"
+                        + CurrentToken.Substring(ContainerMatch.Index + ContainerMatch.Length);
                     continue;
                 }
 
@@ -139,8 +141,8 @@ namespace FendeVel.ContainerCore.InterpreterCore
                 if (!DPC.TryGetParameterRus(ParameterNameRus, out var P)) continue;
                 // In "var X = ..." the space token sits between "var" and X, so "var" is two
                 // tokens back. A local declared with a parameter's name is therefore not
-                // rewritten. The check only applies from index 3 on.
-                if ((i > 2) && (Tokens[i - 2] == "var")) continue;
+                // rewritten. The check only applies from index 2 on.
+                if ((i >= 2) && (Tokens[i - 2] == "var")) continue;
                 // If several "#" tokens appear, the last one wins.
                 if (HasHashTag) TimeDependency = P;
                 if (!ParametersDependenciesDict.TryGetValue(ParameterNameRus, out var V))
@@ -213,7 +215,9 @@ namespace FendeVel.ContainerCore.InterpreterCore
                 if (ContainerMatch != null && ContainerMatch.Success)
                 {
                     var ParameterValue = ContainerMatch.Value;
-                    Tokens[i] = $"DPC.GetAlgorithmParameterValue(\"{_Parameter.NameRus}\", \"{ParameterValue}\", time)";
+                    Tokens[i] = CurrentToken.Substring(0, ContainerMatch.Index - 4)
+                        + $"DPC.GetAlgorithmParameterValue(\"{_Parameter.NameRus}\", \"{ParameterValue}\", time)"
+                        + CurrentToken.Substring(ContainerMatch.Index + ContainerMatch.Length);
                     continue;
                 }
 
@@ -222,7 +226,7 @@ namespace FendeVel.ContainerCore.InterpreterCore
                 if (HasHashTag)
                     ParameterNameRus = ParameterNameRus.Trim('#');
                 if (!_Parameter.DPC.TryGetParameterRus(ParameterNameRus, out var P)) continue;
-                if ((i > 2) && (Tokens[i - 2] == "var")) continue;
+                if ((i >= 2) && (Tokens[i - 2] == "var")) continue;
                 if (HasHashTag)
                     TimeDependency = P;
                 // Recorded before the dictionary check, so the set also grows when the same name
@@ -283,7 +287,9 @@ namespace FendeVel.ContainerCore.InterpreterCore
                 if (ContainerMatch != null && ContainerMatch.Success)
                 {
                     var ParameterValue = ContainerMatch.Value;
-                    Tokens[i] = $"DPC.GetAlgorithmParameterValue(\"{_Parameter.NameRus}\", \"{ParameterValue}\")";
+                    Tokens[i] = CurrentToken.Substring(0, ContainerMatch.Index - 4)
+                        + $"DPC.GetAlgorithmParameterValue(\"{_Parameter.NameRus}\", \"{ParameterValue}\")"
+                        + CurrentToken.Substring(ContainerMatch.Index + ContainerMatch.Length);
                     continue;
                 }
 
@@ -294,7 +300,7 @@ namespace FendeVel.ContainerCore.InterpreterCore
                 if (!_Parameter.DPC.TryGetParameterRus(ParameterNameRus, out var P)) continue;
                 // The same "var" rule as in the time algorithm: names being declared are not
                 // counted as dependencies.
-                if ((i <= 2) || (Tokens[i - 2] != "var"))
+                if ((i < 2) || (Tokens[i - 2] != "var"))
                 {
                     if (HasHashTag)
                         TimeDependency = P;
