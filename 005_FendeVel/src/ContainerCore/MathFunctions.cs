@@ -69,15 +69,15 @@ namespace FendeVel.ContainerCore
         {
             // A zero frequency falls back to a step of 1 time unit so the division cannot blow up.
             double dt     = param.Frequency.Equals(0) ? 1 : 1 / param.Frequency;
-            var    values = new double[2 * n];
-            // Takes 2n samples from time−n·dt up to time+(n−1)·dt, so the window is one step off
-            // centre and has an even count.
-            for(int i = -n; i < n; i++)
+            var    values = new double[2 * n + 1];
+            // Takes 2n+1 samples from time−n·dt up to time+n·dt, so the window is centred on time
+            // and has an odd count.
+            for(int i = -n; i <= n; i++)
                 values[i + n] = param[time + i * dt];
             Array.Sort(values);
-            // With an even count the median is the mean of the two middle values, for example n =
-            // 2 gives the mean of the sorted elements at index 1 and 2.
-            return (values[n - 1] + values[n]) / 2;
+            // With an odd count the median is the single middle value, for example n = 2 gives the
+            // sorted element at index 2.
+            return values[n];
         }
     }
 }
