@@ -1738,7 +1738,9 @@ namespace FendeVel.ContainerCore
     {
       var frame = parameter.SuperFrame;
       var subframes = parameter.Subframes;
-      var data_words = parameter.Words;
+      // As in the enumerators, words beyond WordsInSubframe are skipped.
+      var data_words = parameter.Words.Where(w => w < WordsInSubframe).ToArray();
+      if (data_words.Length == 0) return Registration.NaN;
 
       var frameSize = WordsInSubframe * 2;
       using var fs = (_Arinc717Reader ?? throw new InvalidOperationException("Не установлен файл данных")).GetFileStream(frameSize * 100);

@@ -655,7 +655,7 @@ public class Arinc717Reader
         foreach (var parameter in parameters)
             for (var s = 0; s < parameter.Subframes.Length; s++)
                 if (parameter.Subframes[s])
-                    subframe_words[s].AddRange(parameter.Words.Select(w => (w, parameter)));
+                    subframe_words[s].AddRange(parameter.Words.Where(w => w < WordsInSubframe).Select(w => (w, parameter)));
 
         foreach (var words in subframe_words)
             words.Sort((f1, f2) => f1.Word - f2.Word);
@@ -702,9 +702,9 @@ public class Arinc717Reader
                 for (var i = 0; i < superframe_words_count; i++)
                     superframe_index = (Int32)superframe_parameter.GetValueFromDataWord(in frame_words[superframe_words[i]]);
 
-            // Unlike the single-parameter enumerators, words here are not filtered against
-            // WordsInSubframe, and subframe_index is not checked against the array length, so a
-            // word or subframe beyond the layout throws instead of being skipped.
+            // As in the single-parameter enumerators, words beyond WordsInSubframe and subframes
+            // beyond the layout are skipped.
+            if (subframe_index < subframe_words.Length)
             foreach (var (word, parameter) in subframe_words[subframe_index])
             {
                 var superframe = parameter.SuperFrame;
