@@ -257,10 +257,11 @@ namespace FendeVel.ContainerCore
             if (_Index.Length == 0) return Array.Empty<Registration>();
             var dt              = 1 / _Frequency;
             var registrations = new List<Registration>();
-            // Here the step between queried times is the frequency argument used as a time
-            // increment. A point is kept when its phase within dt is smaller than that increment.
-            for (var i = Tmin; i <= Tmax; i += frequency)
-                if ((i % dt) < frequency)
+            // Here the step between queried times is one period of the frequency argument. A
+            // point is kept when its phase within dt is smaller than that step.
+            var step = 1 / frequency;
+            for (var i = Tmin; i <= Tmax; i += step)
+                if ((i % dt) < step)
                     registrations.Add(RefValue(i));
             return registrations.ToArray();
         }
@@ -313,8 +314,8 @@ namespace FendeVel.ContainerCore
         {
             // An empty or inverted range yields nothing, and so does a sequence with no data.
             if (Tmin >= Tmax || _Index.Length == 0) yield break;
-            var t_min          = Math.Max(Tmin, _MinValueTime);
-            var t_max          = Math.Max(Tmax, _MaxValueTime);
+            var t_min          = Math.Max(Tmin, _StartTime);
+            var t_max          = Math.Min(Tmax, _EndTime);
             var i_low_index    = ValueIndexOf(t_min);
             var regs   = RegistredValues;
             var count = regs.Count;
@@ -809,6 +810,7 @@ namespace FendeVel.ContainerCore
             // The result keeps the source times, but the loader rebuilds the index, so equal
             // results merge and gaps are refilled.
             foreach (var (time, v) in Sequence._Values) loader.Add(time, v + value);
+            AddTail(loader, Sequence);
             return seq;
         }
         /// <summary>Сложение последовательности с заданным значенем</summary>
@@ -821,6 +823,7 @@ namespace FendeVel.ContainerCore
             var seq = new RegistrationSequence(Sequence._Frequency, Sequence._UseInterpolation);
             using var loader = seq.LoadData(Sequence._EndTime);
             foreach (var (time, v) in Sequence._Values) loader.Add(time, v + value);
+            AddTail(loader, Sequence);
             return seq;
         }
         /// <summary>Вычитание из последовательности заданного значения</summary>
@@ -833,6 +836,7 @@ namespace FendeVel.ContainerCore
             var seq = new RegistrationSequence(Sequence._Frequency, Sequence._UseInterpolation);
             using var loader = seq.LoadData(Sequence._EndTime);
             foreach (var (time, v) in Sequence._Values) loader.Add(time, v - value);
+            AddTail(loader, Sequence);
             return seq;
         }
         /// <summary>Вычитание из заданного значения значений последовательности</summary>
@@ -845,6 +849,7 @@ namespace FendeVel.ContainerCore
             var seq = new RegistrationSequence(Sequence._Frequency, Sequence._UseInterpolation);
             using var loader = seq.LoadData(Sequence._EndTime);
             foreach (var (time, v) in Sequence._Values) loader.Add(time, value - v);
+            AddTail(loader, Sequence);
             return seq;
         }
         /// <summary>Умножение последовательности на заданное значение</summary>
@@ -857,6 +862,7 @@ namespace FendeVel.ContainerCore
             var seq = new RegistrationSequence(Sequence._Frequency, Sequence._UseInterpolation);
             using var loader = seq.LoadData(Sequence._EndTime);
             foreach (var (time, v) in Sequence._Values) loader.Add(time, v * value);
+            AddTail(loader, Sequence);
             return seq;
         }
         /// <summary>Умножение заданного значения на последовательность</summary>
@@ -869,6 +875,7 @@ namespace FendeVel.ContainerCore
             var seq = new RegistrationSequence(Sequence._Frequency, Sequence._UseInterpolation);
             using var loader = seq.LoadData(Sequence._EndTime);
             foreach (var (time, v) in Sequence._Values) loader.Add(time, v * value);
+            AddTail(loader, Sequence);
             return seq;
         }
         /// <summary>Деление последовательности на заданное значение</summary>
@@ -881,6 +888,7 @@ namespace FendeVel.ContainerCore
             var seq = new RegistrationSequence(Sequence._Frequency, Sequence._UseInterpolation);
             using var loader = seq.LoadData(Sequence._EndTime);
             foreach (var (time, v) in Sequence._Values) loader.Add(time, v / value);
+            AddTail(loader, Sequence);
             return seq;
         }
         /// <summary>Деление заданного значения на последовательность</summary>
@@ -895,7 +903,20 @@ namespace FendeVel.ContainerCore
             // Each stored value becomes value/v, so a stored zero gives an infinity or NaN as
             // float arithmetic dictates.
             foreach (var (time, v) in Sequence._Values) loader.Add(time, value / v);
+            AddTail(loader, Sequence);
             return seq;
+        }
+
+        /// <summary>Продление последнего значения загрузчика до последнего отсчёта исходной последовательности</summary>
+        /// <param name="loader">Загрузчик данных</param>
+        /// <param name="Sequence">Исходная последовательность</param>
+        private static void AddTail([NotNull] DataLoader loader, [NotNull] RegistrationSequence Sequence)
+        {
+            var index = Sequence._Index;
+            // Only repeats of the last value after its own slot are missing from the loader; without
+            // them the loader already ends on the source's last slot.
+            if (index.Length < 2 || index[index.Length - 1] != index[index.Length - 2]) return;
+            loader.Add(Sequence._StartTime + ((index.Length - 0.5) / Sequence._Frequency), loader.LastValue);
         }
 
         IEnumerator IEnumerable.GetEnumerator() => _Values.GetEnumerator();
