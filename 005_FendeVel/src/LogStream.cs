@@ -22,6 +22,8 @@ namespace FendeVel
 
         private static readonly string __FilePath;
         private static DateTime __LastTime;
+        [ThreadStatic]
+        private static bool __InFirstChance;
 
         #endregion
 
@@ -87,7 +89,20 @@ namespace FendeVel
         /// </summary>
         public static void LogStreamFirstChanceExceptionEventHandler(object sender, FirstChanceExceptionEventArgs e)
         {
-            WriteString(GetMsgString(e.Exception), false);
+            if (__InFirstChance)
+            {
+                return;
+            }
+
+            __InFirstChance = true;
+            try
+            {
+                WriteString(GetMsgString(e.Exception), false);
+            }
+            finally
+            {
+                __InFirstChance = false;
+            }
         }
 
         private static string GetMsgString(Exception exc)
