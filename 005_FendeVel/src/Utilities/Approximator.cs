@@ -19,10 +19,10 @@ namespace FendeVel.Utilities
             if (x < X[0]) return Approximate(x, X[0], X[1], Y[0], Y[1]);
             if (x > X[X.Length - 1]) return Approximate(x, X[X.Length - 2], X[X.Length - 1], Y[Y.Length - 2], Y[Y.Length - 1]);
 
-            // The last segment is never tested: a point between X[count-2] and the last node, or
-            // exactly on it, falls through to zero.
-            for (var i = 1; i < (count - 1); i++)
-                if (x < X[i])
+            // Every segment is tested, the last one included; a point on a node uses the segment
+            // ending there.
+            for (var i = 1; i < count; i++)
+                if (x <= X[i])
                     return Approximate(x, X[i - 1], X[i], Y[i - 1], Y[i]);
             return 0;
         }
@@ -62,10 +62,10 @@ namespace FendeVel.Utilities
                 {
                     if (Y < matrix_Y[yCount - 1])
                     {
-                        for (var j = 1; j < (yCount - 1); j++)
+                        for (var j = 1; j < yCount; j++)
                             if (Y < matrix_Y[j])
                             {
-                                var FX = Approximate(X, matrix_X[0], matrix_X[1], F[0, j - 1], F[1, j]);
+                                var FX = Approximate(X, matrix_X[0], matrix_X[1], F[0, j], F[1, j]);
                                 var FY = Approximate(Y, matrix_Y[j - 1], matrix_Y[j], F[0, j - 1], F[0, j]);
                                 return (FX + FY) / 2;
                             }
@@ -74,7 +74,7 @@ namespace FendeVel.Utilities
                     {
                         // за пределами
                         var FX = Approximate(X, matrix_X[0], matrix_X[1], F[0, yCount - 1], F[1, yCount - 1]);
-                        var FY = Approximate(Y, matrix_Y[yCount - 2], matrix_Y[yCount - 1], F[0, yCount - 2], F[1, yCount - 1]);
+                        var FY = Approximate(Y, matrix_Y[yCount - 2], matrix_Y[yCount - 1], F[0, yCount - 2], F[0, yCount - 1]);
                         return (FX + FY) / 2;
                     }
                 }
@@ -82,18 +82,18 @@ namespace FendeVel.Utilities
                 {
                     if (X < matrix_X[xCount - 1])
                     {
-                        for (var j = 1; j < (xCount - 1); j++)
+                        for (var j = 1; j < xCount; j++)
                             if (X < matrix_X[j])
                             {
-                                var FX = Approximate(X, matrix_X[j - 1], matrix_X[j], F[j - 1, 0], F[j, 1]);
-                                var FY = Approximate(Y, matrix_Y[0], matrix_Y[1], F[j - 1, 0], F[j, 1]);
+                                var FX = Approximate(X, matrix_X[j - 1], matrix_X[j], F[j - 1, 0], F[j, 0]);
+                                var FY = Approximate(Y, matrix_Y[0], matrix_Y[1], F[j, 0], F[j, 1]);
                                 return (FX + FY) / 2;
                             }
                     }
                     else
                     {
-                        var FX = Approximate(X, matrix_X[xCount - 2], matrix_X[xCount - 1], F[xCount - 2, 0], F[xCount - 1, 1]);
-                        var FY = Approximate(Y, matrix_Y[0], matrix_Y[1], F[xCount - 2, 0], F[xCount - 1, 1]);
+                        var FX = Approximate(X, matrix_X[xCount - 2], matrix_X[xCount - 1], F[xCount - 2, 0], F[xCount - 1, 0]);
+                        var FY = Approximate(Y, matrix_Y[0], matrix_Y[1], F[xCount - 1, 0], F[xCount - 1, 1]);
                         return (FX + FY) / 2;
                     }
                 }
@@ -109,29 +109,29 @@ namespace FendeVel.Utilities
             }
             else if (X > matrix_X[xCount - 1])
             {
-                for (var j = 1; j < (yCount - 1); j++)
-                    if (Y < matrix_Y[j])
+                for (var j = 1; j < yCount; j++)
+                    if (Y <= matrix_Y[j])
                     {
-                        var FX = Approximate(X, matrix_X[xCount - 2], matrix_X[xCount - 1], F[xCount - 2, j - 1], F[xCount - 1, j]);
-                        var FY = Approximate(Y, matrix_Y[j - 1], matrix_Y[j], F[xCount - 2, j - 1], F[xCount - 1, j]);
+                        var FX = Approximate(X, matrix_X[xCount - 2], matrix_X[xCount - 1], F[xCount - 2, j], F[xCount - 1, j]);
+                        var FY = Approximate(Y, matrix_Y[j - 1], matrix_Y[j], F[xCount - 1, j - 1], F[xCount - 1, j]);
                         return (FX + FY) / 2;
                     }
             }
             else if (Y > matrix_Y[yCount - 1])
             {
-                for (var i = 1; i < (xCount - 1); i++)
-                    if (X < matrix_X[i])
+                for (var i = 1; i < xCount; i++)
+                    if (X <= matrix_X[i])
                     {
-                        var FX = Approximate(X, matrix_X[i - 1], matrix_X[i], F[i - 1, yCount - 2], F[i, yCount - 1]);
-                        var FY = Approximate(Y, matrix_Y[yCount - 2], matrix_Y[yCount - 1], F[i - 1, yCount - 2], F[i, yCount - 1]);
+                        var FX = Approximate(X, matrix_X[i - 1], matrix_X[i], F[i - 1, yCount - 1], F[i, yCount - 1]);
+                        var FY = Approximate(Y, matrix_Y[yCount - 2], matrix_Y[yCount - 1], F[i, yCount - 2], F[i, yCount - 1]);
                         return (FX + FY) / 2;
                     }
             }
 
             // В случае, если координаты в таблице
-            for (var i = 1; i < (xCount - 1); i++)
-            for (var j = 1; j < (yCount - 1); j++)
-                if (X < matrix_X[i] && Y < matrix_Y[j])
+            for (var i = 1; i < xCount; i++)
+            for (var j = 1; j < yCount; j++)
+                if (X <= matrix_X[i] && Y <= matrix_Y[j])
                 {
                     var FX = Approximate(X, matrix_X[i - 1], matrix_X[i], F[i - 1, j], F[i, j]);
                     var FY = Approximate(Y, matrix_Y[j - 1], matrix_Y[j], F[i, j - 1], F[i, j]);
