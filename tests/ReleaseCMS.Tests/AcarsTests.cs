@@ -63,4 +63,14 @@ public class AcarsTests
 
         Assert.Equal(AcarsMessageTypeEnum.CFR, Assert.Single(messages).Message.Type);
     }
+
+    [Fact]
+    public async Task AMessageWithABodyOfFewerThanThreeCharactersIsDropped()
+    {
+        var path = WriteDump(Message("OK") + Message("CFR01122310304506@00141128"));
+
+        var messages = await new AcarsReaderService().ReadAcarsData(path);
+
+        Assert.Equal(AcarsMessageTypeEnum.CFR, Assert.Single(messages).Message.Type);
+    }
 }

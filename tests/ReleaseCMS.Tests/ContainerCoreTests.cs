@@ -213,4 +213,31 @@ public sealed class ContainerCoreTests : IDisposable
         File.Copy(bad, Path.Combine(_Folder, "bad.txt"));
         Assert.Throws<NotSupportedException>(() => dpc.LoadDataFile(Path.Combine(_Folder, "bad.txt")));
     }
+
+    [Fact]
+    public void ReadParams_KeepsEverySampleOfAParameterInTwoAdjacentSubframes()
+    {
+        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, "pair.cfg"), W, ["Общие"], ["Common"],
+            ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "1", 1, 12, "2"),
+            ContainerFixture.Row(7, 0, "BIN", "Пара", "Pair", false, "12", 1, 12, "3"));
+        var dpc = ParametersContainer.LoadContainer(cfg);
+        dpc.LoadDataFile(Recording());
+
+        Assert.True(dpc.ReadParams(dpc["Pair"]));
+        // word 3 holds 10 i; subframes 1 and 2 are those with i % 4 of 0 and 1
+        Assert.Equal(Enumerable.Range(0, Subframes).Where(i => i % 4 < 2).Select(i => 10f * i), dpc["Pair"].Values.RegistredValues.Select(r => r.Value));
+    }
+
+    [Fact]
+    public void WordsColumn_WithAnUnreadableEntry_ReadsTheOthers()
+    {
+        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, "comma.cfg"), W, ["Общие"], ["Common"],
+            ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "1", 1, 12, "2"),
+            ContainerFixture.Row(1, 0, "BIN", "Высота", "Altitude", false, "Все", 1, 12, "3,", "0.5", "м"));
+        var dpc = ParametersContainer.LoadContainer(cfg);
+        dpc.LoadDataFile(Recording());
+
+        Assert.True(dpc.ReadParams(dpc["Altitude"]));
+        AssertDecoded(dpc["Altitude"]);
+    }
 }

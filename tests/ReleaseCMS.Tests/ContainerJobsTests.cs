@@ -330,4 +330,81 @@ public class ContainerJobsTests : IDisposable
             Assert.Equal((0f, 2.5f), (loaded.StartTime, loaded.EndTime));
         }
     }
+
+    [Fact]
+    public void WrappedFlight_RunsFromTheTailSectionStartToTheWrap()
+    {
+        // A ring recording: the tail (subframes 1000..1999, counter 3596..4095, 0..499, clock from 10:00:00) runs on
+        // into the head (counter 500..); the tail takes off at 1100 and lands at 1900.
+        int Counter(int i) => i < 500 ? 500 + i : i < 1000 ? 1000 + i - 500 : (i - 1000 + 3596) % 4096;
+        int Clock(int i) => i < 500 ? 37000 + i : i < 1000 ? 20000 + i : 36000 + i - 1000;
+        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, "ring.cfg"), W, ["Общие"], ["Common"],
+            ContainerFixture.Row(412, 0, "DISC", "N_кадра", "N_subframe", false, "Все", 1, 12, "2"),
+            ContainerFixture.Row(115, 0, "DISC", "АЗС", "AZS", false, "Все", 1, 1, "3"),
+            ContainerFixture.Row(4, 0, "DISC", "Обжатие", "LG_WOW", false, "Все", 1, 1, "4"),
+            ContainerFixture.Row(10, 0, "BIN", "Широта МР", "φ_LSD", false, "Все", 1, 12, "5", "0.001"),
+            ContainerFixture.Row(11, 0, "BIN", "Широта СР", "φ_MSD", false, "Все", 1, 12, "6"),
+            ContainerFixture.Row(12, 0, "BIN", "Долгота МР", "λ_LSD", false, "Все", 1, 12, "7", "0.001"),
+            ContainerFixture.Row(13, 0, "BIN", "Долгота СР", "λ_MSD", false, "Все", 1, 12, "8"),
+            ContainerFixture.Row(284, 0, "BIN", "День", "Day", false, "Все", 1, 12, "9"),
+            ContainerFixture.Row(829, 0, "BIN", "Месяц", "Month", false, "Все", 1, 12, "10"),
+            ContainerFixture.Row(830, 0, "BIN", "Год", "Year", false, "Все", 1, 12, "11"),
+            ContainerFixture.Row(280, 0, "BIN", "Часы", "Hours", false, "Все", 1, 12, "12"),
+            ContainerFixture.Row(281, 0, "BIN", "Минуты", "Minutes", false, "Все", 1, 12, "13"),
+            ContainerFixture.Row(282, 0, "BIN", "Секунды", "Seconds", false, "Все", 1, 12, "14"));
+        var dat = ContainerFixture.WriteRecording(Path.Combine(_Folder, "ring.dat"), W, 2000, (i, w) => w switch
+        {
+            1 => Counter(i),
+            3 => i is >= 1100 and < 1900 ? 0 : 1,
+            5 => 55, 6 => 7, 7 => 37, 8 => 15, 9 => 6, 10 => 24,
+            11 => Clock(i) / 3600, 12 => Clock(i) / 60 % 60, 13 => Clock(i) % 60,
+            _ => 0,
+        });
+
+        var flight = Assert.Single(Open((cfg, dat)).EnumFlightsLocations());
+
+        Assert.True(flight.IsInverted);
+        Assert.Equal((new DateTime(2024, 6, 15, 10, 0, 0), new DateTime(2024, 6, 15, 10, 16, 40)), (flight.StartTimeUTC, flight.EndTimeUTC));
+    }
+
+    [Fact]
+    public void FlightAttributes_TransitionAltitudeReadBackUnderACommaCulture()
+    {
+        var input = Input();
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        try
+        {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            Assert.NotNull(new FlightAttributes { BinFilePath = input.Dat, TakeoffTransitionAltitude = 1500.5 }.SaveAttributes());
+            Assert.Equal(1500.5, FlightAttributes.LoadAttributes(input.Dat).TakeoffTransitionAltitude);
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+    }
+
+    [Fact]
+    public async Task Formula_ContainerValueInsideAToken_KeepsTheRestOfTheToken()
+    {
+        var dpc = Open(Input());
+        dpc.Attributes.G = 10;
+        var p = Add(dpc, new DerivedParameter(1001, ParameterType.Binary, "", "", "")
+            { AlgorithmOptions = InterpreterLanguage.CSharp, Algorithm = "Скорость + 2*DPC.Attributes.G" }, "Сумма", "Sum");
+
+        Assert.All(await dpc.CompileAsync(), c => Assert.True(c.Result.Success, string.Join("\n", c.Result.Errors)));
+        Assert.True(dpc.ReadParams(p));
+        Assert.Equal(50.5 + 20, p[20.125], 3);
+    }
+
+    [Fact]
+    public void RegistrationSequence_ScalarOperatorKeepsTrailingRepeats()
+    {
+        var sequence = new RegistrationSequence(2);
+        using (var writer = sequence.LoadData(5))
+            foreach (var (t, v) in new[] { (0.0, 1.0), (0.5, 3.0), (1.0, 3.0), (1.5, 3.0) })
+                writer.Add(t, v);
+
+        var shifted = sequence + 1;
+
+        Assert.Equal((4, 1.5f), (shifted.IndexesCount, shifted.EndTime));
+        Assert.Equal(new[] { 2f, 4f }, shifted.RegistredValues.Select(r => r.Value));
+    }
 }

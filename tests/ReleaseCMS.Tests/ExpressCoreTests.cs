@@ -202,6 +202,21 @@ public class ExpressCoreTests
     }
 
     [Fact]
+    public void AlgorithmsEngine_ThrottleBetween20And39_CountsMctClimbAndClimb()
+    {
+        var folder = ContainerFixture.NewFolder();
+        var dpc = ParametersContainer.LoadContainer(Catalogue(folder));
+        // The left throttle at 35 (MCT_CLIMB) in the cruise instead of 40, and at 25 (CLIMB) in the descent instead of 10
+        Assert.True(dpc.LoadDataFile(ContainerFixture.WriteRecording(Path.Combine(folder, "flight.dat"), W, Seconds,
+            (s, w) => w == 11 && s >= 40 && s < 290 ? 35 : w == 11 && s >= 290 && s < 400 ? 25 : Word(s, w))));
+
+        var engine = new AlgorithmsEngine(dpc);
+
+        Assert.InRange(engine.GetResult(EngineSide.Left, FlightInterval.Air, RegimesNames.MCT_CLIMB), 249.75, 250.25);
+        Assert.InRange(engine.GetResult(EngineSide.Left, FlightInterval.Air, RegimesNames.CLIMB), 109.75, 110.25);
+    }
+
+    [Fact]
     public async Task E3_Readinesses_TimesAndPhaseSeries()
     {
         var (dpc, _) = Flight();

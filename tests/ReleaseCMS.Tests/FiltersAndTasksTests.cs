@@ -44,6 +44,23 @@ public class FiltersAndTasksTests
         return Path;
     }
 
+    /// <summary>Runs what an async void command posts at once and keeps what it throws (WPF's dispatcher would end the program).</summary>
+    private sealed class AsyncVoidContext : SynchronizationContext
+    {
+        public readonly List<Exception> Errors = [];
+        private readonly TaskCompletionSource _Completed = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public Task Completed => _Completed.Task;
+        public override void OperationCompleted() => _Completed.TrySetResult();
+        public override void Post(SendOrPostCallback d, object? state)
+        {
+            var old = Current;
+            SetSynchronizationContext(this);
+            try { d(state); }
+            catch (Exception e) { lock (Errors) Errors.Add(e); }
+            finally { SetSynchronizationContext(old); }
+        }
+    }
+
     // P8: the filter sheets of an Excel workbook (rows from 5: B any mark, C system, D fault ID,
     // E-O phase flags "x", P troubleshooting text, Q description; a bad fault ID skips the row, the
     // first row with a blank B ends the sheet) are read into filters; a filter set takes them (the
@@ -78,6 +95,24 @@ public class FiltersAndTasksTests
 
     // P8: a copy is edited apart from its source; the search finds filters by the phases they hold;
     // delete removes the filter of the given ID
+    // A workbook that cannot be read is reported, and the synchronisation ends without an exception
+    [Fact]
+    public async Task A_synchronisation_from_a_file_that_is_no_workbook_is_reported_not_thrown()
+    {
+        var folder = ContainerFixture.NewFolder();
+        var file = Path.Combine(folder, "filters.xlsx");
+        File.WriteAllText(file, "not a workbook");
+        var set = new FilterConfigurationWindowViewModel(Path.Combine(folder, "set.filter"));
+        var context = new AsyncVoidContext();
+
+        SynchronizationContext.SetSynchronizationContext(context);
+        try { set.SynchronizeFilterFromExcellCommand.Execute(file); }
+        finally { SynchronizationContext.SetSynchronizationContext(null); }
+        await context.Completed.WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.Empty(context.Errors);
+    }
+
     [Fact]
     public void A_copied_filter_has_its_own_phases_the_search_finds_phases_and_delete_takes_the_ID()
     {

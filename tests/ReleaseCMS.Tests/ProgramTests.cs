@@ -55,6 +55,40 @@ public class ProgramTests
         Assert.Equal((1520, 4310, 3980, 14), (counters.HSCUPowerCycle, counters.HSCURuntime, counters.AircraftFlightTime, counters.ACMP3PumpCycle));
     }
 
+    [Fact]
+    public void A_tgz_without_a_lobs_entry_keeps_the_LOBS_rows()
+    {
+        var data = new BSTO_Script(new FileInfo(Path.Combine(AppContext.BaseDirectory, "Demo", "Demo.tgz"))).Read();
+        var path = Path.Combine(ContainerFixture.NewFolder(), "nolobs.tgz");
+        using (var gzip = new GZipStream(File.Create(path), CompressionLevel.Fastest))
+        using (var tar = new System.Formats.Tar.TarWriter(gzip))
+            tar.WriteEntry(new System.Formats.Tar.PaxTarEntry(System.Formats.Tar.TarEntryType.RegularFile, "Demo.script") { DataStream = new MemoryStream([1]) });
+
+        var lobs = new LobsBlock(Rows(data, "BLOCKS")[0],
+            Rows(data, "LOBS").ToDictionary(r => r.Field<int>("FILE_ADDRESS")),
+            Rows(data, "LOB_IDS").ToDictionary(r => r.Field<byte[]>("LOBID")),
+            path);
+
+        Assert.Equal(3, lobs.Lobs_Value.Length);
+        Assert.All(lobs.Lobs_Value, l => Assert.Null(l.LobsFileData));
+    }
+
+    // A comma inside quoted script text stays in its value (a quote inside text is doubled)
+    [Fact]
+    public void A_comma_inside_quoted_script_text_stays_in_its_value()
+    {
+        var path = Path.Combine(ContainerFixture.NewFolder(), "comma.script");
+        File.WriteAllLines(path, [
+            "CREATE MEMORY TABLE PUBLIC.T(ID INTEGER NOT NULL,NAME VARCHAR(16),N INTEGER)",
+            "INSERT INTO T VALUES(1,'HYD 1, LO PRESS',7)",
+            "INSERT INTO T VALUES(2,'it''s, low',8)"]);
+
+        var rows = Rows(new BSTO_Script(new FileInfo(path)).Read(), "T");
+
+        Assert.Equal([(1, 7), (2, 8)], rows.Select(r => (r.Field<int>("ID"), r.Field<int>("N"))));
+        Assert.Equal("HYD 1, LO PRESS", rows[0].Field<string>("NAME"));
+    }
+
     // The script's rules: CREATE makes the columns (constraints are no columns), INSERT fills them by
     // position, rejects a null in a NOT NULL column, drops rows of unknown tables; a plain .script
     // BLOB is hex pairs; an unknown command stops the read.

@@ -83,6 +83,22 @@ public class TaskFiltersAndChecksTests
         }
     }
 
+    // A name that equals a listed check's but for its spaces is refused: the rename would overwrite that check's file
+    [Fact]
+    public void A_check_name_that_equals_a_listed_one_but_for_spaces_is_refused()
+    {
+        var check = new CheckViewModel(null, "Demo", Unique("Dup"), []);
+        try
+        {
+            var model = new ChecksViewModel { Checks = [check] };
+            bool CanCreate(string Name) => (bool)typeof(ChecksViewModel).GetMethod("CanCreateNewTaskFilterCommandExecuted", Private)!.Invoke(model, [Name])!;
+
+            Assert.False(CanCreate(" " + check.Check.Name + " "));
+            Assert.True(CanCreate(check.Check.Name + " 2"));
+        }
+        finally { File.Delete(check.Check.CheckFilePath); }
+    }
+
     // "Add all" adds the tasks the filter box shows; the others stay offered
     [Fact]
     public void Add_all_adds_the_shown_tasks_and_keeps_offering_the_others()
