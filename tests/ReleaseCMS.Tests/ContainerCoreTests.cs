@@ -2,7 +2,7 @@ using FendeVel.ContainerCore;
 
 namespace ReleaseCMS.Tests;
 
-/// <summary>Jobs C1-C3 of FendeVel.ContainerCore on a small catalogue and recording written by the tests</summary>
+/// <summary>FendeVel.ContainerCore's catalogues, recordings and decoding on a small catalogue and recording written by the tests</summary>
 public sealed class ContainerCoreTests : IDisposable
 {
     private const int W = 16;
@@ -65,7 +65,7 @@ public sealed class ContainerCoreTests : IDisposable
             dpc.EnumValuesAll((Arinc717Parameter)dpc[Id]).Select(r => (r.Time, r.Value)));
 
     [Fact]
-    public async Task C1_LoadContainer_ReadsCfgAndXmlCatalogues()
+    public async Task LoadContainer_ReadsCfgAndXmlCatalogues()
     {
         var cfg = Catalogue();
         var from_cfg = ParametersContainer.LoadContainer(cfg);
@@ -102,7 +102,7 @@ public sealed class ContainerCoreTests : IDisposable
     }
 
     [Fact]
-    public async Task C2_DataFile_AttachesChecksAndFindsItsCatalogue()
+    public async Task DataFile_AttachesChecksAndFindsItsCatalogue()
     {
         var cfg = Catalogue();
         var dat = Recording();
@@ -125,7 +125,7 @@ public sealed class ContainerCoreTests : IDisposable
     }
 
     [Fact]
-    public async Task C3_ReadParams_DecodesWhatTheRecordingHolds()
+    public async Task ReadParams_DecodesWhatTheRecordingHolds()
     {
         var dat = Recording();
         var dpc = ParametersContainer.LoadContainer(Catalogue());

@@ -13,7 +13,7 @@ namespace ReleaseCMS.Tests;
 [CollectionDefinition(nameof(ContainerJobsTests), DisableParallelization = true)]
 public class ContainerJobsCollection;
 
-/// <summary>ContainerCore jobs C4-C11 through the library's public calls, on a recording made here.</summary>
+/// <summary>ContainerCore's formulas, DLL parameters, flights, CSV, archive, attributes, validation and series through the library's public calls, on a recording made here.</summary>
 [Collection(nameof(ContainerJobsTests))]
 public class ContainerJobsTests : IDisposable
 {
@@ -73,7 +73,7 @@ public class ContainerJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task C4_FormulaParameters_CompileLoadAndCalculate()
+    public async Task FormulaParameters_CompileLoadAndCalculate()
     {
         CurrentLanguage.English = true;
         var input = Input();
@@ -129,7 +129,7 @@ public class ContainerJobsTests : IDisposable
     }
 
     [Fact]
-    public void C5_DllBasedParameter_LoadsCallersCalculator()
+    public void DllBasedParameter_LoadsCallersCalculator()
     {
         const string source = """
             using FendeVel.ContainerCore;
@@ -150,13 +150,13 @@ public class ContainerJobsTests : IDisposable
         var references = AppDomain.CurrentDomain.GetAssemblies()
             .Where(a => !a.IsDynamic && a.Location.Length > 0)
             .Select(a => MetadataReference.CreateFromFile(a.Location));
-        var dll = Path.Combine(AppContext.BaseDirectory, "C5TenfoldCalculator.dll");
-        var emit = CSharpCompilation.Create("C5TenfoldCalculator", [CSharpSyntaxTree.ParseText(source)], references,
+        var dll = Path.Combine(AppContext.BaseDirectory, "TenfoldCalculator.dll");
+        var emit = CSharpCompilation.Create("TenfoldCalculator", [CSharpSyntaxTree.ParseText(source)], references,
             new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary)).Emit(dll);
         Assert.True(emit.Success, string.Join("\n", emit.Diagnostics));
 
         var dpc = Open(Input());
-        var tenfold = Add(dpc, new DllBasedParameter { ID = 1101, DllFilename = "C5TenfoldCalculator.dll" }, "Десятикратная", "Tenfold");
+        var tenfold = Add(dpc, new DllBasedParameter { ID = 1101, DllFilename = "TenfoldCalculator.dll" }, "Десятикратная", "Tenfold");
         Assert.True(dpc.ReadParams(tenfold));
         Assert.True(tenfold.WasAlreadyRead);
         Assert.Equal(505, tenfold[20.125], 3);
@@ -164,7 +164,7 @@ public class ContainerJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task C6_Flights_FoundAndCutToFile()
+    public async Task Flights_FoundAndCutToFile()
     {
         // Two flights of 1000 subframes (wheels on ground, airborne from 100 to 949), the frame counter
         // restarting at 0 for the second, then a counter jump and 60 more; each section has its own
@@ -220,7 +220,7 @@ public class ContainerJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task C7_ExportCsv_EachInterpolationInBothNumberFormats()
+    public async Task ExportCsv_EachInterpolationInBothNumberFormats()
     {
         var dpc = Open(Input());
         var parameters = new[] { dpc["Скорость"], dpc["Высота"] };
@@ -242,7 +242,7 @@ public class ContainerJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task C8_DataZip_SavedAndLoadedBack()
+    public async Task DataZip_SavedAndLoadedBack()
     {
         var input = Input();
         var dpc = Open(input);
@@ -265,7 +265,7 @@ public class ContainerJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task C9_FlightAttributes_FromXmlAndTxt()
+    public async Task FlightAttributes_FromXmlAndTxt()
     {
         var input = Input();
         var saved = new FlightAttributes { BinFilePath = input.Dat, FlightNo = "SU100", AirplaneID = "RA-89001", G = 41.5, Xt = 22.25 };
@@ -288,7 +288,7 @@ public class ContainerJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task C10_InvalidAndUnchangedValues()
+    public async Task InvalidAndUnchangedValues()
     {
         var dpc = Open(Input());
         var speed = dpc["Скорость"];
@@ -310,7 +310,7 @@ public class ContainerJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task C11_RegistrationSequence_SavedAndLoaded()
+    public async Task RegistrationSequence_SavedAndLoaded()
     {
         var sequence = new RegistrationSequence(2);
         using (var writer = sequence.LoadData(5))

@@ -6,7 +6,7 @@ namespace ReleaseCMS.Tests;
 
 public class ExportTests
 {
-    // X4: a light database configuration opens its container; export templates are saved, loaded
+    // A light database configuration opens its container; export templates are saved, loaded
     // back with the selected one, and removed.
     [Fact]
     public async Task TemplatesRoundTripAndAConfigurationOpensItsContainer()

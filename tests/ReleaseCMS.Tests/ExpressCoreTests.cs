@@ -5,7 +5,7 @@ using static FendeVel.ExpressCore.AlgorithmsEngine;
 namespace ReleaseCMS.Tests;
 
 /// <summary>
-/// Express analysis, engine statistics, readinesses and flat ranges (jobs E1-E4) on one small recorded
+/// Express analysis, engine statistics, readinesses and flat ranges on one small recorded
 /// flight of 480 s: taxi, take-off run, climb, cruise at 11000, descent, landing, taxi in, left engine restart.
 /// </summary>
 public class ExpressCoreTests
@@ -102,7 +102,7 @@ public class ExpressCoreTests
     }
 
     [Fact]
-    public async Task E1_CalculateExpress_FindsOccurrencesWithLevelsTimesAndParameterValues()
+    public async Task CalculateExpress_FindsOccurrencesWithLevelsTimesAndParameterValues()
     {
         var (dpc, folder) = Flight();
         var express = Express(folder,
@@ -141,7 +141,7 @@ public class ExpressCoreTests
     }
 
     [Fact]
-    public async Task E1_EventShorterThanItsLatency_IsNotReported()
+    public async Task EventShorterThanItsLatency_IsNotReported()
     {
         var (dpc, folder) = Flight();
         // The second reverser deploys twice for 3 s.
@@ -155,7 +155,7 @@ public class ExpressCoreTests
     }
 
     [Fact]
-    public async Task E1_EventWhoseAlgorithmDoesNotCompile_ReportsHasErrorAndErrorString()
+    public async Task EventWhoseAlgorithmDoesNotCompile_ReportsHasErrorAndErrorString()
     {
         var (dpc, folder) = Flight();
         var path = Express(folder,
@@ -176,7 +176,7 @@ public class ExpressCoreTests
     }
 
     [Fact]
-    public void E2_AlgorithmsEngine_RegimeTimesCyclesStartsReverserAirTimeAndApu()
+    public void AlgorithmsEngine_RegimeTimesCyclesStartsReverserAirTimeAndApu()
     {
         var (dpc, _) = Flight();
         var engine = new AlgorithmsEngine(dpc);
@@ -217,7 +217,7 @@ public class ExpressCoreTests
     }
 
     [Fact]
-    public async Task E3_Readinesses_TimesAndPhaseSeries()
+    public async Task Readinesses_TimesAndPhaseSeries()
     {
         var (dpc, _) = Flight();
         var catalog = new AlgorithmsParametersCatalog(dpc);
@@ -243,7 +243,7 @@ public class ExpressCoreTests
     }
 
     [Fact]
-    public void E4_FlatRange_FindsTheCruise()
+    public void FlatRange_FindsTheCruise()
     {
         var (dpc, _) = Flight();
         var readinesses = new AlgorithmsReadinesses(dpc, new AlgorithmsParametersCatalog(dpc));

@@ -17,7 +17,7 @@ using ReleaseCMS.DEMO.ViewModels.Filter;
 namespace ReleaseCMS.Tests;
 
 /// <summary>
-/// The program's (004) filter sets (P8) and task database (P11) on the paths that run without WPF.
+/// The program's (004) filter sets and task database on the paths that run without WPF.
 /// The task tests write the task cache, task filters and checks into the folders of the settings
 /// (under the test output folder) and remove what they wrote.
 /// Runs apart from the other class of the "Program folders" collection, which reads those folders.
@@ -61,14 +61,14 @@ public class FiltersAndTasksTests
         }
     }
 
-    // P8: the filter sheets of an Excel workbook (rows from 5: B any mark, C system, D fault ID,
+    // The filter sheets of an Excel workbook (rows from 5: B any mark, C system, D fault ID,
     // E-O phase flags "x", P troubleshooting text, Q description; a bad fault ID skips the row, the
     // first row with a blank B ends the sheet) are read into filters; a filter set takes them (the
     // synchronisation merges them on WPF's dispatcher; here the set's copy command numbers them),
     // saves them to its file, and the file reads back (as its load reads it before the merge) with
     // the phases it filters on
     [Fact]
-    public void P8_an_Excel_filter_workbook_is_read_into_a_filter_set_that_is_saved_and_loaded()
+    public void An_Excel_filter_workbook_is_read_into_a_filter_set_that_is_saved_and_loaded()
     {
         var folder = ContainerFixture.NewFolder();
         var workbook = WriteWorkbook(Path.Combine(folder, "filters.xlsx"), "HYD filters", "Filters", [],
@@ -93,7 +93,7 @@ public class FiltersAndTasksTests
             loaded.Filters.Select(f => (f.FilterID, f.MSName, f.FaultID ?? -1, f.FlightPhase.GetActivePhases(), string.Join(", ", f.FlightPhase.PhasesFilter), f.TroubleShutingText)));
     }
 
-    // P8: a copy is edited apart from its source; the search finds filters by the phases they hold;
+    // A copy is edited apart from its source; the search finds filters by the phases they hold;
     // delete removes the filter of the given ID
     // A workbook that cannot be read is reported, and the synchronisation ends without an exception
     [Fact]
@@ -155,12 +155,12 @@ public class FiltersAndTasksTests
         }
     }
 
-    // P11: sheets "ATA <n>" of the task workbook (A1 "<x> - <system>", rows from 4: D task numbers
+    // Sheets "ATA <n>" of the task workbook (A1 "<x> - <system>", rows from 4: D task numbers
     // and E descriptions one a line, F fault ID, G text, H sources, J-N EASA MMEL, AK interactive
     // test) give one record a source; the tasks are cached, and each task number gives a task
     // filter of its records' faults, each ATA chapter a check of its task filters
     [Fact]
-    public async Task P11_the_task_workbook_is_imported_cached_and_gives_task_filters_and_checks()
+    public async Task The_task_workbook_is_imported_cached_and_gives_task_filters_and_checks()
     {
         var workbook = WriteWorkbook(Path.Combine(ContainerFixture.NewFolder(), "tasks.xlsx"), "ATA 36", "ATA 36 - Pneumatic - Bleed air",
             ["", "", "", "36-11-00-710-801\n36-11-00-210-801", "Test of the bleed valve\nInspection of the duct", 15, "Bleed valve 1 failed closed",
@@ -199,7 +199,7 @@ public class FiltersAndTasksTests
         }
     }
 
-    // P11: read again with the cache deleted, a task filter holds its workbook filters once
+    // Read again with the cache deleted, a task filter holds its workbook filters once
     [Fact]
     public async Task A_task_workbook_read_again_gives_each_task_filter_its_filters_once()
     {
@@ -221,7 +221,7 @@ public class FiltersAndTasksTests
         }
     }
 
-    // P11: a task workbook that is not there gives no tasks, and no task filters are made of none
+    // A task workbook that is not there gives no tasks, and no task filters are made of none
     [Fact]
     public async Task Without_a_task_workbook_the_import_gives_no_tasks_and_does_not_fail()
     {
@@ -230,10 +230,10 @@ public class FiltersAndTasksTests
         Assert.Null(await new TaskService().ReadTaskDataBaseFromFileAndSaveAfterAsync(missing, true));
     }
 
-    // P11 at start: with no cache, the program reads the shipped demo task database, writes the
+    // At start: with no cache, the program reads the shipped demo task database, writes the
     // cache, the task filters and checks; a fault takes the tasks of its fault ID and system
     [Fact]
-    public async Task P11_at_start_the_demo_task_database_is_read_and_the_faults_take_their_tasks()
+    public async Task At_start_the_demo_task_database_is_read_and_the_faults_take_their_tasks()
     {
         RemoveGenerated("29", "21");
         var service = new TaskService();

@@ -32,9 +32,9 @@ public class ProgramTests
 {
     private static DataRow[] Rows(DataSet Data, string Table) => Data.Tables[Table]!.Rows.Cast<DataRow>().ToArray();
 
-    // P2: Open reads Demo/Demo.tgz: its script into tables, its .lobs entry into the engineering data the HS screen decodes
+    // Open reads Demo/Demo.tgz: its script into tables, its .lobs entry into the engineering data the HS screen decodes
     [Fact]
-    public void P2_the_demo_script_is_read_into_tables_and_its_lobs_give_the_HS_counters()
+    public void The_demo_script_is_read_into_tables_and_its_lobs_give_the_HS_counters()
     {
         var script = new BSTO_Script(new FileInfo(Path.Combine(AppContext.BaseDirectory, "Demo", "Demo.tgz")));
 
@@ -115,7 +115,7 @@ public class ProgramTests
         Assert.Throws<NotSupportedException>(() => new BSTO_Script(new FileInfo(path)).Read());
     }
 
-    // P2: the program starts in Russian; the script's DOUBLE values are written with a point
+    // The program starts in Russian; the script's DOUBLE values are written with a point
     [Fact]
     public void Script_numbers_are_read_whatever_the_UI_culture()
     {
@@ -133,10 +133,10 @@ public class ProgramTests
         }
     }
 
-    // P3: at start the model reads the systems configuration, the main window adds the FIM list and the
+    // At start the model reads the systems configuration, the main window adds the FIM list and the
     // CAS-to-ATA map (ProgramFixture.StartedModel, as MainWindow.InitializeAsync does)
     [Fact]
-    public async Task P3_at_start_the_systems_configuration_FIM_list_and_CAS_to_ATA_map_are_loaded()
+    public async Task At_start_the_systems_configuration_FIM_list_and_CAS_to_ATA_map_are_loaded()
     {
         var bsto = await ProgramFixture.StartedModel;
 
@@ -147,7 +147,7 @@ public class ProgramTests
         Assert.Equal("21, 36", Assert.Single(bsto.CAS2ATA["CABIN ALT"]).Ata);
     }
 
-    // P3 / P15: a plain .xml systems configuration is read as it is, and stays
+    // A plain .xml systems configuration is read as it is, and stays
     [Fact]
     public void A_plain_xml_systems_configuration_is_read_and_kept()
     {
@@ -167,10 +167,10 @@ public class ProgramTests
         Assert.Equal(Expected, Rows());
     }
 
-    // P4: the faults screen searches in the fields its settings choose (at first: ID, ATA, text,
+    // The faults screen searches in the fields its settings choose (at first: ID, ATA, text,
     // time); the choice is saved and read back by the next screen
     [Fact]
-    public async Task P4_the_fault_search_looks_in_the_chosen_fields_and_the_choice_is_saved()
+    public async Task The_fault_search_looks_in_the_chosen_fields_and_the_choice_is_saved()
     {
         var (_, _, faults, _) = await ProgramFixture.ReadAcarsDump();
         var model = await Task.Run(() => new FaultsViewModel(faults, "Faults"));
@@ -193,9 +193,9 @@ public class ProgramTests
         }
     }
 
-    // P5: the CAS screen's search (at first in the ATA, the title and the time)
+    // The CAS screen's search (at first in the ATA, the title and the time)
     [Fact]
-    public async Task P5_the_CAS_search_finds_alerts_by_title_and_ATA()
+    public async Task The_CAS_search_finds_alerts_by_title_and_ATA()
     {
         var (_, _, _, cas) = await ProgramFixture.ReadAcarsDump();
         var model = await Task.Run(() => new CasViewModel(cas, "CAS"));
@@ -206,9 +206,9 @@ public class ProgramTests
         await AssertEventually(["CAS000123"], () => model.FiltredCAS.Select(c => c.CasID));
     }
 
-    // P7: the HS screen shows no counters for a fault 112 without engineering data
+    // The HS screen shows no counters for a fault 112 without engineering data
     [Fact]
-    public async Task P7_a_hydraulic_fault_without_LOBS_shows_no_counters()
+    public async Task A_hydraulic_fault_without_LOBS_shows_no_counters()
     {
         var (_, _, faults, _) = await ProgramFixture.ReadAcarsDump();
         var model = new HsFaultViewModel(faults, new BSTO_Script(new FileInfo("Demo/Demo.tgz")), false);
@@ -219,12 +219,12 @@ public class ProgramTests
         Assert.Null(model.SelectedDataFault);
     }
 
-    // P6: the ACARS screen turns a dump into fault and CAS rows named from the systems configuration,
+    // The ACARS screen turns a dump into fault and CAS rows named from the systems configuration,
     // the FIM list and the CAS-to-ATA map, and writes them to Excel (the report's sheet writers, as
     // its command calls them; the command itself needs WPF). A fault of a system the configuration
     // does not know is written with an empty ATA and FIM.
     [Fact]
-    public async Task P6_the_ACARS_report_writes_the_dump_faults_and_CAS_with_their_systems()
+    public async Task The_ACARS_report_writes_the_dump_faults_and_CAS_with_their_systems()
     {
         var (dump, messages, faults, cas) = await ProgramFixture.ReadAcarsDump();
 

@@ -23,7 +23,7 @@ using ReleaseCMS.DEMO.ViewModels.CasFault;
 namespace ReleaseCMS.Tests;
 
 /// <summary>
-/// The fault ranges behind a CAS alert (P13) and the BSTO report (P14), over faults and alerts of one
+/// The fault ranges behind a CAS alert and the BSTO report, over faults and alerts of one
 /// ACARS flight made through the ACARS constructors. The loading of the databases (LoadingRangeLogicData,
 /// RangePracticsService.LoadDataFromExcel) names WPF types (App, the toasts), so its parts are called.
 /// </summary>
@@ -65,11 +65,11 @@ public class RangesAndReportsTests
                 Sheet.Cell(FirstRow + r, c + 1).Value = XLCellValue.FromObject(Values[r][c]);
     }
 
-    // P13: the logic workbook (a sheet a chapter: block, fault ids, dependences) and the practice
+    // The logic workbook (a sheet a chapter: block, fault ids, dependences) and the practice
     // workbook (from row 3: id, CAS, secondary system and fault, cause system and fault, FIM) are read
     // and kept in the XML cache; the faults of the alert's flight are ranked from what the cache holds
     [Fact]
-    public void P13_the_faults_behind_a_CAS_alert_are_ranked_from_the_logic_and_practice_workbooks()
+    public void The_faults_behind_a_CAS_alert_are_ranked_from_the_logic_and_practice_workbooks()
     {
         var logic_book = Workbook("RangeLogic.xlsx", book =>
         {
@@ -143,10 +143,10 @@ public class RangesAndReportsTests
         Assert.True(range.Time);
     }
 
-    // P14: the BSTO report's sheets: faults; CAS with their ranged faults grouped (collapsed) under
+    // The BSTO report's sheets: faults; CAS with their ranged faults grouped (collapsed) under
     // them; the CAS-and-faults list, each CAS with its ranged faults
     [Fact]
-    public async Task P14_the_BSTO_report_writes_the_faults_the_CAS_with_their_ranges_and_the_CAS_fault_list()
+    public async Task The_BSTO_report_writes_the_faults_the_CAS_with_their_ranges_and_the_CAS_fault_list()
     {
         var (cpcs, bleed) = (Fault(7, 0x1021, -5), Fault(15, 0x1036, 10));
         var cas = Cas("CAS000456", "CABIN ALT", "21, 36");

@@ -15,7 +15,7 @@ using ReleaseCMS.DEMO.ViewModels.Tasks;
 namespace ReleaseCMS.Tests;
 
 /// <summary>
-/// Task filters (P9), checks (P10), report templates (P12) and the task and check reports, on the paths
+/// Task filters, checks, report templates and the task and check reports, on the paths
 /// that run without WPF. Checks and templates live in the program's folders (Settings-relative), so each
 /// test names its own files uniquely and removes them.
 /// Runs apart from the other class of the "Program folders" collection, which reads those folders.
@@ -27,12 +27,12 @@ public class TaskFiltersAndChecksTests
 
     private static string Unique(string Name) => $"{Name} {Guid.NewGuid().ToString("N")[..8]}";
 
-    // P9: a task filter runs its enabled filters over the faults (the Run button: TaskFilter.EnableFilter)
+    // A task filter runs its enabled filters over the faults (the Run button: TaskFilter.EnableFilter)
     [Fact]
-    public async Task P9_a_task_filter_run_keeps_the_faults_its_enabled_filters_match()
+    public async Task A_task_filter_run_keeps_the_faults_its_enabled_filters_match()
     {
         var (_, _, faults, _) = await ProgramFixture.ReadAcarsDump();
-        var task = new TaskFilter(Unique("P9"));
+        var task = new TaskFilter(Unique("Task filter"));
         task.Filter.Filters.Add(new FilterConfigurationModel { MSName = "HYD" });
         task.Filter.Filters.Add(new FilterConfigurationModel { FaultID = 7 });
         task.Filter.Filters.Add(new FilterConfigurationModel { FaultID = 255, FilterStatus = false });
@@ -55,12 +55,12 @@ public class TaskFiltersAndChecksTests
         Assert.Equal([112], (await FaultsFilter.GetFiltredFaultsAsync(faults, filters)).Select(f => f.Fault.FaultID));
     }
 
-    // P10: a check's tasks are saved, loaded by the checks window's model, kept through its rename and
+    // A check's tasks are saved, loaded by the checks window's model, kept through its rename and
     // through the rename of a task (TaskFiltersViewModel's rename calls Check.RenameTaskInCheck)
     [Fact]
-    public void P10_a_check_keeps_its_tasks_through_save_load_and_renames()
+    public void A_check_keeps_its_tasks_through_save_load_and_renames()
     {
-        var (name, hyd, cpcs) = (Unique("P10"), Unique("29 - HYD"), Unique("21 - CPCS"));
+        var (name, hyd, cpcs) = (Unique("Check"), Unique("29 - HYD"), Unique("21 - CPCS"));
         Assert.True(new Check { Name = name, TaskNames = [hyd, cpcs] }.Save());
         var model = new CheckViewModel(null, "Demo", name, []);
         var old_file = model.Check.CheckFilePath;
@@ -210,14 +210,14 @@ public class TaskFiltersAndChecksTests
         }
     }
 
-    // P12: the templates manager copies a template into the program's templates folder, renames the
+    // The templates manager copies a template into the program's templates folder, renames the
     // copy (the naming panel's OK) and removes it; the standard templates cannot be removed
     [Fact]
-    public void P12_a_template_is_copied_renamed_and_removed()
+    public void A_template_is_copied_renamed_and_removed()
     {
         var model = new ReportTemplateViewModel();
         var standard = model.Templates.Single(f => f.FullName == TaskReport.StandardTemplateFilePath);
-        var name = Unique("P12");
+        var name = Unique("Template");
         var renamed = Path.Combine(TaskReport._StandardTemlatePath, name + ".xlsx");
         model.CopyTemplateCommand.Execute(standard);
         var copy = model.Templates.Last();

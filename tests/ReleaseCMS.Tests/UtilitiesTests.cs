@@ -9,7 +9,7 @@ namespace ReleaseCMS.Tests;
 
 public class UtilitiesTests
 {
-    // P2: a .tgz holds the script and the .lobs file; LobsBlock picks the .lobs entry by its name
+    // A .tgz holds the script and the .lobs file; LobsBlock picks the .lobs entry by its name
     // and reads its data after the archive is closed.
     [Fact]
     public void TarGZip_Open_gives_the_files_of_the_archive_readable_after_it_is_closed()
@@ -40,7 +40,7 @@ public class UtilitiesTests
         }
     }
 
-    // P4/P5 search: the search text is a regular expression matched inside the field, case
+    // The search: the search text is a regular expression matched inside the field, case
     // counting (callers upper-case both sides); text that is no valid expression is looked for as
     // it stands; a missing field matches nothing.
     [Fact]
