@@ -160,7 +160,7 @@ namespace FendeVel.ExpressCore
                     throw new InvalidOperationException($"Данные параметра [id:{parameter.ID}]\"{parameter.Name}\" не были загружены из файла");
                 // The sample is read at Time as a double and cast to a byte, so any fractional
                 // part is dropped before it is treated as a character code.
-                bytes[i] = (Byte) parameter[(double)Time];
+                bytes[i] = (Byte) parameter[Time];
             }
             // Spaces from cleared bytes at either end are trimmed away; those in the middle stay.
             // For example, bytes {32, 65, 66, 0, 49, 32} give "AB 1".

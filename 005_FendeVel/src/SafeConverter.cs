@@ -14,9 +14,8 @@ namespace FendeVel
         /// </summary>
         public static bool IsValidDouble(this string str)
         {
-            var value = 0.0;
             // Throws on a null string, because Replace is called on it.
-            return double.TryParse(HandleDecimalSeparator(str), out value);
+            return double.TryParse(HandleDecimalSeparator(str), out _);
         }
 
         /// <summary>
@@ -24,10 +23,9 @@ namespace FendeVel
         /// </summary>
         public static double ToDoubleSafe(this string str)
         {
-            var value = 0.0;
             // Unparsable text gives 0.0, indistinguishable from a real zero; use IsValidDouble to
             // tell them apart.
-            return double.TryParse(HandleDecimalSeparator(str), out value) ? value : 0.0;
+            return double.TryParse(HandleDecimalSeparator(str), out var value) ? value : 0.0;
         }
 
         /// <summary>

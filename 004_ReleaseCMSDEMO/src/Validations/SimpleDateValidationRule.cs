@@ -19,7 +19,7 @@ public class SimpleDateValidationRule : ValidationRule
         if (CanBeNull && (value is null || value is string { } s && s.IsNullOrWhiteSpace()))
             return ValidationResult.ValidResult;
 
-        if (!DateTime.TryParse((value ?? "").ToString(), CultureInfo.CurrentCulture, DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeLocal, out var date))
+        if (!DateTime.TryParse((value ?? "").ToString(), CultureInfo.CurrentCulture, DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeLocal, out _))
             return new ValidationResult(false, Resources.Invalid_date);
 
         return ValidationResult.ValidResult;

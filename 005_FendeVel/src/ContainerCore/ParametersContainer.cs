@@ -1183,7 +1183,7 @@ namespace FendeVel.ContainerCore
 
     private IEnumerable<Parameter> FilterParameters<T>(IEnumerable<Parameter> parameters) where T : Parameter =>
         parameters.OfType<T>()
-           .Where(p => !p.WasAlreadyRead && (Parameter)p != EmptyParameter)
+           .Where(p => !p.WasAlreadyRead && p != EmptyParameter)
            .Distinct()
            .Cast<Parameter>()
            .Where(p => Parameters.Contains(p));
@@ -1192,7 +1192,7 @@ namespace FendeVel.ContainerCore
 
     public bool ReadParams(params string[] ParamNamesToRead) => ReadParams(ParamNamesToRead.Select(name => this[name]), null);
 
-    public bool ReadParams(params Parameter[] ParamsToRead) => ReadParams((IEnumerable<Parameter>)ParamsToRead, null);
+    public bool ReadParams(params Parameter[] ParamsToRead) => ReadParams(ParamsToRead, null);
 
     public bool ReadParams(Action<int, string> Progress = null) => ReadParams(Parameters, Progress);
 
@@ -1258,13 +1258,13 @@ namespace FendeVel.ContainerCore
         ReadParamsAsync(Parameters, Progress, Cancel);
 
     public Task<bool> ReadParamsAsync(params Parameter[] ParamsToRead) =>
-        ReadParamsAsync((IEnumerable<Parameter>)ParamsToRead, null, default);
+        ReadParamsAsync(ParamsToRead, null, default);
 
     public Task<bool> ReadParamsAsync(IProgress<(int, string)> Progress, CancellationToken Cancel, params Parameter[] ParamsToRead) =>
-        ReadParamsAsync((IEnumerable<Parameter>)ParamsToRead, Progress, Cancel);
+        ReadParamsAsync(ParamsToRead, Progress, Cancel);
 
     public Task<bool> ReadParamsAsync(CancellationToken Cancel, params Parameter[] ParamsToRead) =>
-        ReadParamsAsync((IEnumerable<Parameter>)ParamsToRead, null, Cancel);
+        ReadParamsAsync(ParamsToRead, null, Cancel);
 
     public async Task<bool> ReadParamsAsync(IEnumerable<Parameter> ParamList, IProgress<(int, string)> Progress = null, CancellationToken Cancel = default)
     {

@@ -237,7 +237,7 @@ namespace FendeVel.ContainerCore
         {
             // The shift is computed lazily, once, as the start time modulo one step, and is then
             // cached. A later change of start time or frequency through loading does not reset it.
-            get => _TimeShift ?? (double?)(_TimeShift = _StartTime % dt);
+            get => _TimeShift ?? (_TimeShift = _StartTime % dt);
             set => _TimeShift = value;
         }
 
@@ -973,7 +973,7 @@ namespace FendeVel.ContainerCore
             /// <param name="Time">Время регистрации</param>
             /// <param name="Value">Значение</param>
             [DebuggerStepThrough]
-            public void Add(double Time, bool Value) => Add(Time, Value ? 1.0f : (float) 0);
+            public void Add(double Time, bool Value) => Add(Time, Value ? 1.0f : 0);
 
             /// <summary>Добавление значения в загрузчик данных</summary>
             /// <param name="Time">Время регистрации</param>

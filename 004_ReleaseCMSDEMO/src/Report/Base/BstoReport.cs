@@ -401,7 +401,7 @@ namespace ReleaseCMS.DEMO.Report.Base
                     // The percentage is worked out in integers before the cast, so 3 of 8 done
                     // gives 300 / 8 = 37, shown as 37.0. With an empty array the loop never runs,
                     // so WriteCount is never used as a divisor at zero.
-                    Progress?.Report((percent: (double)(WriteIteration * 100 / WriteCount), null, null, visible: true));
+                    Progress?.Report((percent: WriteIteration * 100 / WriteCount, null, null, visible: true));
                     //Строка с данными
                     row_index = WriteFaultData(writer, helper, first_column_index, row_index, out var _MergedCells, WriteTask, RangeFault: fault, FaultCellStyleIndex: FaultCellStyleIndex, TaskHeaderStyleIndex: TaskHeaderStyleIndex, TaskDataStyleIndex: TaskDataStyleIndex, MmelHeaderStyleIndex: MmelHeaderStyleIndex, MmelDataStyleIndex: MmelDataStyleIndex);
                     MergedCells.AddRange(_MergedCells);
@@ -418,7 +418,7 @@ namespace ReleaseCMS.DEMO.Report.Base
                 foreach (var fault in faults_)
                 {
                     Cancel.ThrowIfCancellationRequested();
-                    Progress?.Report((percent: (double)(WriteIteration * 100 / WriteCount), null, null, visible: true));
+                    Progress?.Report((percent: WriteIteration * 100 / WriteCount, null, null, visible: true));
                     //Строка с данными
                     row_index = WriteFaultData(writer, helper, first_column_index, row_index, out var _MergedCells, WriteTask, fault, FaultCellStyleIndex: FaultCellStyleIndex, TaskHeaderStyleIndex: TaskHeaderStyleIndex, TaskDataStyleIndex: TaskDataStyleIndex, MmelHeaderStyleIndex: MmelHeaderStyleIndex, MmelDataStyleIndex: MmelDataStyleIndex);
                     MergedCells.AddRange(_MergedCells);
@@ -612,7 +612,7 @@ namespace ReleaseCMS.DEMO.Report.Base
             for (var i = 0; i < Items.Length; i++)
             {
                 Cancel.ThrowIfCancellationRequested();
-                Progress?.Report((percent: (double)(i * 100 / Items.Length), null, null, visible: true));
+                Progress?.Report((percent: i * 100 / Items.Length, null, null, visible: true));
                 var item = Items[i];
                 writer.WriteStartElement(new Row { RowIndex = row_index });
                 column_index = first_column_index;
@@ -919,7 +919,7 @@ namespace ReleaseCMS.DEMO.Report.Base
                 Cancel.ThrowIfCancellationRequested();
                 // The same integer percentage as in WriteFaults: 1 of 4 done gives 25.0. An empty
                 // array skips the loop, so there is no division by zero.
-                Progress?.Report((percent: (double)(WriteIteration * 100 / WriteCount), null, null, visible: true));
+                Progress?.Report((percent: WriteIteration * 100 / WriteCount, null, null, visible: true));
                 //Строка с данными
                 row_index = WriteCasData(
                     writer,

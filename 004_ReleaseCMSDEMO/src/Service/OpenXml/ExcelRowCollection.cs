@@ -47,7 +47,7 @@ namespace ReleaseCMS.DEMO.Service.OpenXml
                 }
                 // Matches by RowIndex, not by position, so gaps in the sheet give null rather than
                 // the next row.
-                var row = _Rows.FirstOrDefault(rr => (long)rr.RowIndex.Value == Index);
+                var row = _Rows.FirstOrDefault(rr => rr.RowIndex.Value == Index);
                 if (row is null) return null;
                 var exrow = new ExcelRow(_Sheet, row);
                 _RowIndexesDictionary.Add(Index, new WeakReference(exrow));

@@ -55,7 +55,7 @@ public class RangeLogicViewModel : UniversalModalViewModelNamed<Classes.Fault.Ra
         // An empty or missing element list is saved as a new empty collection, so RangeLogics is
         // never null after editing.
         if(list is { Count: > 0 })
-            logic.RangeLogics = new System.Collections.ObjectModel.ObservableCollection<Classes.Fault.Range.Base.RangeBlock>((IEnumerable<Classes.Fault.Range.Base.RangeBlock>)dataModel.Elements);
+            logic.RangeLogics = new System.Collections.ObjectModel.ObservableCollection<Classes.Fault.Range.Base.RangeBlock>(dataModel.Elements);
         else
             logic.RangeLogics = new();
     }

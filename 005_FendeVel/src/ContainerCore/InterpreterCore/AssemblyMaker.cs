@@ -355,7 +355,7 @@ public sealed class AssemblyMaker : IDisposable
     {
         // Only these four assemblies are referenced, so algorithm code can use only types from
         // netstandard, System.Runtime, the core library and the ParametersContainer library.
-        var references           = ReferencedAssemblies.Select(r => (PortableExecutableReference)MetadataReference.CreateFromFile(r!));
+        var references           = ReferencedAssemblies.Select(r => MetadataReference.CreateFromFile(r!));
         var assembly_file_name   = Path.GetFileNameWithoutExtension(AssemblyPath);
 
         // Any language other than C# or Visual Basic throws ArgumentOutOfRangeException.
