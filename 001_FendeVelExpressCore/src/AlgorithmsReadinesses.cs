@@ -872,7 +872,6 @@ namespace FendeVel.ExpressCore
             // Each phase is written as a series of true and false values sampled at the same 1/8 s
             // step as the readinesses.
             Double MaxSeconds = _DPC.MaxSeconds;
-            Double computation_step = 1.0 / 8.0;
             using var rPhaseTaxiOut = PhaseTaxiOut.LoadData( MaxSeconds);
             using var rPhaseTakeOff = PhaseTakeOff.LoadData(MaxSeconds);
             using var rPhaseClimb = PhaseClimb.LoadData(MaxSeconds);
@@ -883,7 +882,7 @@ namespace FendeVel.ExpressCore
             using var rPhaseLanding = PhaseLanding.LoadData(MaxSeconds);
             using var rPhaseTaxiIn = PhaseTaxiIn.LoadData(MaxSeconds);
 
-            for (Double time = 0; time < MaxSeconds; time += computation_step)
+            for (Double time = 0; time < MaxSeconds; time += dt)
             {
                 Double convert_time = time / TIME_1_SEC;
                 rPhaseTaxiOut.Add(convert_time, PhaseTaxiOutFunction(time));
@@ -977,7 +976,6 @@ namespace FendeVel.ExpressCore
                 Task.Run(() =>
                 {
                     Double MaxSeconds = _DPC.MaxSeconds;
-                    Double computation_step = 1.0 / 8.0;
                     using var rPhaseTaxiOut = PhaseTaxiOut.LoadData(MaxSeconds);
                     using var rPhaseTakeOff = PhaseTakeOff.LoadData(MaxSeconds);
                     using var rPhaseClimb = PhaseClimb.LoadData(MaxSeconds);
@@ -988,7 +986,7 @@ namespace FendeVel.ExpressCore
                     using var rPhaseLanding = PhaseLanding.LoadData(MaxSeconds);
                     using var rPhaseTaxiIn = PhaseTaxiIn.LoadData(MaxSeconds);
 
-                    for (Double time = 0; time < MaxSeconds; time += computation_step)
+                    for (Double time = 0; time < MaxSeconds; time += dt)
                     {
                         Double convert_time = time / TIME_1_SEC;
                         rPhaseTaxiOut.Add(convert_time, PhaseTaxiOutFunction(time));

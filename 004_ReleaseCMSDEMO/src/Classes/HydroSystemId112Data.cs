@@ -37,7 +37,7 @@ public class HydroSystemId112Data
     {
         // Integer division lets lengths 48 to 51 through the check. The extra bytes are split into
         // the chunks by lenght.
-        if (data.Length / 4 != CountOfCounter)
+        if (data.Length / ByteCount != CountOfCounter)
             throw new ArgumentException("Not valid data");
 
         DataId = LobsValueId;
@@ -47,7 +47,7 @@ public class HydroSystemId112Data
         var lenght = data.Length / CountOfCounter;
         for (var i = 0; i < data.Length; i += lenght)
         {
-            var mass_Src = new byte[4];
+            var mass_Src = new byte[ByteCount];
             Array.Copy(data, i, mass_Src, 0, lenght);
             parts.Add(mass_Src);
         }
@@ -73,7 +73,7 @@ public class HydroSystemId112Data
     public HydroSystemId112Data(ComplexInfo.FaultComplexInfo HsFault)
     {
         var data = HsFault.LobsValue?.LobsFileData ?? throw new InvalidOperationException("Not valid data");
-        if (data.Length / 4 != CountOfCounter)
+        if (data.Length / ByteCount != CountOfCounter)
             throw new InvalidOperationException("Not valid data");
 
         MS_ID = HsFault.Fault.MsID.ID;
@@ -83,7 +83,7 @@ public class HydroSystemId112Data
         var lenght = data.Length / CountOfCounter;
         for (var i = 0; i < data.Length; i += lenght)
         {
-            var mass_Src = new byte[4];
+            var mass_Src = new byte[ByteCount];
             Array.Copy(data, i, mass_Src, 0, lenght);
             parts.Add(mass_Src);
         }

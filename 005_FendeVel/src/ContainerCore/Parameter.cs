@@ -230,7 +230,7 @@ namespace FendeVel.ContainerCore
         #endregion
 
         /// <summary>Параметр корректный</summary>
-        public Boolean IsValid => ID != 0;
+        public Boolean IsValid => ID != ParametersContainer.EmptyParameterID;
 
         /// <summary>Копирование значений полей экземпляра параметра в текущий экземпляр</summary>
         /// <param name="parameter">Копируемый параметр</param>
