@@ -428,19 +428,19 @@ namespace FendeVel.ExpressCore
             // TestFlight and Descent need CruisingTime. Approach needs both EndTakeoffTime and
             // StopTime. Moving a line up would make it read a time that is still 0 from an earlier
             // state.
-            LaunchingTime = CalculateNotDroppingReadiness(RadinessToLaunching);
-            RunTime = CalculateNotDroppingReadiness(RedinessToRun);
-            TakeoffTime = CalculateNotDroppingReadiness(RadinessToTakeoff);
+            LaunchingTime = CalculateNotDroppingReadiness(ReadinessToLaunching);
+            RunTime = CalculateNotDroppingReadiness(ReadinessToRun);
+            TakeoffTime = CalculateNotDroppingReadiness(ReadinessToTakeoff);
             // The numeric arguments are the required hold times in seconds. Cruising must hold for
             // 120 s, Descent for 15 s, and the others for 5 s or, with no argument, for a single
             // sample.
-            EndTakeoffTime = CalculateNotDroppingReadiness(RadinessToEndTakeoff, 5.0);
-            LandingTime = CalculateNotDroppingReadiness(RadinessToLanding);
-            StopTime = CalculateNotDroppingReadiness(RadinessToStop);
-            CruisingTime = CalculateNotDroppingReadiness(RadinessToCruising, 120.0);
-            TestFlightTime = CalculateNotDroppingReadiness(RadinessToTestFlight, 5.0);
-            DescentTime = CalculateNotDroppingReadiness(RadinessToDecent, 15.0);
-            ApproachTime = CalculateNotDroppingReadiness(RadinessToApproach, 5.0);
+            EndTakeoffTime = CalculateNotDroppingReadiness(ReadinessToEndTakeoff, 5.0);
+            LandingTime = CalculateNotDroppingReadiness(ReadinessToLanding);
+            StopTime = CalculateNotDroppingReadiness(ReadinessToStop);
+            CruisingTime = CalculateNotDroppingReadiness(ReadinessToCruising, 120.0);
+            TestFlightTime = CalculateNotDroppingReadiness(ReadinessToTestFlight, 5.0);
+            DescentTime = CalculateNotDroppingReadiness(ReadinessToDescent, 15.0);
+            ApproachTime = CalculateNotDroppingReadiness(ReadinessToApproach, 5.0);
 
             // Each readiness is written as a step series that is false before its calculated time
             // and true from it onward, one value per 1/8 s sample.
@@ -464,17 +464,17 @@ namespace FendeVel.ExpressCore
             for (Double time = 0; time < MaxSeconds; time += dt)
             {
                 Double convert_time = time / TIME_1_SEC;
-                rLaunching.Add(convert_time, RadinessOfLaunching(time));
-                rRun.Add(convert_time, RadinessOfRun(time));
-                rTakeoff.Add(convert_time, RadinessOfTakeoff(time));
-                rEndTakeoff.Add(convert_time, RadinessOfEndTakeoff(time));
-                rCruising.Add(convert_time, RadinessOfCruising(time));
-                rTestFlight.Add(convert_time, RadinessOfTestFlight(time));
-                rDescent.Add(convert_time, RadinessOfDecent(time));
-                rApproach.Add(convert_time, RadinessOfApproach(time));
-                rGlideSlope.Add(convert_time, RedinessToRun(time));
-                rLanding.Add(convert_time, RadinessOfLanding(time));
-                rStop.Add(convert_time, RadinessOfStop(time));
+                rLaunching.Add(convert_time, ReadinessOfLaunching(time));
+                rRun.Add(convert_time, ReadinessOfRun(time));
+                rTakeoff.Add(convert_time, ReadinessOfTakeoff(time));
+                rEndTakeoff.Add(convert_time, ReadinessOfEndTakeoff(time));
+                rCruising.Add(convert_time, ReadinessOfCruising(time));
+                rTestFlight.Add(convert_time, ReadinessOfTestFlight(time));
+                rDescent.Add(convert_time, ReadinessOfDescent(time));
+                rApproach.Add(convert_time, ReadinessOfApproach(time));
+                rGlideSlope.Add(convert_time, ReadinessToRun(time));
+                rLanding.Add(convert_time, ReadinessOfLanding(time));
+                rStop.Add(convert_time, ReadinessOfStop(time));
             }
         }
 
@@ -498,16 +498,16 @@ namespace FendeVel.ExpressCore
 
             // Same order rule as the blocking version. Each await finishes before the next time is
             // calculated, because the later conditions read the earlier results.
-            LaunchingTime = await CalculateNotDroppingReadinessAsync(RadinessToLaunching);
-            RunTime = await CalculateNotDroppingReadinessAsync(RedinessToRun);
-            TakeoffTime = await CalculateNotDroppingReadinessAsync(RadinessToTakeoff);
-            EndTakeoffTime = await CalculateNotDroppingReadinessAsync(RadinessToEndTakeoff, 5.0);
-            LandingTime = await CalculateNotDroppingReadinessAsync(RadinessToLanding);
-            StopTime = await CalculateNotDroppingReadinessAsync(RadinessToStop);
-            CruisingTime = await CalculateNotDroppingReadinessAsync(RadinessToCruising, 120.0);
-            TestFlightTime = await CalculateNotDroppingReadinessAsync(RadinessToTestFlight, 5.0);
-            DescentTime = await CalculateNotDroppingReadinessAsync(RadinessToDecent, 15.0);
-            ApproachTime = await CalculateNotDroppingReadinessAsync(RadinessToApproach, 5.0);
+            LaunchingTime = await CalculateNotDroppingReadinessAsync(ReadinessToLaunching);
+            RunTime = await CalculateNotDroppingReadinessAsync(ReadinessToRun);
+            TakeoffTime = await CalculateNotDroppingReadinessAsync(ReadinessToTakeoff);
+            EndTakeoffTime = await CalculateNotDroppingReadinessAsync(ReadinessToEndTakeoff, 5.0);
+            LandingTime = await CalculateNotDroppingReadinessAsync(ReadinessToLanding);
+            StopTime = await CalculateNotDroppingReadinessAsync(ReadinessToStop);
+            CruisingTime = await CalculateNotDroppingReadinessAsync(ReadinessToCruising, 120.0);
+            TestFlightTime = await CalculateNotDroppingReadinessAsync(ReadinessToTestFlight, 5.0);
+            DescentTime = await CalculateNotDroppingReadinessAsync(ReadinessToDescent, 15.0);
+            ApproachTime = await CalculateNotDroppingReadinessAsync(ReadinessToApproach, 5.0);
 
             Double MaxSeconds = _DPC.MaxSeconds;
             using var rLaunching = Launching.LoadData(MaxSeconds);
@@ -525,17 +525,17 @@ namespace FendeVel.ExpressCore
             for (Double time = 0; time < MaxSeconds; time += dt)
             {
                 Double convert_time = time / TIME_1_SEC;
-                rLaunching.Add(convert_time, RadinessOfLaunching(time));
-                rRun.Add(convert_time, RadinessOfRun(time));
-                rTakeoff.Add(convert_time, RadinessOfTakeoff(time));
-                rEndTakeoff.Add(convert_time, RadinessOfEndTakeoff(time));
-                rCruising.Add(convert_time, RadinessOfCruising(time));
-                rTestFlight.Add(convert_time, RadinessOfTestFlight(time));
-                rDescent.Add(convert_time, RadinessOfDecent(time));
-                rApproach.Add(convert_time, RadinessOfApproach(time));
-                rGlideSlope.Add(convert_time, RedinessToRun(time));
-                rLanding.Add(convert_time, RadinessOfLanding(time));
-                rStop.Add(convert_time, RadinessOfStop(time));
+                rLaunching.Add(convert_time, ReadinessOfLaunching(time));
+                rRun.Add(convert_time, ReadinessOfRun(time));
+                rTakeoff.Add(convert_time, ReadinessOfTakeoff(time));
+                rEndTakeoff.Add(convert_time, ReadinessOfEndTakeoff(time));
+                rCruising.Add(convert_time, ReadinessOfCruising(time));
+                rTestFlight.Add(convert_time, ReadinessOfTestFlight(time));
+                rDescent.Add(convert_time, ReadinessOfDescent(time));
+                rApproach.Add(convert_time, ReadinessOfApproach(time));
+                rGlideSlope.Add(convert_time, ReadinessToRun(time));
+                rLanding.Add(convert_time, ReadinessOfLanding(time));
+                rStop.Add(convert_time, ReadinessOfStop(time));
             }
         }
 
@@ -545,7 +545,7 @@ namespace FendeVel.ExpressCore
         /// start sample and at every sample through start + 5.0 s, which is 41 samples. The start
         /// of that run is returned, not its end. If no such run exists before MaxSeconds,
         /// MaxSeconds is returned. Because every time loop stops short of MaxSeconds, the matching
-        /// RadinessOf... check can then never become true.
+        /// ReadinessOf... check can then never become true.
         /// </summary>
         private Double CalculateNotDroppingReadiness(Readiness IsReady, Double DelayTime = 0.0)
         {
@@ -619,7 +619,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessToLaunching(Double time)
+        private Boolean ReadinessToLaunching(Double time)
             => IsTouchdown(time) && SignAtLeastOneEngineWorks(time);
 
         /// <summary>
@@ -628,7 +628,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfLaunching(Double time)
+        private Boolean ReadinessOfLaunching(Double time)
             => time >= LaunchingTime;
 
         /// <summary>
@@ -637,7 +637,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RedinessToRun(Double time)
+        private Boolean ReadinessToRun(Double time)
             => IsTouchdown(time)
             && _AlgorithmsParameters.N1_Eng_L[time] > 50
             && _AlgorithmsParameters.N1_Eng_R[time] > 50
@@ -649,7 +649,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfRun(Double time)
+        private Boolean ReadinessOfRun(Double time)
             => time >= RunTime;
 
         /// <summary>
@@ -658,8 +658,8 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessToTakeoff(Double time)
-            => RadinessOfRun(time)
+        private Boolean ReadinessToTakeoff(Double time)
+            => ReadinessOfRun(time)
             && _AlgorithmsParameters.Nose_Gear_WOW[time].Equals(0)
             && _AlgorithmsParameters.Left_Gear_WOW[time].Equals(0)
             && _AlgorithmsParameters.Right_Gear_WOW[time].Equals(0)
@@ -672,7 +672,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfTakeoff(Double time)
+        private Boolean ReadinessOfTakeoff(Double time)
             => time >= TakeoffTime;
 
         /// <summary>
@@ -681,8 +681,8 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessToEndTakeoff(Double time)
-            => RadinessOfTakeoff(time) && _AlgorithmsParameters.Hbaro_L[time] - _AlgorithmsParameters.Hbaro_L[RunTime] > 1500;
+        private Boolean ReadinessToEndTakeoff(Double time)
+            => ReadinessOfTakeoff(time) && _AlgorithmsParameters.Hbaro_L[time] - _AlgorithmsParameters.Hbaro_L[RunTime] > 1500;
 
         /// <summary>
         /// Проверить готовность конца с учетом консистентности готовности
@@ -690,7 +690,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfEndTakeoff(Double time)
+        private Boolean ReadinessOfEndTakeoff(Double time)
             => time >= EndTakeoffTime;
 
         /// <summary>
@@ -699,13 +699,13 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessToCruising(Double time)
+        private Boolean ReadinessToCruising(Double time)
         {
             // Mean vertical rate over the last 5 s. For example, a 20 unit gain in 5 s gives 4 per
             // second, which is below 5 and counts as horizontal. A descent also passes this test.
             Boolean IsHorizontal = (_AlgorithmsParameters.Hbaro_L[time] - _AlgorithmsParameters.Hbaro_L[time - 5]) / 5 < 5;
             // Cruise needs the end of takeoff, level flight, and a barometric height above 10000.
-            return RadinessOfEndTakeoff(time) & IsHorizontal
+            return ReadinessOfEndTakeoff(time) & IsHorizontal
                 && _AlgorithmsParameters.Hbaro_L[time] > 10000;
         }
 
@@ -715,7 +715,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfCruising(Double time)
+        private Boolean ReadinessOfCruising(Double time)
             => time >= CruisingTime;
 
         /// <summary>
@@ -724,8 +724,8 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessToTestFlight(Double time)
-            => CruisingTime.Equals(_DPC.MaxSeconds) && RadinessOfEndTakeoff(time);
+        private Boolean ReadinessToTestFlight(Double time)
+            => CruisingTime.Equals(_DPC.MaxSeconds) && ReadinessOfEndTakeoff(time);
 
         /// <summary>
         /// Проверить готовность испытательного полета с учетом консистентности готовности
@@ -733,7 +733,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfTestFlight(Double time)
+        private Boolean ReadinessOfTestFlight(Double time)
             => time >= TestFlightTime;
 
         /// <summary>
@@ -742,12 +742,12 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessToDecent(Double time)
+        private Boolean ReadinessToDescent(Double time)
         {
             // A descent needs a 5 s mean rate of -7 per second or lower. For example, a loss of 35
             // in 5 s gives exactly -7, which passes.
-            Boolean IsDecent = (_AlgorithmsParameters.Hbaro_L[time] - _AlgorithmsParameters.Hbaro_L[time - 5]) / 5 <= -7;
-            return RadinessOfCruising(time) & IsDecent;
+            Boolean IsDescent = (_AlgorithmsParameters.Hbaro_L[time] - _AlgorithmsParameters.Hbaro_L[time - 5]) / 5 <= -7;
+            return ReadinessOfCruising(time) & IsDescent;
         }
 
         /// <summary>
@@ -756,7 +756,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfDecent(Double time)
+        private Boolean ReadinessOfDescent(Double time)
             => time >= DescentTime;
 
         /// <summary>
@@ -765,11 +765,11 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessToApproach(Double time)
+        private Boolean ReadinessToApproach(Double time)
         {
             // This uses a strict < -7, unlike the <= -7 in the descent check. A rate of exactly -7
             // counts as descent but not as approach.
-            Boolean IsDecent = (_AlgorithmsParameters.Hbaro_L[time] - _AlgorithmsParameters.Hbaro_L[time - 5]) / 5 < -7;
+            Boolean IsDescent = (_AlgorithmsParameters.Hbaro_L[time] - _AlgorithmsParameters.Hbaro_L[time - 5]) / 5 < -7;
             // Height is measured relative to the barometric height at the end of roll-out, so
             // StopTime has to be known before ApproachTime is calculated.
             Boolean IsAltitudeSufficient = _AlgorithmsParameters.Hbaro_L[time] - _AlgorithmsParameters.Hbaro_L[StopTime] < 3000;
@@ -777,7 +777,7 @@ namespace FendeVel.ExpressCore
             // below 15 and passes.
             Double EngPos = (_AlgorithmsParameters.Throttle_Pos_L[time] + _AlgorithmsParameters.Throttle_Pos_R[time]) / 2.0;
             Boolean CondEngPos = EngPos < 15;
-            return RadinessOfEndTakeoff(time) & IsAltitudeSufficient & IsDecent && CondEngPos;
+            return ReadinessOfEndTakeoff(time) & IsAltitudeSufficient & IsDescent && CondEngPos;
         }
 
         /// <summary>
@@ -786,7 +786,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfApproach(Double time)
+        private Boolean ReadinessOfApproach(Double time)
             => time >= ApproachTime;
 
         /// <summary>
@@ -795,11 +795,11 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessToLanding(Double time)
+        private Boolean ReadinessToLanding(Double time)
         {
             // Touchdown evidence is any single gear loaded, or a jump in ny or nx, while the radio
             // altitude is below 10.
-            Boolean Cond = RadinessOfEndTakeoff(time)
+            Boolean Cond = ReadinessOfEndTakeoff(time)
                 && _AlgorithmsParameters.Radio_Altitude_1[time] < 10
                 && (_AlgorithmsParameters.Nose_Gear_WOW[time].Equals(1)
                 || _AlgorithmsParameters.Left_Gear_WOW[time].Equals(1)
@@ -817,7 +817,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfLanding(Double time)
+        private Boolean ReadinessOfLanding(Double time)
             => time >= LandingTime;
 
         /// <summary>
@@ -826,8 +826,8 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessToStop(Double time)
-            => RadinessOfLanding(time) && IsTouchdown(time)
+        private Boolean ReadinessToStop(Double time)
+            => ReadinessOfLanding(time) && IsTouchdown(time)
             && (_AlgorithmsParameters.GroundSpeed[time] <= 3
             || Math.Abs(_AlgorithmsParameters.Heading[time] - _AlgorithmsParameters.Heading[time - 5]) > 10);
 
@@ -837,7 +837,7 @@ namespace FendeVel.ExpressCore
         /// <param name="time">Программное время</param>
         /// <returns>Результат проверки</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean RadinessOfStop(Double time)
+        private Boolean ReadinessOfStop(Double time)
             => time >= StopTime;
 
         #endregion
@@ -1074,63 +1074,63 @@ namespace FendeVel.ExpressCore
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Boolean PhaseTaxiOutFunction(Double time)
-            => RadinessOfLaunching(time) && !RadinessOfRun(time);
+            => ReadinessOfLaunching(time) && !ReadinessOfRun(time);
 
         /// <summary>
         /// Взлет
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Boolean PHASE_TAKEOFF_FORMATION(Double time)
-            => RadinessOfRun(time) && !RadinessOfEndTakeoff(time);
+            => ReadinessOfRun(time) && !ReadinessOfEndTakeoff(time);
 
         /// <summary>
         /// Набор высоты
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Boolean PHASE_CLIMB_FORMATION(Double time)
-            => RadinessOfEndTakeoff(time) && !RadinessOfCruising(time) && !RadinessOfTestFlight(time);
+            => ReadinessOfEndTakeoff(time) && !ReadinessOfCruising(time) && !ReadinessOfTestFlight(time);
 
         /// <summary>
         /// Крейсерский полет
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Boolean PHASE_CRUISING_FORMATION(Double time)
-            => RadinessOfCruising(time) && !RadinessOfDecent(time);
+            => ReadinessOfCruising(time) && !ReadinessOfDescent(time);
 
         /// <summary>
         /// Испытательный полет
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Boolean PHASE_TEST_FLIGHT_FORMATION(Double time)
-            => RadinessOfTestFlight(time) && !RadinessOfLanding(time + 60);
+            => ReadinessOfTestFlight(time) && !ReadinessOfLanding(time + 60);
 
         /// <summary>
         /// Снижение
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Boolean PHASE_DESCENT_FORMATION(Double time)
-            => RadinessOfDecent(time) && !RadinessOfApproach(time);
+            => ReadinessOfDescent(time) && !ReadinessOfApproach(time);
 
         /// <summary>
         /// Заход на посадку
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Boolean PHASE_APPROACH_FORMATION(Double time)
-            => RadinessOfApproach(time) && _AlgorithmsParameters.Hr1_filtred[time] >= 50;
+            => ReadinessOfApproach(time) && _AlgorithmsParameters.Hr1_filtred[time] >= 50;
 
         /// <summary>
         /// Выравнивание и посадка
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Boolean PHASE_LANDING_FORMATION(Double time)
-            => RadinessOfApproach(time) && _AlgorithmsParameters.Hr1_filtred[time] <= 50 && !RadinessOfStop(time);
+            => ReadinessOfApproach(time) && _AlgorithmsParameters.Hr1_filtred[time] <= 50 && !ReadinessOfStop(time);
 
         /// <summary>
         /// Послепосадочное руление
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Boolean PHASE_TAXI_IN_FORMATION(Double time)
-            => RadinessOfStop(time) && IsTouchdown(time) && SignAtLeastOneEngineWorks(time);
+            => ReadinessOfStop(time) && IsTouchdown(time) && SignAtLeastOneEngineWorks(time);
 
         /// <summary>
         /// True while at least one engine's SOV-closed flag reads 0.
