@@ -102,6 +102,19 @@ public sealed class ContainerCoreTests : IDisposable
     }
 
     [Fact]
+    public void RemovingAParameterOrAGroupNotInTheList_KeepsTheOthersFoundAndGrouped()
+    {
+        var dpc = ParametersContainer.LoadContainer(Catalogue());
+
+        Assert.True(dpc.RemoveParameter(dpc["Roll"]));
+        // the parameters after it moved up the list and are still found by ID
+        Assert.Equal([3, 4, 5, 6], new[] { 3, 4, 5, 6 }.Select(id => dpc[id].ID));
+
+        Assert.False(dpc.RemoveGroup(new ParameterGroup()));
+        Assert.Equal([0, 0, 1, 0, 1, 1], dpc.Parameters.Select(p => p.GroupID));
+    }
+
+    [Fact]
     public async Task DataFile_AttachesChecksAndFindsItsCatalogue()
     {
         var cfg = Catalogue();

@@ -99,6 +99,17 @@ public class ContainerJobsTests : IDisposable
             ReadinessFormTime = 3,
             ReadinessDropTime = 0,
         }, "Готовность", "Ready");
+        // always ready, formed after 0.5 s (at 0.4 s), then dropped for one step of a 10 Hz grid each second
+        var timed = Add(dpc, new DerivedParameter(1004, ParameterType.Discrete, "", "", "")
+        {
+            AlgorithmOptions = InterpreterLanguage.CSharp,
+            IsReadiness = true,
+            ResetRdnByTime = true,
+            TimeNetFrequency = 10,
+            Algorithm = "1",
+            ReadinessFormTime = 0.5,
+            ReadinessDropInterval = 1,
+        }, "Готовность по времени", "Timed ready");
 
         var compiled = await dpc.CompileAsync();
         Assert.All(compiled, c => Assert.True(c.Result.Success, string.Join("\n", c.Result.Errors)));
@@ -113,6 +124,8 @@ public class ContainerJobsTests : IDisposable
         Assert.Equal(0 + 1, vb[5.125], 3);
         Assert.Equal(50.5 + 1, vb[20.125], 3);
         Assert.Equal(new[] { 0d, 1, 0 }, new[] { 5.5, 20.5, 50.5 }.Select(t => rdn[t]));
+        Assert.True(dpc.ReadParams(timed));
+        Assert.Equal(new[] { 0d, 1, 0, 1 }, new[] { 0.2, 1, 1.4, 1.5 }.Select(t => timed[t]));
         var angle = dpc["Угол"];            // the catalogue's own PARTED formula, loaded in English
         Assert.True(dpc.ReadParams(angle));
         Assert.Equal(10.2, angle[20.4375], 3);
@@ -126,6 +139,12 @@ public class ContainerJobsTests : IDisposable
         Assert.Equal(2 * 50.5 + 10, cs2[20.5], 3);
         Assert.Equal(built, File.GetLastWriteTimeUtc(cs_dll));
         Assert.True((await cs2.CompileAsync(again, true)).Success);
+
+        // a formula that does not compile: its error is placed at the line and column the compiler names
+        var bad = Add(again, new DerivedParameter(1005, ParameterType.Binary, "", "", "") { AlgorithmOptions = InterpreterLanguage.CSharp, Algorithm = "Скорость +" }, "Ошибка", "Error");
+        var failed = await bad.CompileAsync(again);
+        var position = System.Text.RegularExpressions.Regex.Match(failed.Errors.First(), @"\((\d+),(\d+)\)").Groups;
+        Assert.Contains($"({position[1]}:{position[2]})", failed.ErrorInfos.First().ToString());
     }
 
     [Fact]
@@ -262,6 +281,11 @@ public class ContainerJobsTests : IDisposable
             Assert.Equal(p.Values.Indexes, q.Values.Indexes);
             Assert.Equal(p[9.9], q[9.9]);
         }
+
+        // an archive asked for at the data file's own path writes nothing and keeps the data file
+        var data = File.ReadAllBytes(input.Dat);
+        await dpc.SaveDataZipFileAsync(new FileInfo(input.Dat));
+        Assert.Equal(data, File.ReadAllBytes(input.Dat));
     }
 
     [Fact]
@@ -296,6 +320,8 @@ public class ContainerJobsTests : IDisposable
         speed.MinimumValidRange = 0;
         var pressure = dpc["Напор воздуха"];
         pressure.MaximumValidRange = 5;
+        // superframe 100 never comes in 60 subframes: no value is recorded
+        var never = dpc.AddParameter(new Arinc717Parameter(ContainerFixture.Row(7, 0, "BIN", "Сверх", "Super", false, "1", 1, 12, "9(100)")));
 
         Assert.True(await dpc.HasInvalidParameterValues());
         var ranges = (await dpc.GetInvalidParameterValues()).ToArray();
@@ -306,7 +332,8 @@ public class ContainerJobsTests : IDisposable
         var open = Assert.Single(ranges, r => r.Parameter == pressure && r.InvalidType == InvalidParameterRangeType.MaximumLimit);
         Assert.Equal((0.3125, 59.3125), (open.TimeStart, open.TimeEnd));
         Assert.Contains(ranges, r => r.Parameter == pressure && r.InvalidType == InvalidParameterRangeType.Unchanged);
-        Assert.Equal(new[] { pressure }, await dpc.GetUnchangedParameters());
+        Assert.Contains(ranges, r => r.Parameter == never && r.InvalidType == InvalidParameterRangeType.Unchanged);
+        Assert.Equal(new[] { pressure, never }, await dpc.GetUnchangedParameters());
     }
 
     [Fact]
@@ -365,6 +392,26 @@ public class ContainerJobsTests : IDisposable
 
         Assert.True(flight.IsInverted);
         Assert.Equal((new DateTime(2024, 6, 15, 10, 0, 0), new DateTime(2024, 6, 15, 10, 16, 40)), (flight.StartTimeUTC, flight.EndTimeUTC));
+    }
+
+    [Fact]
+    public void UtcClock_CarriesTheMinuteAtSixtySeconds_AndWholeSecondsKeepTheirZeros()
+    {
+        // the seconds are recorded every other subframe (1, 3, ... 59): 59 at 58 s, the next minute at 60 s
+        int Clock(int i) => 36000 + i / 2 * 2 + 1;
+        var cfg = ContainerFixture.WriteCatalogue(Path.Combine(_Folder, "clock.cfg"), W, ["Общие"], ["Common"],
+            ContainerFixture.Row(280, 0, "BIN", "Часы", "Hours", false, "Все", 1, 12, "2"),
+            ContainerFixture.Row(281, 0, "BIN", "Минуты", "Minutes", false, "Все", 1, 12, "3"),
+            ContainerFixture.Row(282, 0, "BIN", "Секунды", "Seconds", false, "Все", 1, 12, "4"));
+        var dpc = Open((cfg, ContainerFixture.WriteRecording(Path.Combine(_Folder, "clock.dat"), W, 70, (i, w) => w switch
+        {
+            1 => Clock(i) / 3600, 2 => Clock(i) / 60 % 60, 3 => Clock(i) % 60, _ => 0,
+        })));
+
+        // halfway between 59 s and the next registration the clock reads 10:01:00
+        Assert.Equal(36060, dpc.GetUTCTime(59 + 3 / 16d), 3);
+        Assert.Equal("10:01:00", dpc.GetUTCTimeStr(59 + 3 / 16d));
+        Assert.Equal("00:00:10", ParametersContainer.GetTimeStr(10.00001));
     }
 
     [Fact]

@@ -425,9 +425,9 @@ public class DerivedParameter : Parameter, IDisposable
 
             if(!RdnFormed && RedinessFromDuration > ReadinessFormTime) RdnFormed = true;
 
-            // Exact floating-point equality; after forming, readiness is dropped again once the
-            // accumulated time equals ReadinessDropInterval.
-            if(dropInterval.Equals(ReadinessDropInterval))
+            // After forming, readiness is dropped again once the accumulated time reaches
+            // ReadinessDropInterval; a sum of steps such as 0.1 rarely equals it exactly.
+            if(dropInterval >= ReadinessDropInterval)
             {
                 RdnFormed    = false;
                 dropInterval = 0;

@@ -614,13 +614,16 @@ namespace FendeVel.ContainerCore
       // Parameters that are not in the list are rejected, so the lookup tables stay unchanged for
       // them.
       if (p is null || !Parameters.Contains(p)) return false;
-      Parameters.Remove(p);
+      var index = Parameters.IndexOf(p);
+      Parameters.RemoveAt(index);
       _HashByName.Remove(p.NameRus);
       _HashByName.Remove(p.NameEng);
       _HashByNameRus.Remove(p.NameRus);
       _HashByNameEng.Remove(p.NameEng);
-      // Later parameters keep their old list positions in the ID table after this removal.
+      // Later parameters move up one list position, and the ID table follows them.
       _IDtoIndexArray[p.ID] = -1;
+      for (var i = 0; i < __IDtoIndexArrayMaxSize; i++)
+        if (_IDtoIndexArray[i] > index) _IDtoIndexArray[i]--;
       var groups = Groups;
       if (groups is null)
         return true;
@@ -637,13 +640,14 @@ namespace FendeVel.ContainerCore
       if (groups is null) return false;
 
       var GID = groups.IndexOf(GroupToRemove);
+      if (GID < 0) return false;
 
       var parameters_to_remove = new List<Parameter>();
       foreach (var parameter in Parameters)
       {
         // Removing a group deletes its parameters and shifts the group index of every later
         // parameter down by one, so that GroupID stays aligned with the Groups list. A group that
-        // is not in the list gives GID = -1.
+        // is not in the list changes nothing.
         if (parameter.GroupID == GID)
           parameters_to_remove.Add(parameter);
         if (parameter.GroupID > GID)
@@ -810,9 +814,9 @@ namespace FendeVel.ContainerCore
       var min = Minute[time];
       var hour = Hour[time];
 
-      // When the interpolated seconds pass 60, the minute is carried from its registered value. A
+      // When the interpolated seconds reach 60, the minute is carried from its registered value. A
       // carry to minute 60 moves into the hour, and hour 24 wraps to 0.
-      if (sec > 60 && S2 > 60)
+      if (sec >= 60 && S2 > 60)
       {
         var mini = Minute.Values.ValueIndexOf(time);
         min = (int)Minute.Values.RegistredValues[mini].Value + 1;
@@ -885,8 +889,9 @@ namespace FendeVel.ContainerCore
       var ms = TimeSpan.FromTicks((long)((mls % 1) * 1e+7) * sign);
       var ts = bs + ms;
       var res = ts.ToString();
-      // Trailing zeros of the fraction digits are trimmed from TimeSpan's default text.
-      return res.TrimEnd('0');
+      // Trailing zeros of the fraction digits are trimmed from TimeSpan's default text; a fraction
+      // rounded away leaves no fraction digits to trim.
+      return ms == TimeSpan.Zero ? res : res.TrimEnd('0');
     }
     public static string GetTimeStr(TimeSpan time, int? MilisecondsMaxDigitsCount = 4)
     => GetTimeStr(time.TotalSeconds, MilisecondsMaxDigitsCount);
@@ -1011,6 +1016,8 @@ namespace FendeVel.ContainerCore
 
     public async Task SaveDataZipFileAsync(FileInfo ZipFile, IProgress<(double, string)> Progress = null, CancellationToken Cancel = default)
     {
+      // This stops the archive from overwriting the data file it is reading.
+      if (ZipFile.FullName == DataFile.FullName) return;
       // An existing archive is deleted first, and any failure or cancellation below removes the
       // partial archive.
       if (ZipFile.Exists)
@@ -1021,8 +1028,6 @@ namespace FendeVel.ContainerCore
 
       try
       {
-        // This stops the archive from overwriting the data file it is reading.
-        if (ZipFile.FullName == DataFile.FullName) return;
         Cancel.ThrowIfCancellationRequested();
 
         using var file_stream = ZipFile.Create();

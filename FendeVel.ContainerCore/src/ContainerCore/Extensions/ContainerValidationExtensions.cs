@@ -59,10 +59,11 @@ namespace FendeVel.ContainerCore.Extensions
                     return list;
                 });
             // With unchanged parameters included, the result is an array. Otherwise the query
-            // stays deferred and recomputes the intervals on each enumeration.
+            // stays deferred and recomputes the intervals on each enumeration. A parameter that
+            // recorded nothing has no start time (NaN).
             return IncludeUnchanged
                 ? ranges.AppendLast(
-                    (await dpc.GetUnchangedParameters(Progress, Cancel)).Select(p => new InvalidParameterRanges(p, p.Values.RegistredValues[0].Time, p.TotalRegistrationTime, InvalidParameterRangeType.Unchanged))
+                    (await dpc.GetUnchangedParameters(Progress, Cancel)).Select(p => new InvalidParameterRanges(p, p.Values.StartTime, p.TotalRegistrationTime, InvalidParameterRangeType.Unchanged))
                     ).ToArray()
                 : ranges;
         }

@@ -306,7 +306,7 @@ public sealed class AssemblyMaker : IDisposable
     }
 
     private static string GetErrorString(CompilationResult Result) => string
-       .Join(",", Result.ErrorInfos.Select(e => $"Error {e.Id}[{e.Line}:{e.Column}] - {e.Description}"));
+       .Join(",", Result.ErrorInfos.Select(e => $"Error {e.Id}[{e.Line + 1}:{e.Column + 1}] - {e.Description}"));
 
     private void CompileAndBuildAssembly([NotNull] string                   ParameterName,
                                        [NotNull] string                   AssemblyPath,

@@ -53,7 +53,7 @@ namespace FendeVel.ContainerCore.InterpreterCore
 
             public override String ToString()
             {
-                return $"[{Id}]({Line}:{Column}) {Description}";
+                return $"[{Id}]({Line + 1}:{Column + 1}) {Description}";
             }
         }
     }
