@@ -70,6 +70,10 @@ public class TaskFiltersAndChecksTests
 
             Assert.True(model.Rename(name + " new"));
             Assert.False(File.Exists(old_file));
+            // a name that cannot be saved (its folder does not exist) keeps the check, its name and its file
+            var saved_file = model.Check.CheckFilePath;
+            Assert.False(model.Rename(name + " new/in a missing folder"));
+            Assert.Equal((name + " new", true), (model.Check.Name, File.Exists(saved_file)));
             Check.RenameTaskInCheck(hyd, hyd + " LO");
 
             var saved = Assert.Single(Check.CheckContainsTask(hyd + " LO"));

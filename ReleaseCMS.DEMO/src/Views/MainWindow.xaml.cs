@@ -306,9 +306,10 @@ public partial class MainWindow
 	{
 		switch (((MenuItem)E.Source).Name)
 		{
-			// Hide and Close both close the window; with OnMainWindowClose this ends the
-			// application.
-			case "TrayIcon_MenuItem_Hide" or "TrayIcon_MenuItem_Close": Close(); break;
+			// Hide leaves the window minimized and out of the taskbar, until the tray icon brings it
+			// back; Close closes it, and with OnMainWindowClose this ends the application.
+			case "TrayIcon_MenuItem_Hide": WindowState = WindowState.Minimized; ShowInTaskbar = false; break;
+			case "TrayIcon_MenuItem_Close": Close(); break;
 			case "TrayIcon_MenuItem_Properties": Command_Configuration_OnExecuted(this, null); break;
 		}
 	}

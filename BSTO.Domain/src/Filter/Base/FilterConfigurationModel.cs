@@ -102,7 +102,7 @@ namespace BSTO.Domain.Filter.Base
                 FilterStatus = this.FilterStatus,
                 FlightNo = this.FlightNo,
                 MSName = this.MSName,
-                FlightPhase = this.FlightPhase.Clone(),
+                FlightPhase = this.FlightPhase?.Clone(),
                 OriginSTName = this.OriginSTName,
                 StartTime = this.StartTime,
                 TroubleShutingText = this.TroubleShutingText,
@@ -111,7 +111,7 @@ namespace BSTO.Domain.Filter.Base
 
         /// <summary>
         /// Explicit ICloneable member forwards to the typed Clone, so both paths produce the same
-        /// copy; FlightPhase must not be null there, because it is cloned through a direct call.
+        /// copy; a filter without FlightPhase gives a copy without it.
         /// </summary>
         Object ICloneable.Clone() => Clone();
     }

@@ -183,10 +183,15 @@ namespace BSTO.Domain.Filter.Base
 
         public FilterFlightPhaseModel() : base() { }
         /// <summary>
-        /// MemberwiseClone copies the reference to PhasesFilter, so the clone and the source share
-        /// one list and a setter on either changes both.
+        /// MemberwiseClone copies the reference to PhasesFilter, so the clone takes a list of its
+        /// own, and a setter on either changes only that one.
         /// </summary>
-        public  FilterFlightPhaseModel Clone()=> (FilterFlightPhaseModel)MemberwiseClone();
+        public  FilterFlightPhaseModel Clone()
+        {
+            var clone = (FilterFlightPhaseModel)MemberwiseClone();
+            clone.PhasesFilter = new List<FlightPhaseEnum>(PhasesFilter);
+            return clone;
+        }
 
         object System.ICloneable.Clone() => Clone();
 

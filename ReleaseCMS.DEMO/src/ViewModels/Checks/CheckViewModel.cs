@@ -413,16 +413,18 @@ public class CheckViewModel : ViewModel
     /// <returns>Значение переименования</returns>
     public bool Rename(string new_name)
     {
+        var old_name = Check.Name;
+        var old_file = Check.CheckFilePath;
         try
         {
-            // The old file is deleted before saving under the new name; if the save fails the name
-            // goes back but the old file stays deleted.
-            if (File.Exists(Check.CheckFilePath))
-                File.Delete(Check.CheckFilePath);
-            var old_name = Check.Name;
+            // The old file is deleted only once the check is saved under the new name (a name that
+            // differs only in case names the same file on Windows); if the save fails the name
+            // goes back and the old file stays.
             Check.Name = new_name;
             if (Check.Save())
             {
+                if (!string.Equals(old_file, Check.CheckFilePath, StringComparison.OrdinalIgnoreCase))
+                    File.Delete(old_file);
                 _IsTasksWasLoaded = false;
                 return true;
             }
@@ -434,6 +436,7 @@ public class CheckViewModel : ViewModel
         }
         catch (Exception Error)
         {
+            Check.Name = old_name;
             Notifier.Show("Error: " + Error.Message, NotifyType.Error);
             return false;
         }
